@@ -1,0 +1,29 @@
+using System;
+using System.Drawing;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace GUICore
+{
+    public class FadingToolStripStatusLabel:ToolStripStatusLabel
+    {
+        readonly ColourFader colourFader = new ColourFader();
+
+        public async Task SetColourAsync(Color colour)
+        {
+            // A running fade is cancelled first so its later steps cannot overwrite the colour set
+            // here.
+            await colourFader.CancelAsync();
+            ForeColor = colour;
+        }
+
+        public async Task FadeColourAsync(Color toColour, int initialDelayMillis, byte stepCount, int totalStepTimeMillis)
+        {
+            // The fade starts from the current ForeColor.
+            await colourFader.FadeASync(ForeColor, toColour, stepCount, totalStepTimeMillis, c=>
+            {
+                ForeColor = c;
+            }, initialDelayMillis);
+        }
+    }
+}

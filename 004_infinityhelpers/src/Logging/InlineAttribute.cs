@@ -1,0 +1,6 @@
+using System;
+
+namespace infinity.helpers.Logging
+{
+	class InlineAttribute : Attribute {}
+}
