@@ -31,8 +31,8 @@ namespace PICkitCommandline {
 				Licence = Licensing.EnsureLicensed();
 			
 				Log.ImportantLn("{0} v{1}", infinity.helpers.Meta.AppTitle, PKCommand.Meta.AppVersion.ToString2());
-				Log.ImportantLn("Product licensed to " + (Licence.LicenseeName ?? "NULL") + ".", ELogFlags.File);
-				Log.File(PKCommand.Program.disclaimer.Dedent(), ELogFlags.File);
+				Log.ImportantLn("Product licensed to " + (Licence.LicenseeName ?? "NULL") + ".", ELogFlags.None);
+				Log.File(PKCommand.Program.disclaimer.Dedent(), ELogFlags.None);
 			}, DateTime.Now, false);
 
 			try {
@@ -62,7 +62,7 @@ namespace PICkitCommandline {
 			}
 			catch(Exception ex) {
 				Console.WriteLine("\nFatal Error: " + ex.GetStandardInformation());
-				exit = EExitCode.UnspecifiedError;
+				exit = EExitCode.FatalError;
 			}
 
 			return (int) exit;
@@ -82,8 +82,8 @@ namespace PICkitCommandline {
 
 				Log.AttachOutput(
 					filename,
-					ELogLevel.verbose, ELogLevel.debug, ELogLevel.trace,
-					ELogLevel.info, ELogLevel.plain, ELogLevel.important, ELogLevel.warning
+					ELogLevel.Info, ELogLevel.Content, ELogLevel.Important, ELogLevel.Warn,
+					ELogLevel.Error, ELogLevel.File
 				);
 			}
 		}
@@ -118,7 +118,7 @@ namespace PICkitCommandline {
 				}
 				catch(UnauthorizedAccessException) {
 					// Only access-denied is mapped to its own exit code; other write errors reach
-					// the general handler as UnspecifiedError.
+					// the general handler as FatalError.
 					throw new ExitException(EExitCode.ExitfileCannotBeWritten, "Unable to write to exit file \"" + filename + "\"");
 				}
 			}

@@ -20,9 +20,10 @@ namespace PKCommand
 		/// </summary>
 		/// <param name="name">Operand name for lookup in the Command object.</param>
 		/// <param name="shortopt">Short operand from. Eg: -a filename.ext</param>
-		public void AddOption(string name, string shortopt, string longopt, string description, Action<ParsedArg> callback = null)
+		public CmdLineParser AddOption(string name, string shortopt, string longopt, string description, Action<ParsedArg> callback = null)
 		{
 			syntax.Add(new Syntax(name, shortopt, longopt, callback, ArgType.Option, description));
+			return this;
 		}
 
 		/// <summary>
@@ -30,19 +31,22 @@ namespace PKCommand
 		/// </summary>
 		/// <param name="name">Operand name for lookup in the Command object.</param>
 		/// <param name="shortopt">Short operand from. Eg: -a filename.ext</param>
-		public void AddKeyValue(string name, string shortopt, string longopt, string description, Action<ParsedArg> callback = null)
+		public CmdLineParser AddKeyValue(string name, string shortopt, string longopt, string description, Action<ParsedArg> callback = null)
 		{
 			syntax.Add(new Syntax(name, shortopt, longopt, callback, ArgType.KeyValue, description));
+			return this;
 		}
 
-		public void AddOption(string name, string shortopt, string longopt, string description, Action callback)
+		public CmdLineParser AddOption(string name, string shortopt, string longopt, string description, Action callback)
 		{
 			syntax.Add(new Syntax(name, shortopt, longopt, a => callback(), ArgType.Option, description));
+			return this;
 		}
 
-		public void AddKeyValue(string name, string shortopt, string longopt, string description, Action callback)
+		public CmdLineParser AddKeyValue(string name, string shortopt, string longopt, string description, Action callback)
 		{
 			syntax.Add(new Syntax(name, shortopt, longopt, a => callback(), ArgType.KeyValue, description));
+			return this;
 		}
 
 		public ParsedArgs ParseCommandLine(IEnumerable<string> args)
@@ -58,7 +62,7 @@ namespace PKCommand
 						// decides between overlapping short prefixes.
 						var found = syntax.Select(s => (syntax: s, match: s.MatchWith(arg))).Where(a => a.match.result != Syntax.EMatchResult.None).Select(a => a.syntax).FirstOrNULL();
 						if(found == null)
-							throw new ExitException(EExitCode.CommandLineSyntax, arg + " is not a valid argument");
+							throw new ExitException(EExitCode.ArgumentError, arg + " is not a valid argument");
 
 						var _found = (Syntax)found;
 						var (result, matchstr) = _found.MatchWith(arg);
@@ -70,7 +74,7 @@ namespace PKCommand
 						// null.
 						var val = _found.type == ArgType.KeyValue ? (isshortfallthrough ? arg.Substring(_found.shortopt.Length) : args.FirstOrDefault()) : null;
 						if(_found.type == ArgType.KeyValue && val.IsEmpty()) {
-							throw new ExitException(EExitCode.CommandLineSyntax, "Option " + matchstr + " requires a value");
+							throw new ExitException(EExitCode.ArgumentError, "Option " + matchstr + " requires a value");
 						}
 
 						yield return new ParsedArg(arg, _found, matchstr, val);

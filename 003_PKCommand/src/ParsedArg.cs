@@ -22,7 +22,7 @@ namespace PKCommand
 		{
 			// Checked before the callback runs, so a KeyValue callback never sees an empty value.
 			if(syntax.type == ArgType.KeyValue && value.IsEmpty())
-				throw new ExitException(EExitCode.CommandLineSyntax, "Value not specified for " + match);
+				throw new ExitException(EExitCode.ArgumentError, "Value not specified for " + match);
 
 			this.type = syntax.type;
 			this.verbatim = verbatim;
@@ -36,9 +36,9 @@ namespace PKCommand
 			try {
 				syntax.callback?.Invoke(this);
 			} catch(InvalidCastException) when(syntax.type == ArgType.KeyValue) {
-				throw new ExitException(EExitCode.CommandLineSyntax, value + " is not a valid value for " + match);
+				throw new ExitException(EExitCode.ArgumentError, value + " is not a valid value for " + match);
 			} catch(ArgumentException) {
-				throw new ExitException(EExitCode.CommandLineSyntax, value + " is not a valid value for " + match);
+				throw new ExitException(EExitCode.ArgumentError, value + " is not a valid value for " + match);
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace PKCommand
 
 		public T ParseCmdLineCharEnum<T>(char[] chars) where T : struct, Enum
 		{
-			return Helpers.ParseCmdLineCharEnum<T>(chars, c => throw new ExitException(EExitCode.CommandLineSyntax, $"{c} is not a valid operand for {match}"));
+			return Helpers.ParseCmdLineCharEnum<T>(chars, c => throw new ExitException(EExitCode.ArgumentError, $"{c} is not a valid operand for {match}"));
 		}
 
 		public static bool operator ==(ParsedArg arg, string what)

@@ -54,8 +54,8 @@ namespace PKCommand
 
             pk = new PK(Log);
             // The lambda reads opts on every call, so it follows the Options instance that
-            // Prepare1_Reinitialise swaps in. Quiet mode drops the Debug, Console and Info levels.
-            LogQuietFilter = (ELogLevel l) => (opts?.quiet ?? false) ? l.EqualsAny(ELogLevel.Important, ELogLevel.Progress, ELogLevel.Content, ELogLevel.Error, ELogLevel.Warning) : l.EqualsAny(ELogLevel.Important, ELogLevel.Progress, ELogLevel.Content, ELogLevel.Error, ELogLevel.Debug, ELogLevel.Console, ELogLevel.Info, ELogLevel.Warning);
+            // Prepare1_Reinitialise swaps in. Quiet mode drops the Console and Info levels.
+            LogQuietFilter = (ELogLevel l) => (opts?.quiet ?? false) ? l.EqualsAny(ELogLevel.Important, ELogLevel.Progress, ELogLevel.Content, ELogLevel.Error, ELogLevel.Warn) : l.EqualsAny(ELogLevel.Important, ELogLevel.Progress, ELogLevel.Content, ELogLevel.Error, ELogLevel.Console, ELogLevel.Info, ELogLevel.Warn);
 
             // By default the program waits for a key only under a debugger and only when stdin is
             // a real reader. ReadKey(true) does not echo the key.
@@ -101,6 +101,103 @@ namespace PKCommand
         {
             PerformActions(CreateParser().ParseCommandLine(cmdlineargs));
         }
+
+        /// <summary>
+        /// Applies the pending settings (-a, -u, -r, --preserve-userids, -s), then runs the pending
+        /// actions in command-line order, --firmware first.
+        /// </summary>
+        public void PerformActions(ParsedArgs parsedArgs)
+        {
+            var pending = parsedArgs.PendingArgs();
+
+            foreach (var arg in pending.Get("VOLTAGE"))
+                pk.config.vddoverride = arg.value.ToDecimal() ?? throw new ExitException(EExitCode.ArgumentError, $"{arg.value} is not a valid value for {arg.match}");
+            foreach (var arg in pending.Get("RESERVE"))
+                opts.reservebytes = ushort.TryParse(arg.value, out var reserve) ? reserve : throw new ExitException(EExitCode.ArgumentError, $"{arg.value} is not a valid value for {arg.match}");
+            if (pending.Includes("PRESERVE-USERIDS"))
+                opts.preserveUserIDs = true;
+            foreach (var arg in pending.Get("OSCCAL"))
+            {
+                var osccal = ParseHexArg(arg, 1, EWordSize.Word2)[0];
+                ValidatePICkitStatus();
+                EnsureTargetPartFound();
+                if (!pk.IsInputOSCCALValid(osccal))
+                    throw new ExitException(EExitCode.ArgumentError, $"{arg.value} is not a valid OSCCAL value for this part");
+                opts.osccal_override = osccal;
+            }
+            foreach (var arg in pending.Get("SET-USERIDS"))
+            {
+                ValidatePICkitStatus();
+                EnsureTargetPartFound();
+                var ids = ParseHexArg(arg, pk.CurrentPart.UserIDWords, pk.CurrentFamily.UserIDWordLength);
+                if (ids.Any(id => FilterUserIDs(id) != null))
+                    throw new ExitException(EExitCode.ArgumentError, $"{arg.value} does not fit the UserIDs of this part");
+                opts.UserIDsOverride = ids;
+            }
+
+            if (pending.Includes("FIRMWARE"))
+            {
+                pk.DownloadNewFirmwarePK2();
+                pk.Tool.status = pk.CheckFirmware();
+            }
+
+            while (pending.Count > 0)
+            {
+                var arg = pending.Dequeue();
+                switch (arg.syntax.name)
+                {
+                    case "FILENAME":
+                        opts.filename = arg.value;
+                        break;
+                    case "READ":
+                        ValidatePICkitStatus();
+                        DoRead(arg.ParseCmdLineCharEnum<PK.EOpMemTypes>(arg.value.ToCharArray()));
+                        break;
+                    case "WRITE":
+                        var memtypes = arg.ParseCmdLineCharEnum<PK.EOpMemTypes>(arg.value.ToCharArray());
+                        // Literal config words follow the WRITE item as a separate argument.
+                        var operand = pending.Count > 0 && pending.Peek().type == ArgType.Literal ? pending.Dequeue().value : null;
+                        ValidatePICkitStatus();
+                        DoWrite(memtypes, !opts.noverify, operand);
+                        break;
+                    case "VERIFY":
+                        ValidatePICkitStatus();
+                        DoVerify(arg.ParseCmdLineCharEnum<PK.EOpMemTypes>(arg.value.ToCharArray()));
+                        break;
+                    case "ERASE":
+                        DoEraseAction();
+                        break;
+                    case "BLANKCHECK":
+                        ValidatePICkitStatus();
+                        DoBlankCheck();
+                        break;
+                    case "IDS":
+                        ValidatePICkitStatus();
+                        EnsureTargetPartFound();
+                        Log.ContentLn("DeviceID = 0x{0:X8}", pk.CurrentPartDevID);
+                        Log.ContentLn("Revision = 0x{0:X8}", pk.CurrentPartRev);
+                        break;
+                    case "KILLPOWER":
+                        pk.CutPower();
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// ParseHexUInts for an option's value, with a parse error reported against the option.
+        /// </summary>
+        private static uint[] ParseHexArg(ParsedArg arg, byte wordcount, EWordSize wordsize)
+        {
+            try
+            {
+                return ParseHexUInts(arg.value, wordcount, wordsize);
+            }
+            catch (Exception e) when (e is ParseError || e is FormatException)
+            {
+                throw new ExitException(EExitCode.ArgumentError, $"{arg.value} is not a valid value for {arg.match}");
+            }
+        }
         private void DoEraseAction()
         {
             ValidatePICkitStatus();
@@ -114,7 +211,7 @@ namespace PKCommand
 
             pk.InitBuffers(null);
 
-            if (opts.osccal_override is ushort osccal_override)
+            if (opts.osccal_override is uint osccal_override)
                 pk.OSCCAL_Override = osccal_override;
 
             Log.Important("Erasing part...");
@@ -130,7 +227,7 @@ namespace PKCommand
             if (reservedProgMemBytes is uint[] a)
             {
                 pk.SetReservedProgramMemoryBytes(a);
-                restore_areas |= PK.EOpMemTypes.ProgramMemory;
+                restore_areas |= PK.EOpMemTypes.Program;
             }
             if (userids is uint[] b)
             {
@@ -145,7 +242,7 @@ namespace PKCommand
                       ( restore_areas
                       , 0
                       , !opts.noverify ? PK.EDeviceWriteFlags.Erase | PK.EDeviceWriteFlags.Verify : PK.EDeviceWriteFlags.Erase
-                      , PK.EVerbosity.Minimal
+                      , PK.EVerbosity.EllipsesOnly
                       );
                 });
 
@@ -160,7 +257,7 @@ namespace PKCommand
         }
 
         /// <summary>
-        /// A normal early exit also arrives here as an ExitException carrying EExitCode.Normal. In
+        /// A normal early exit also arrives here as an ExitException carrying EExitCode.Success. In
         /// that case the tuple holds that code together with a non-null exception. The duration is
         /// null when startTime is null.
         /// </summary>
@@ -172,7 +269,7 @@ namespace PKCommand
                 try
                 {
                     callback();
-                    return (EExitCode.Normal, null, DateTime.Now - startTime);
+                    return (EExitCode.Success, null, DateTime.Now - startTime);
                 }
                 catch (Exception ex)
                 {
@@ -180,8 +277,8 @@ namespace PKCommand
 
                     // Any exception that is not an ExitException is reported as
                     // UnexpectedException.
-                    var errcode = (ex as ExitException)?.exitCode ?? EExitCode.UnexpectedException;
-                    if (errcode == EExitCode.BadCommandLine)
+                    var errcode = (ex as ExitException)?.exitCode ?? EExitCode.InternalError;
+                    if (errcode == EExitCode.ArgumentError)
                         Console.WriteLine($"{disclaimer.Dedent()}{Environment.NewLine}");
 
                     Log.Exception(ex, duration);
@@ -214,7 +311,7 @@ namespace PKCommand
                     foreach (var x in tools)
                         Log.ContentLn("Found {0}", x.ToString());
                     Log.ContentLn("Found {0} device(s).", tools.Count());
-                    throw new ExitException(EExitCode.Normal, EExitFlags.SkipException);
+                    throw new ExitException(EExitCode.Success, EExitFlags.NoFooter);
                 }
 
                 /// Nothing else to do
@@ -223,7 +320,7 @@ namespace PKCommand
                     // Connecting here still reports a missing programmer as CannotConnect before
                     // the "no actions" failure.
                     DetectPICKit();
-                    throw new ExitException(EExitCode.Failure, EExitFlags.SkipException, "You didn't specify any actions to perform. Try -h for options.");
+                    throw new ExitException(EExitCode.ArgumentError, EExitFlags.NoFooter, "You didn't specify any actions to perform. Try -h for options.");
                 }
 
                 // The device file must be loaded before the part listings and before connecting,
@@ -241,7 +338,7 @@ namespace PKCommand
                                 PKCore.DevFile.IsPartSupported(p) ? "*" : " " })
                         , 3
                     );
-                    throw new ExitException(EExitCode.Normal, EExitFlags.SkipException);
+                    throw new ExitException(EExitCode.Success, EExitFlags.NoFooter);
                 }
                 if (parsedArgs.PendingArgs().Includes("DEVICELIST-CSV"))
                 {
@@ -254,7 +351,7 @@ namespace PKCommand
                                 p.family.ToString(),
                                 PKCore.DevFile.IsPartSupported(p) ? "*" : " " })
                     );
-                    throw new ExitException(EExitCode.Normal, EExitFlags.SkipException);
+                    throw new ExitException(EExitCode.Success, EExitFlags.NoFooter);
                 }
 
                 Prepare3_ConnectToTool();
@@ -267,7 +364,7 @@ namespace PKCommand
 
                 // Disconnecting is left to the finally block of WithExceptionHandling, since
                 // stayConnectedToTool is false.
-                Finish(opts.onexit?.HasFlag(EOnExit.MCLR) ?? false, opts.onexit?.HasFlag(EOnExit.Power) ?? false, false);
+                Finish(opts.onexit?.HasFlag(EOnExit.MCLR_On) ?? false, opts.onexit?.HasFlag(EOnExit.Vdd_On) ?? false, false);
 
                 var duration = DateTime.Now - start;
                 // Only the minutes and seconds components are printed, for example "2 minutes and
@@ -277,7 +374,7 @@ namespace PKCommand
             }, start, false);
         }
 
-        private static uint[] ParseHexUInts(string hex, byte wordcount, EWordSize wordsize = EWordSize.Word)
+        private static uint[] ParseHexUInts(string hex, byte wordcount, EWordSize wordsize = EWordSize.Word2)
         {
             if (hex.StartsWith("0x", StringComparison.CurrentCultureIgnoreCase))
                 hex = hex.Substring(2);
@@ -300,29 +397,29 @@ namespace PKCommand
             .AddOption("HELP", "-h", "--help", "Show this help", () =>
             {
                 parser.PrintHelp("A program for interfacing with the PICkit2 and PICkit3 microcontroller programmers");
-                throw new ExitException(EExitCode.Normal);
+                throw new ExitException(EExitCode.Success);
             })
                 .AddKeyValue("DEVICEFILE", "-b", "--devicefile", "Specify the path to PK2DeviceFile.dat", a => Common.DeviceFileName = a.value)
-                .AddKeyValue("FILENAME", "-f", "--filename", "Hex/bin file selection", null)
-            .AddKeyValue("READ", "-g", "--read", "Read data from target", null)
-            .AddOption("ERASE", "-e", "--erase", "Erase target", null)
-            .AddKeyValue("WRITE", "-m", "--program", "Program target", null)
-            .AddKeyValue("VERIFY", "-v", "--verify", "Verify target against a file", null)
-                .AddOption("FIRMWARE", "", "--firmware", "Flash firmware to PK", null)
+                .AddKeyValue("FILENAME", "-f", "--filename", "Hex/bin file selection")
+            .AddKeyValue("READ", "-g", "--read", "Read data from target")
+            .AddOption("ERASE", "-e", "--erase", "Erase target")
+            .AddKeyValue("WRITE", "-m", "--program", "Program target")
+            .AddKeyValue("VERIFY", "-v", "--verify", "Verify target against a file")
+                .AddOption("FIRMWARE", "", "--firmware", "Flash firmware to PK")
             .AddOption("PK2", "-2", "--pk2", "Use PK2 device only", a => opts.allowedPKversion = PK.PICkitVersions.PK2)
             .AddOption("PK3", "-3", "--pk3", "Use PK3 device only", a => opts.allowedPKversion = PK.PICkitVersions.PK3)
             .AddOption("PKPLUS", "-+", "--pkplus", "Use PK+ device only", a => opts.allowedPKversion = PK.PICkitVersions.PKPLUS)
             .AddKeyValue("PART", "-p", "--part", "Part selection", a => opts.part = a.value)
                 .AddOption("APPLYPOWER", "-w", "--applypower", "Power target from programmer, if safe to do so", () => pk.config.allowpower = true)
-            .AddOption("KILLPOWER", "-k", "--killpower", "Stop providing power", null)
+            .AddOption("KILLPOWER", "-k", "--killpower", "Stop providing power")
             .AddOption("SLOW", "-l", "--slow", "Program more slowly", () => pk.FastProgramming = false)
                 .AddKeyValue("ONEXIT", "-z", "--onexit", "Specify states on exit (v=power, m=mclr)", a => opts.onexit = a.ParseCmdLineCharEnum<EOnExit>(a.value.ToCharArray()))
                 .AddOption("QUIET", "-q", "--quiet", "Suppress progress messages", () => { opts.quiet = true; Log.AllowExtraNewline = false; })
-                .AddOption("DEVICELIST", "", "--devicelist", "List all supported devices", null)
-                .AddOption("DEVICELIST-CSV", "", "--devicelist-csv", "List all supported devices, in csv format", null)
-            .AddOption("BLANKCHECK", "-c", "--blankcheck", "Determine if the target is blank (completely erased)", null)
-            .AddOption("IDS", "-i", "--queryids", "Display the target's DeviceID and silicon revision", null)
-                .AddKeyValue("SET-USERIDS", "-s", "--set-userids", "Specify UserIDs to be written to the target", null)
+                .AddOption("DEVICELIST", "", "--devicelist", "List all supported devices")
+                .AddOption("DEVICELIST-CSV", "", "--devicelist-csv", "List all supported devices, in csv format")
+            .AddOption("BLANKCHECK", "-c", "--blankcheck", "Determine if the target is blank (completely erased)")
+            .AddOption("IDS", "-i", "--queryids", "Display the target's DeviceID and silicon revision")
+                .AddKeyValue("SET-USERIDS", "-s", "--set-userids", "Specify UserIDs to be written to the target")
                 .AddKeyValue("DELAY", "-d", "--delay", "Delay before exit, in seconds; or K to wait on keypress", a =>
                     {
                         // "K" is matched case-sensitively. A number must fit in a byte, so 0 to
@@ -332,12 +429,12 @@ namespace PKCommand
                         else if ((a.value.Length > 0) && byte.TryParse(a.value, out var seconds))
                             delayFn = (() => Thread.Sleep(1000 * seconds));
                         else
-                            throw new infinity.helpers.ExitException(infinity.helpers.EExitCode.Failure, $"{a.value} is not a valid option for {a.match}");
+                            throw new infinity.helpers.ExitException(infinity.helpers.EExitCode.ArgumentError, $"{a.value} is not a valid option for {a.match}");
                     })
-                    .AddKeyValue("OSCCAL", "-u", "--osccal", "Specify new OSCCAL value to program during an erase or program write", null)
-                    .AddKeyValue("RESERVE", "-r", "--reserve", "Preserve a number of reserved bytes at the end of program memory", null)
-                    .AddOption("PRESERVE-USERIDS", "", "--preserve-userids", "Preserve user ids during erase or write operations", null)
-            .AddOption("LIST-DEVS", "-j", "--list-devices", "List all connected programmers", null)
+                    .AddKeyValue("OSCCAL", "-u", "--osccal", "Specify new OSCCAL value to program during an erase or program write")
+                    .AddKeyValue("RESERVE", "-r", "--reserve", "Preserve a number of reserved bytes at the end of program memory")
+                    .AddOption("PRESERVE-USERIDS", "", "--preserve-userids", "Preserve user ids during erase or write operations")
+            .AddOption("LIST-DEVS", "-j", "--list-devices", "List all connected programmers")
             .AddKeyValue("BY-NAME", "-n", "--by-name", "Connect only to a specific named programmer", n => opts.pknamefilter = n.value)
             .AddOption("NO-VERIFY", "", "--no-verify", "Do not verify after writing", () => opts.noverify = true)
             .AddOption("NO-TURBO", "", "--no-turbo", "Do not write using turbo mode", () => pk.AllowTurboProgramming = false)
@@ -349,7 +446,7 @@ namespace PKCommand
                     opts.icsp_delay_us = byte.Parse(arg.value);
                     pk.FastProgramming = false;
                 })
-                .AddKeyValue("VOLTAGE", "-a", "--voltage", "Set VDD voltage", null);
+                .AddKeyValue("VOLTAGE", "-a", "--voltage", "Set VDD voltage");
             return parser;
         }
 
@@ -380,12 +477,12 @@ namespace PKCommand
             EnsureTargetPartFound();
 
             if ((memtypes == PK.EOpMemTypes.EEPROM) && (pk.CurrentPart.EEMem == 0))
-                throw new ExitException(EExitCode.Failure, "Attempt to read only EEPROM when there is no EEPROM to read");
+                throw new ExitException(EExitCode.NotPossible, "Attempt to read only EEPROM when there is no EEPROM to read");
 
-            if (memtypes.HasFlag(PK.EOpMemTypes.ProgramMemory))
+            if (memtypes.HasFlag(PK.EOpMemTypes.Program))
             {
                 Log.Important("Reading program memory...");
-                var data = WithPKEvents(PK.EFeedbackTypes.All, PK.EOpMemTypes.ProgramMemory, () =>
+                var data = WithPKEvents(PK.EFeedbackTypes.All, PK.EOpMemTypes.Program, () =>
                 {
                     return pk.ReadProgramMemory();
                 });
@@ -410,14 +507,14 @@ namespace PKCommand
 
             // User IDs are also fetched when only Fuses is requested, but they are printed only
             // for a UserIDs request.
-            var fetchUserIDs = memtypes.HasAnyFlags(PK.EOpMemTypes.UserIDs, PK.EOpMemTypes.Fuses);
+            var fetchUserIDs = memtypes.HasAnyFlags(PK.EOpMemTypes.UserIDs, PK.EOpMemTypes.ConfigWords);
             IEnumerable<uint> userids = null;
             if (fetchUserIDs) userids = pk.ReadUserIDs();
 
             if (memtypes.HasFlag(PK.EOpMemTypes.UserIDs))
                 Log.ContentLn("UserIDs = " + userids.Select(id => $"0x{id:X4}").Join(" "));
 
-            if (memtypes.HasFlag(PK.EOpMemTypes.Fuses))
+            if (memtypes.HasFlag(PK.EOpMemTypes.ConfigWords))
             {
                 pk.ReadFuses();
 
@@ -459,7 +556,7 @@ namespace PKCommand
             {
                 // Config words cannot be exported alone when they live in program space, so they
                 // must be exported together with program memory.
-                if (memtypes.HasFlag(PK.EOpMemTypes.Fuses) && memtypes.LacksFlag(PK.EOpMemTypes.ProgramMemory) && pk.IsConfigInProgramSpace)
+                if (memtypes.HasFlag(PK.EOpMemTypes.ConfigWords) && memtypes.LacksFlag(PK.EOpMemTypes.Program) && pk.IsConfigInProgramSpace)
                     throw new ExitException(EExitCode.NotSupported, "This part keeps its config words inside program memory. Cannot export config words by themselves.");
 
                 Log.ImportantLn("Writing to file");
@@ -476,13 +573,13 @@ namespace PKCommand
             EnsureTargetPartFound();
 
             if ((memtypes == PK.EOpMemTypes.EEPROM) && (pk.CurrentPart.EEMem == 0))
-                throw new ExitException(EExitCode.Failure, "Attempt to write only EEPROM when there is no EEPROM to write");
+                throw new ExitException(EExitCode.NotPossible, "Attempt to write only EEPROM when there is no EEPROM to write");
 
             if (pk.AllowTurboProgramming)
             {
                 var part = pk.CurrentPart;
                 if (part.SupportsTurboMode)
-                    if (memtypes.HasFlag(PK.EOpMemTypes.ProgramMemory))
+                    if (memtypes.HasFlag(PK.EOpMemTypes.Program))
                         Log.InfoLn("Turbo mode engaged!");
             }
 
@@ -490,12 +587,12 @@ namespace PKCommand
             var userids = MaybePreserveUserIDs();
 
             /// import the hexfile, unless the config words or user ids have been explicitly given externally
-            if (memtypes.HasAnyFlags(PK.EOpMemTypes.ProgramMemory, PK.EOpMemTypes.EEPROM)
-                || (memtypes.HasFlag(PK.EOpMemTypes.Fuses) && operand is null)
+            if (memtypes.HasAnyFlags(PK.EOpMemTypes.Program, PK.EOpMemTypes.EEPROM)
+                || (memtypes.HasFlag(PK.EOpMemTypes.ConfigWords) && operand is null)
                 || (memtypes.HasFlag(PK.EOpMemTypes.UserIDs) && (opts.UserIDsOverride is null))
                 )
             {
-                if (opts.filename.IsEmpty()) throw new ExitException(EExitCode.Failure, "No input filename specified");
+                if (opts.filename.IsEmpty()) throw new ExitException(EExitCode.ArgumentError, "No input filename specified");
 
                 pk.ImportHexFile(opts.filename, memtypes);
                 opts.filename = null;
@@ -511,7 +608,7 @@ namespace PKCommand
             }
 
             /// take the config words from the operand, or load them up from the device to the buffer
-            if (memtypes.HasFlag(PK.EOpMemTypes.Fuses))
+            if (memtypes.HasFlag(PK.EOpMemTypes.ConfigWords))
             {
                 if (operand.IsNotEmpty())
                 {
@@ -522,7 +619,7 @@ namespace PKCommand
                        .Select(chunk => uint.Parse(new string(chunk.ToArray()), System.Globalization.NumberStyles.HexNumber))
                        .ToArray();
                     if (pk.ConfigWords.Length != pk.CurrentPart.ConfigWords)
-                        throw new ExitException(EExitCode.Failure, $"Must specify exactly {pk.CurrentPart.ConfigWords} literal configwords");
+                        throw new ExitException(EExitCode.ArgumentError, $"Must specify exactly {pk.CurrentPart.ConfigWords} literal configwords");
                 }
             }
             else
@@ -531,7 +628,7 @@ namespace PKCommand
             if (memtypes.HasFlag(PK.EOpMemTypes.UserIDs) && opts.UserIDsOverride.IsNotEmpty())
                 pk.UserIDs = opts.UserIDsOverride;
 
-            if (opts.osccal_override is ushort osccal_override)
+            if (opts.osccal_override is uint osccal_override)
                 pk.OSCCAL_Override = osccal_override;
 
             // On a chip without EEPROM, loaded EEPROM data is an error. With no data loaded, only
@@ -560,7 +657,7 @@ namespace PKCommand
             WithPKEvents(PK.EFeedbackTypes.All, memtypes, () =>
             {
                 var flags = verify ? PK.EDeviceWriteFlags.Verify : 0;
-                if (opts.reservebytes is not null) flags |= PK.EDeviceWriteFlags.ActionRestoreOrPreserveReservedArea;
+                if (opts.reservebytes is not null) flags |= PK.EDeviceWriteFlags.HEFSAFMode;
                 pk.DeviceWrite(memtypes, overrides, flags, PK.EVerbosity.Normal);
             });
 
@@ -570,8 +667,8 @@ namespace PKCommand
         private void DoVerify(PK.EOpMemTypes memtypes)
         {
             // UserIDs verification is rejected before the file is imported or the part is probed.
-            if (memtypes.HasFlag(PK.EOpMemTypes.UserIDs)) throw new ExitException(EExitCode.NotYetImplemented, "Verifying UserIDs is not implemented");
-            if (opts.filename.IsEmpty()) throw new ExitException(EExitCode.Failure, "No input filename specified");
+            if (memtypes.HasFlag(PK.EOpMemTypes.UserIDs)) throw new ExitException(EExitCode.NotImplemented, "Verifying UserIDs is not implemented");
+            if (opts.filename.IsEmpty()) throw new ExitException(EExitCode.ArgumentError, "No input filename specified");
             EnsureTargetPartFound();
             pk.ImportHexFile(opts.filename, memtypes);
             opts.filename = null;
@@ -596,7 +693,7 @@ namespace PKCommand
             // Only failures for the memory types still being reported lead to VerifyFail, so an
             // EEPROM failure on a chip without EEPROM is ignored.
             if (failuresByMemType.Any(f => memtypes.HasFlag(f.Key)))
-                throw new ExitException(EExitCode.VerifyFail);
+                throw new ExitException(EExitCode.VerificationFailed);
         }
 
         private void DoBlankCheck()
@@ -612,7 +709,7 @@ namespace PKCommand
                 Log.ErrorLn(failure.detail);
 
             if (results.IsNotEmpty())
-                throw new ExitException(EExitCode.NotBlank);
+                throw new ExitException(EExitCode.BlankCheckFailed);
 
             Log.ImportantLn("Device is empty.");
         }
@@ -663,17 +760,17 @@ namespace PKCommand
                 // Callers that only preserve or restore pass null for requestedmemtypes. The
                 // messages then choose "Preserving" or "Restoring" instead of "Reading" or
                 // "Writing".
-                if (e is PK.ReadingEventArgs a && feedbacktypes.HasFlag(PK.EFeedbackTypes.Read))
+                if (e is PK.ReadingEventArgs a && feedbacktypes.HasFlag(PK.EFeedbackTypes.Reading))
                     Log.InfoLn((requestedmemtypes.HasFlag(a.memtype) ? "Reading" : "Preserving") + " " + a.memtype.GetDescription().ToLower());
 
-                if (e is PK.WritingEventArgs b && feedbacktypes.HasFlag(PK.EFeedbackTypes.Write))
+                if (e is PK.WritingEventArgs b && feedbacktypes.HasFlag(PK.EFeedbackTypes.Writing))
                     Log.InfoLn((requestedmemtypes.HasFlag(b.memtype) ? "Writing" : "Restoring") + " " + b.memtype.GetDescription().ToLower());
 
-                if (e is PK.VerifyingEventArgs c && feedbacktypes.HasFlag(PK.EFeedbackTypes.Verify))
+                if (e is PK.VerifyingEventArgs c && feedbacktypes.HasFlag(PK.EFeedbackTypes.Verifying))
                 {
                     // When program memory is verified as part of a write, it is labelled as a
                     // minimal verify.
-                    if (c.memtype == PK.EOpMemTypes.ProgramMemory && c.flags.HasFlag(PK.EVerifyFlags.UsedInWrite))
+                    if (c.memtype == PK.EOpMemTypes.Program && c.flags.HasFlag(PK.EVerifyFlags.AllowTurbo))
                         Log.InfoLn("Verifying minimal " + c.memtype.GetDescription().ToLower());
                     else
                         Log.InfoLn("Verifying " + c.memtype.GetDescription().ToLower());
@@ -693,7 +790,7 @@ namespace PKCommand
         {
             // Erase passes every memory type, so the reserved area is always saved there whenever
             // --reserve is given.
-            if (affectedMemTypes.HasFlag(PK.EOpMemTypes.ProgramMemory) && opts.reservebytes is ushort reservedBytes)
+            if (affectedMemTypes.HasFlag(PK.EOpMemTypes.Program) && opts.reservebytes is ushort reservedBytes)
             {
                 Log.Info("Preserving reserved area of program memory...");
                 WithPKEvents(PK.EFeedbackTypes.All, null, () => pk.ReadHEFSAF(reservedBytes));
@@ -725,10 +822,10 @@ namespace PKCommand
             // status keeps the part already found.
             switch (pk.PartFoundStatus)
             {
-                case PartFoundStatus.unset:
-                case PartFoundStatus.notFound:
-                case PartFoundStatus.notFound_defaultApplied:
-                case PartFoundStatus.idMismatch:
+                case PartFoundStatus.NotLooked:
+                case PartFoundStatus.NotFound:
+                case PartFoundStatus.UnknownPart:
+                case PartFoundStatus.WrongPart:
                     Common.FindTargetPart(pk, opts.part, Log);
                     break;
                 default: break;
@@ -744,20 +841,20 @@ namespace PKCommand
             {
                 pk.OpenTool(version ?? opts.pkversion, pkIndex);
                 
-                if (pk.Tool.status == 1) throw new ExitException(EExitCode.CannotConnect, "No PICkit found");
+                if (pk.Tool.status == PK.PICkitStatus.notFound) throw new ExitException(EExitCode.ToolNotFound, "No PICkit found");
             }
             else
             {
                 pk.OpenTool(serial, version ?? opts.pkversion, pkIndex);
                 
-                if (pk.Tool.status == 1) throw new ExitException(EExitCode.CannotConnect, "No PICkit found with the requested name");
+                if (pk.Tool.status == PK.PICkitStatus.notFound) throw new ExitException(EExitCode.ToolNotFound, "No PICkit found with the requested name");
             }
             Log.InfoLn("Connected to {0}{1}", pk.Tool.version.GetDescription(), pk.Tool.serial[0] != '-' ? " <" + pk.Tool.serial + ">" : "");
 
             // The firmware check replaces the open status, and ValidatePICkitStatus later reads
             // this value.
             pk.Tool.status = pk.CheckFirmware();
-            Log.InfoLn("Status is: {0}", ELogFlags.Verbose, pk.Tool.status.GetDescription());
+            Log.InfoLn("Status is: {0}", ELogFlags.None, pk.Tool.status.GetDescription());
         }
 
         /// <summary>
@@ -768,21 +865,21 @@ namespace PKCommand
             /// throw here, if we didn't detect a valid firmware revision
             switch (pk.Tool.status)
             {
-                case PK.PICkitStatus.Corrupt:
+                case PK.PICkitStatus.bootloader:
                     if (pk.Tool.version == PK.PICkitVersions.PKPLUS)
-                        throw new ExitException(EExitCode.BadFirmware, "This PK+ has corrupted firmware.");
-                    throw new ExitException(EExitCode.BadFirmware, "This PICkit has no bootloader. Reflash the device using the --firmware option.");
+                        throw new ExitException(EExitCode.FirmwareError, "This PK+ has corrupted firmware.");
+                    throw new ExitException(EExitCode.FirmwareError, "This PICkit has no bootloader. Reflash the device using the --firmware option.");
 
                 // Invalid firmware ends the run only for PK+ and PK2. Other versions continue.
-                case PK.PICkitStatus.Invalid:
+                case PK.PICkitStatus.firmwareInvalid:
                     if (pk.Tool.version == PK.PICkitVersions.PKPLUS)
-                        throw new ExitException(EExitCode.BadFirmware, "This PK+ has corrupted firmware.");
+                        throw new ExitException(EExitCode.FirmwareError, "This PK+ has corrupted firmware.");
                     if (pk.Tool.version == PK.PICkitVersions.PK2)
-                        throw new ExitException(EExitCode.BadFirmware, "This PICkit2 has invalid firmware. Reflash the device using the --firmware option.");
+                        throw new ExitException(EExitCode.FirmwareError, "This PICkit2 has invalid firmware. Reflash the device using the --firmware option.");
                     break;
 
-                case PK.PICkitStatus.MPLAB:
-                    throw new ExitException(EExitCode.BadFirmware, "This PICkit3 is in MPLAB mode.  Reflash the device using the --firmware option.");
+                case PK.PICkitStatus.pk3mplab:
+                    throw new ExitException(EExitCode.FirmwareError, "This PICkit3 is in MPLAB mode.  Reflash the device using the --firmware option.");
 
                 default: break;
             }

@@ -29,5 +29,6 @@ namespace infinity.helpers
 		[Description("Requested operation is not possible")] NotPossible = 0x12,
 		[Description("Product license could not be validated")] InvalidLicense = 0x13,
 		[Description("A fatal error has occurred")] FatalError = 0x14,
+		[Description("The exit file cannot be written")] ExitfileCannotBeWritten = 0x15,
 	}
 }

@@ -114,7 +114,7 @@ namespace infinity.helpers
 
         public static bool IsDesignTime { get { return LicenseManager.UsageMode == LicenseUsageMode.Designtime; } }
 
-        public static string MakeExeRelativeFilename(string filename)
+        public static string MakeExeRelativeFilename(this string filename)
         {
             return Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), filename);
         }

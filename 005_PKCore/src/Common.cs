@@ -7,7 +7,6 @@ using System.Xml;
 using System.Runtime.InteropServices;
 using MsgPack;
 
-using Win32;
 using infinity.helpers.Logging;
 using infinity.helpers;
 
@@ -29,22 +28,22 @@ namespace PKCore
 			{
 				if (!pk.WaitPowerGone (TimeSpan.FromSeconds (10), null))
 				{
-					Log.WarnLn ("Power failed to drop. Assuming external power.", ELogFlags.Normal);
+					Log.WarnLn ("Power failed to drop. Assuming external power.", ELogFlags.None);
 				}
 			}
 			var (res, _) = pk.FindTargetPart (partname);
 			switch (res)
 			{
-				case PartFoundStatus.autoDetectedSpecific:
-					Log.ImportantLn (String.Format ("Found {0} (family {1})", pk.CurrentPartName, pk.CurrentFamily.FamilyID), ELogFlags.Normal);
+				case PartFoundStatus.Found:
+					Log.ImportantLn (String.Format ("Found {0} (family {1})", pk.CurrentPartName, pk.CurrentFamily.FamilyID), ELogFlags.None);
 					break;
 
-				case PartFoundStatus.needToSelect:
+				case PartFoundStatus.Shrug:
 					Log.ImportantLn ("Cannot auto-detect a " + partname + ". Will take it on faith.");
 					break;
 			}
-			// Any other status ends the run with DeviceNotFound.
-			if (res == PartFoundStatus.autoDetectedSpecific || res == PartFoundStatus.needToSelect)
+			// Any other status ends the run with PartNotFound.
+			if (res == PartFoundStatus.Found || res == PartFoundStatus.Shrug)
 			{
 				Log.Info ("Setting ");
 				if (pk.MayProvidePower)
@@ -70,7 +69,7 @@ namespace PKCore
 			}
 			else
 			{
-				throw new ExitException (EExitCode.DeviceNotFound, "Did not find a " + partname + ". Check that you have power.");
+				throw new ExitException (EExitCode.PartNotFound, "Did not find a " + partname + ". Check that you have power.");
 			}
 		}
 
@@ -85,7 +84,7 @@ namespace PKCore
 			}
 
 			DevFile.ReadDeviceFile (DeviceFileName.MakeExeRelativeFilename ());
-			Log.InfoLn ("Using data file \"{0}\" which is a version {1} file.", ELogFlags.Normal, DeviceFileName, DevFile.Info.Version.toString ());
+			Log.InfoLn ("Using data file \"{0}\" which is a version {1} file.", ELogFlags.None, DeviceFileName, DevFile.Info.Version.toString ());
 		}
 
 		public class USBDev

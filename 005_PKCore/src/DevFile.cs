@@ -1,8 +1,8 @@
 namespace PKCore
 {
-    using Common;
+    using static Common;
     using infinity.helpers;
-    using PK;
+    using static PK;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -42,7 +42,7 @@ namespace PKCore
             // Set before the existence check, so it holds the requested path even when the load
             // fails.
             deviceFilename = filename;
-            if (!File.Exists(filename)) { throw new ExitException(EExitCode.BAD_DEVFILE, "Could not find file " + filename); }
+            if (!File.Exists(filename)) { throw new ExitException(EExitCode.FileNotFoundError, "Could not find file " + filename); }
             //*******************************************************
             // Open the binary file and extract the GOODIES
             using (FileStream DeviceFile = File.OpenRead(filename))
@@ -349,7 +349,7 @@ namespace PKCore
             {
                 get
                 {
-                    return FamilyID.EqualsAny(3, 4, 6, 19);
+                    return FamilyID.EqualsAny<ushort>(3, 4, 6, 19);
                     //IDs: 10F: 3, 12F: 4, 16F: 6, 12L: 19
                 }
             }
@@ -583,6 +583,17 @@ namespace PKCore
 
                 }
             }
+
+            /// <summary>
+            /// Milliseconds to wait after a bulk erase. The device file carries no such time, so
+            /// none is added.
+            /// </summary>
+            public uint TerBulkErase => 0;
+
+            /// <summary>
+            /// The part's chip-erase scripts; a second one means a second erase pass (PIC32).
+            /// </summary>
+            public List<ushort> EraseScripts => new List<ushort> { ChipEraseScript, reserved2EraseScript }.FindAll(s => s > 0);
 
             public byte PertinentConfigByteCount
             {

@@ -20,3 +20,12 @@ namespace PKCore
 		bool Match(ITool tool);
     }
 }
+namespace PKCore
+{
+    /// <summary>
+    /// A tool that is real hardware (a PICkit or a Microchip PoB tool), as opposed to NullTool.
+    /// </summary>
+    public interface IRealTool : ITool
+    {
+    }
+}

@@ -159,11 +159,11 @@ namespace PKCore
                     if (response is string actual && actual == expected)
                         return;
 
-                    throw new ExitException(EExitCode.LicenseServerCommsFailure);
+                    throw new ExitException(EExitCode.InvalidLicense);
                 }
                 catch (Exception e)
                 {
-                    throw new ExitException(EExitCode.LicenseServerCommsFailure, e.Message);
+                    throw new ExitException(EExitCode.InvalidLicense, e.Message);
                 }
             }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using infinity.helpers;
 using PKCore;
-using PKCore.HexFormats;
 
 namespace PKCore
 {

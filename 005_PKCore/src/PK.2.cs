@@ -58,7 +58,7 @@ namespace PKCore
 
         public bool WaitPowerGone(TimeSpan timeout, TimeSpan? onevolt_timeout = null) {
             if (IsProvidingPower) {
-                throw new ExitException(EExitCode.InvalidState, "Attempted to WaitPowerGone() while continuing to provide power");
+                throw new ExitException(EExitCode.NotPossible, "Attempted to WaitPowerGone() while continuing to provide power");
             }
 
             if (CheckTargetPower() == TargetPower.unpowered) {
@@ -418,7 +418,7 @@ namespace PKCore
 
         public void EraseDeviceAll(EOverrides overrides) {
             if (FamilyIsKeeloq || FamilyIsMCP) {
-                throw new ExitException(EExitCode.NotSupportedForTarget, "Erase not supported for this device type.");
+                throw new ExitException(EExitCode.NotSupported, "Erase not supported for this device type.");
             }
 
             // Of the EEPROM parts, only those with ConfigMasks[0] of 0x003 or 0x004 may be erased.
@@ -435,7 +435,7 @@ namespace PKCore
                     }
 
                     //Run the erase
-                    RunScript(ScriptBufferReservedLocation.ERASE_ALL);
+                    RunScript(ScriptBufferReservedLocation.ERASE_CHIP);
 
                     // necessary for some parts
                     Thread.Sleep((int)CurrentPart.TerBulkErase);
@@ -444,7 +444,7 @@ namespace PKCore
                     if (FamilyIsPIC32) {
                         //Erase one more time for branch
                         if (CurrentPart.EraseScripts.Count > 1) {
-                            RunScript(ScriptBufferReservedLocation.ERASE_ALL + 1);
+                            RunScript(ScriptBufferReservedLocation.ERASE_CHIP + 1);
                         }
 
                         //Device requires a set time delay after PE is turned off. Delay for as long as that requires.
@@ -571,7 +571,7 @@ namespace PKCore
                     config.vdd = (((d[2] * DOWNLOAD_BUFFER_SIZE) + d[3]) * .000125m);
                 }
             } else {
-                throw new ExitException(EExitCode.IOError, "Unable to read voltages");
+                throw new ExitException(EExitCode.CommunicationError, "Unable to read voltages");
             }
         }
 
@@ -634,7 +634,7 @@ namespace PKCore
 
         public static DevicePartParams? FindPartByName(string name) {
             if (name == null) {
-                throw new ExitException(EExitCode.ChipNotFoundError, "Target part number not specified");
+                throw new ExitException(EExitCode.PartNotFound, "Target part number not specified");
             }
 
             // Bare numbers get the prefix, e.g. "16F84A" becomes "PIC16F84A".
@@ -664,16 +664,16 @@ namespace PKCore
                     //store memory read/write/erase ptr scripts
                     DownloadCurrentPartScripts();
 
-                    partFoundStatus = CurrentFamily.DeviceIDMask > 0 ? PartFoundStatus.PartFound : PartFoundStatus.NoDeviceIDCheckPartFound;
+                    partFoundStatus = CurrentFamily.DeviceIDMask > 0 ? PartFoundStatus.Found : PartFoundStatus.Shrug;
                     return ( partFoundStatus, lastDeviceID );
                 }
 
-                // A device ID of 0 is reported as a low-voltage error rather than a wrong ID.
-                partFoundStatus = lastDeviceID == 0 ? PartFoundStatus.LowVoltageError : PartFoundStatus.DeviceIDError;
+                // A device ID of 0 is reported as no part found rather than a wrong ID.
+                partFoundStatus = lastDeviceID == 0 ? PartFoundStatus.NotFound : PartFoundStatus.WrongPart;
                 return ( partFoundStatus, lastDeviceID );
             }
 
-            partFoundStatus = PartFoundStatus.Unsupported;
+            partFoundStatus = PartFoundStatus.UnknownPart;
             lastDeviceID = 0;
             return ( partFoundStatus, lastDeviceID );
         }

@@ -74,13 +74,13 @@ namespace PKCore
             PKStatusBits? status = ReadPkStatus(this.Tool);
 
             // VDD is checked before VPP, so only the first failure is reported.
-            if (status.HasFlag(PKStatusBits.vdd_err))
+            if (status.HasFlag(PKStatusBits.VDD_ERROR))
             {
-                throw new ExitException(EExitCode.ToolPowerCheckFail, "Tool is not providing the correct VDD voltage");
+                throw new ExitException(EExitCode.PowerError, "Tool is not providing the correct VDD voltage");
             }
-            else if (status.HasFlag(PKStatusBits.vpp_err))
+            else if (status.HasFlag(PKStatusBits.VPP_ERROR))
             {
-                throw new ExitException(EExitCode.ToolPowerCheckFail, "Tool is not providing the correct VPP voltage");
+                throw new ExitException(EExitCode.PowerError, "Tool is not providing the correct VPP voltage");
             }
 
             // Value throws InvalidOperationException if no status was read.
@@ -196,16 +196,16 @@ namespace PKCore
             // RowEraseDevice sends 0 for a full DOWNLOAD_BUFFER_SIZE block.
             byte[] commandArray = { 169, 165, this.scriptRedirectTable[(int)script].redirectToScriptLocation, (byte)repetitions };
             USBDebugLogger.SetOperationHint($"Tool Script {script} x{repetitions}");
-            TranslateException(EExitCode.CommunicationFail, $"Failed to run script {script} ({scriptRedirectTable[(int)script].redirectToScriptLocation})", () => this.usb.WriteUSB(this.Tool, commandArray));
+            TranslateException(EExitCode.CommunicationError, $"Failed to run script {script} ({scriptRedirectTable[(int)script].redirectToScriptLocation})", () => this.usb.WriteUSB(this.Tool, commandArray));
         }
 
-        public void RunScriptUploadNoLen(ScriptBufferReservedLocation script, int repetitions)
+        public void RunScriptUploadNoLen(ScriptBufferReservedLocation script, int repetitions = 1)
         {
 
             USBDebugLogger.fnargs["RunScriptUploadNoLen"] = $"{script}, {repetitions}";
 
             byte[] commandArray = { 169, 165, this.scriptRedirectTable[(int)script].redirectToScriptLocation, (byte)repetitions, 172 };
-            TranslateException(EExitCode.CommunicationFail, $"Failed to run script {script} ({scriptRedirectTable[(int)script].redirectToScriptLocation})", () =>
+            TranslateException(EExitCode.CommunicationError, $"Failed to run script {script} ({scriptRedirectTable[(int)script].redirectToScriptLocation})", () =>
             {
                 USBDebugLogger.SetOperationHint($"Tool Script {script} x{repetitions} + Upload Data No Len");
                 this.usb.WriteUSB(this.Tool, commandArray);
@@ -221,9 +221,9 @@ namespace PKCore
         {
             byte[] commandArray = new byte[] { 172 };
             USBDebugLogger.SetOperationHint($"Upload Data No Len");
-            TranslateException(EExitCode.CommunicationFail, "UPLOAD_DATA_NOLEN failed (write)", () => this.usb.WriteUSB(this.Tool, commandArray));
+            TranslateException(EExitCode.CommunicationError, "UPLOAD_DATA_NOLEN failed (write)", () => this.usb.WriteUSB(this.Tool, commandArray));
             USBDebugLogger.SetOperationHint($"Upload Data No Len");
-            TranslateException(EExitCode.CommunicationFail, "UPLOAD_DATA_NOLEN failed (read)", () => this.usb.ReadUSB(this.Tool));
+            TranslateException(EExitCode.CommunicationError, "UPLOAD_DATA_NOLEN failed (read)", () => this.usb.ReadUSB(this.Tool));
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace PKCore
         public void SetMCLR(bool mclr)
         {
             USBDebugLogger.SetOperationHint($"Set MCLR {((mclr) ? "on" : "off")}");
-            TranslateException(EExitCode.CommunicationFail, $"Failed to set MCLR = {mclr}", () => this.ExecuteScript(new byte[] { mclr ? (byte)247 : (byte)246 }, false));
+            TranslateException(EExitCode.CommunicationError, $"Failed to set MCLR = {mclr}", () => this.ExecuteScript(new byte[] { mclr ? (byte)247 : (byte)246 }, false));
         }
 
         internal void WithMCLRSet(Action callback)
@@ -402,6 +402,60 @@ namespace PKCore
         }
 
         /// <summary>
+        /// Sends the address through the part's turbo address script, so the next read or write
+        /// script starts there.
+        /// </summary>
+        void TurboDownloadAddress(uint address)
+        {
+            this.DownloadAddress3(address);
+            this.ExecuteScript(this.CurrentPart.ProgMemAddressScript);
+        }
+
+        /// <summary>
+        /// Clears the download buffer and sends as much of data from offset as one packet holds
+        /// (61 bytes). Returns the offset of the first byte not sent.
+        /// </summary>
+        int DataClrAndDownload(byte[] data, int offset = 0)
+        {
+            int n = Math.Min(61, data.Length - offset);
+            var commandArray = new byte[3 + n];
+            commandArray[0] = 167;
+            commandArray[1] = 168;
+            commandArray[2] = (byte)n;
+            Array.Copy(data, offset, commandArray, 3, n);
+            this.usb.WriteUSB(this.Tool, commandArray);
+            return offset + n;
+        }
+
+        /// <summary>
+        /// Appends up to one packet (62 bytes) of data[offset..endExclusive) to the download
+        /// buffer. Returns the offset of the first byte not sent.
+        /// </summary>
+        int? DataDownload(byte[] data, int offset, int endExclusive)
+        {
+            int n = Math.Min(62, endExclusive - offset);
+            var commandArray = new byte[2 + n];
+            commandArray[0] = 168;
+            commandArray[1] = (byte)n;
+            Array.Copy(data, offset, commandArray, 2, n);
+            this.usb.WriteUSB(this.Tool, commandArray);
+            return offset + n;
+        }
+
+        /// <summary>
+        /// The index of the last word before or at fromIndex that is not blank; 0 if all are.
+        /// </summary>
+        int FindLastUsedInBuffer(uint[] buf, uint blank, int fromIndex)
+        {
+            int i = fromIndex;
+            while (i > 0 && buf[i] == blank)
+            {
+                i--;
+            }
+            return i;
+        }
+
+        /// <summary>
         /// Read the OSCCAL value.
         /// This, of course, only works if the device contains an OSCCAL value
         /// that has been stored in memory. It will be found at the end of the
@@ -417,7 +471,7 @@ namespace PKCore
 
             return this.WithMCLRSet(() => this.WithPowerIfShould(() => this.WithProgEntryAndExitScript(() =>
             {
-                TranslateException(EExitCode.CommunicationFail, "Failed to read OSCCAL values", () =>
+                TranslateException(EExitCode.CommunicationError, "Failed to read OSCCAL values", () =>
                 {
                     // ProgramMem - 1 is the last program-memory word.
                     this.DownloadAddress3(this.CurrentPart.ProgramMem - 1);
@@ -459,7 +513,7 @@ namespace PKCore
 
                 var USB_read_array = this.usb.USB_read_array;
                 // The band gap is read from the first config word uploaded by CONFIG_RD.
-                uint bandgap = GetMultibyteWord(this.usb.USB_read_array, 2, this.CurrentPart.IsConfigSwapByteOrder ? EByteOrder.Swapped : EByteOrder.Normal, 2);
+                uint bandgap = this.usb.USB_read_array.GetMultibyteWord(2, this.CurrentPart.IsConfigSwapByteOrder ? EByteOrder.MSBFirst : EByteOrder.LSBFirst, 2);
                 if (this.CurrentFamily.IsMSB)
                 {
                     bandgap = (uint)bandgap.Reverse16Bits();
@@ -598,7 +652,7 @@ namespace PKCore
                 }
                 else if (script == 0xAAE7)
                 {
-                    uint toggle = (DevFile.Scripts[scriptArrayIndex].Script[i + 1] & 0xff);
+                    uint toggle = (uint)(DevFile.Scripts[scriptArrayIndex].Script[i + 1] & 0xff);
                     // The scaled value must fit in a byte: 169 + 84 = 253 is the largest allowed
                     // here. Zero or larger arguments are replaced with a fixed 0xE8 pair.
                     if (toggle < 0xaa && toggle != 0x00)
@@ -617,7 +671,7 @@ namespace PKCore
                 }
                 else if (script == 0xAAE8)
                 {
-                    uint toggle = (DevFile.Scripts[scriptArrayIndex].Script[i + 1] & 0xff);
+                    uint toggle = (uint)(DevFile.Scripts[scriptArrayIndex].Script[i + 1] & 0xff);
                     // The limit is one higher here because 170 + 85 = 255 still fits. For example,
                     // 20 becomes 30.
                     if (toggle < 0xab && toggle != 0x00)
@@ -770,7 +824,7 @@ namespace PKCore
             return checksumPk2Go;
         }
 
-        private uint WriteConfigOutsideProgMem(bool codeProtect, bool dataProtect)
+        private uint WriteConfigOutsideProgMem(bool codeProtect = false, bool dataProtect = false)
         {
             int configWords = this.CurrentPart.ConfigWords;
             uint checksumPk2Go = 0;

@@ -8,7 +8,7 @@ namespace PKCore
     using System.Threading;
     using infinity.helpers;
     using infinity.helpers.Logging;
-    using DevFile;
+    using static DevFile;
     using System.Runtime.CompilerServices;
 	
 	public partial class PK {
@@ -203,6 +203,96 @@ namespace PKCore
 	        sw.Close();
 	    }
 
+	    /// <summary>
+	    /// Reads an Intel hex file (record types 00, 01 and 04) into the device buffers of the
+	    /// given memory types, at the addresses and byte widths ExportHexFile writes, and marks
+	    /// each memory that received data as loaded.
+	    /// </summary>
+	    public void ImportHexFile(string filePath, EOpMemTypes memtypes)
+	    {
+	        if (!File.Exists(filePath))
+	            throw new ExitException(EExitCode.FileNotFoundError, $"Could not find file \"{filePath}\"");
+	        InitBuffers(memtypes);
+	        var part = CurrentPart;
+	        var family = CurrentFamily;
+	        int progBytes = family.ProgMemHexBytes;
+	        int lineNumber = 0;
+	        uint upperAddr = 0;
+	        foreach (string rawLine in File.ReadLines(filePath))
+	        {
+	            lineNumber++;
+	            string line = rawLine.Trim();
+	            if (line.Length == 0)
+	                continue;
+	            byte[] rec;
+	            try
+	            {
+	                if (line[0] != ':' || line.Length < 11 || line.Length % 2 == 0)
+	                    throw new FormatException();
+	                rec = Enumerable.Range(0, (line.Length - 1)/2).Select(n => byte.Parse(line.Substring(1 + 2*n, 2), NumberStyles.HexNumber)).ToArray();
+	            }
+	            catch (FormatException)
+	            {
+	                throw new ExitException(EExitCode.BadHexFile, $"Line {lineNumber} of \"{filePath}\" is not an Intel hex record");
+	            }
+	            if (rec.Length != rec[0] + 5 || ComputeChecksum(line.Substring(0, line.Length - 2)) != rec[rec.Length - 1])
+	                throw new ExitException(EExitCode.BadHexFile, $"Line {lineNumber} of \"{filePath}\" has a bad length or checksum");
+	            uint recordAddr = (uint)(rec[1] << 8 | rec[2]);
+	            switch (rec[3])
+	            {
+	                case 0x01:
+	                    return;
+	                case 0x04:
+	                    upperAddr = (uint)(rec[4] << 24 | rec[5] << 16);
+	                    continue;
+	                case 0x00:
+	                    break;
+	                default:
+	                    continue;
+	            }
+	            for (int k = 0; k < rec[0]; k++)
+	            {
+	                uint address = upperAddr + recordAddr + (uint)k;
+	                byte b = rec[4 + k];
+	                uint progIndex = address/(uint)progBytes;
+	                if (progIndex < part.ProgramMem)
+	                {
+	                    // Config words kept in program memory load with ConfigWords as well.
+	                    bool isConfig = IsConfigInProgramSpace && progIndex >= ConfigLocation && progIndex < ConfigLocation + part.ConfigWords;
+	                    EOpMemTypes type = isConfig && memtypes.HasFlag(EOpMemTypes.ConfigWords) ? EOpMemTypes.ConfigWords : EOpMemTypes.Program;
+	                    if (memtypes.HasFlag(type))
+	                        ImportHexByte(deviceBuffers.ProgramMemory, progIndex, address%(uint)progBytes, b, type);
+	                }
+	                else if (part.EEMem > 0 && address >= part.EEAddr && address < part.EEAddr + part.EEMem*family.EEMemHexBytes)
+	                {
+	                    if (memtypes.HasFlag(EOpMemTypes.EEPROM))
+	                        ImportHexByte(deviceBuffers.EEPromMemory, (address - part.EEAddr)/family.EEMemHexBytes, (address - part.EEAddr)%family.EEMemHexBytes, b, EOpMemTypes.EEPROM);
+	                }
+	                else if (part.ConfigWords > 0 && !IsConfigInProgramSpace && address >= part.ConfigAddr && address < part.ConfigAddr + part.ConfigWords*progBytes)
+	                {
+	                    if (memtypes.HasFlag(EOpMemTypes.ConfigWords))
+	                        ImportHexByte(deviceBuffers.ConfigWords, (address - part.ConfigAddr)/(uint)progBytes, (address - part.ConfigAddr)%(uint)progBytes, b, EOpMemTypes.ConfigWords);
+	                }
+	                else if (part.UserIDWords > 0 && address >= part.UserIDAddr && address < part.UserIDAddr + part.UserIDWords*family.UserIDHexBytes)
+	                {
+	                    if (memtypes.HasFlag(EOpMemTypes.UserIDs))
+	                        ImportHexByte(deviceBuffers.UserIDs, (address - part.UserIDAddr)/family.UserIDHexBytes, (address - part.UserIDAddr)%family.UserIDHexBytes, b, EOpMemTypes.UserIDs);
+	                }
+	            }
+	        }
+	    }
+
+	    /// <summary>
+	    /// Puts byte b at position pos (low byte first) of word index of buffer, masked to the
+	    /// family's word width, and marks the memory loaded.
+	    /// </summary>
+	    void ImportHexByte(uint[] buffer, uint index, uint pos, byte b, EOpMemTypes type)
+	    {
+	        uint word = (buffer[index] & ~(0xFFu << (int)(8*pos))) | ((uint)b << (int)(8*pos));
+	        buffer[index] = type == EOpMemTypes.Program ? word & CurrentFamily.BlankValue : word;
+	        deviceBuffers.MarkLoaded(type);
+	    }
+
 	    byte ComputeChecksum(string fileLine)
 	    {
 	        int byteCount = Int32.Parse(fileLine.Substring(1, 2), NumberStyles.HexNumber);
@@ -260,7 +350,7 @@ namespace PKCore
 	        OpenTool(PICkitVersions.PK2);
 	        if (tool.status == PICkitStatus.notFound)
 	        {
-		        throw new ExitException(EExitCode.ConnectFailed, "No PICkit 2 found");
+		        throw new ExitException(EExitCode.ToolNotFound, "No PICkit 2 found");
 	        }
 	        tool.status = CheckFirmware();
 		    // The descriptor is taken before reflashing, so the tool can be reopened with it after
@@ -268,7 +358,7 @@ namespace PKCore
 		    PKToolDescriptor requested_descriptor = tool.descriptor(tool.status == PICkitStatus.bootloader ? EToolDescriptorType.bootloader : 0);
 		    if ((tool.status.EqualsAny(PICkitStatus.notFound, PICkitStatus.firmwareInvalid, PICkitStatus.readwriteError)))
 	        {
-	            throw new ExitException(EExitCode.OperationFailed, "PICkit 2 not found or communication error. Check USB connections and retry.");
+	            throw new ExitException(EExitCode.FirmwareError, "PICkit 2 not found or communication error. Check USB connections and retry.");
 	        }
 		    Log.ImportantLn("Downloading PICkit 2 Operating System");
 		    PK2_ReadHexAndDownload(FWFileNamePK2);
@@ -282,7 +372,7 @@ namespace PKCore
 		    OpenTool(requested_descriptor);
 	        if (tool.status == PICkitStatus.notFound)
 	        {
-		        throw new ExitException(EExitCode.OperationFailed, "Failed to detect a working PK2");
+		        throw new ExitException(EExitCode.FirmwareError, "Failed to detect a working PK2");
 	        }
 		    tool.status = CheckFirmware();
 		}
@@ -314,7 +404,7 @@ namespace PKCore
 
 				while (input_line != null)
 				{
-					DebugLogger.Instance.LogLn(EDebugLogLevel.hexprocessing, string.Format("Line #{0}   {1}", line++, input_line));
+					DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Write, string.Format("Line #{0}   {1}", line++, input_line));
 					// Lines that do not start with ':' are skipped. So are lines shorter than the
 					// 11 characters of an empty record.
 					if ((input_line[0] == ':' && input_line.Length >= 11))
@@ -322,12 +412,12 @@ namespace PKCore
 						int byteCount = Int32.Parse(input_line.Substring(1, 2), NumberStyles.HexNumber);
 						int fileAddress = Int32.Parse(input_line.Substring(3, 4), NumberStyles.HexNumber);
 						int recordType = Int32.Parse(input_line.Substring(7, 2), NumberStyles.HexNumber);
-						DebugLogger.Instance.LogLn(EDebugLogLevel.hexprocessing, "  byteCount = {0}, fileAddress = {1}, recordType = {2}", byteCount, fileAddress, recordType);
+						DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Write, "  byteCount = {0}, fileAddress = {1}, recordType = {2}", byteCount, fileAddress, recordType);
 						                                                                            
 						// If setup for a cross-boundary write, write to the device.                
 						if (first_buffer_write && (fileAddress & 0x0010) == 0)
 						{
-							DebugLogger.Instance.LogLn(EDebugLogLevel.hexprocessing, "  (New 32-byte boundary)");
+							DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Write, "  (New 32-byte boundary)");
 							PK2_BL_WriteFlash(buffer);
 							for (int i = 0; i < buffer.Length; i++)
 							{
@@ -376,7 +466,7 @@ namespace PKCore
 							break;
 						}
 					}
-					DebugLogger.Instance.LogLn(EDebugLogLevel.hexprocessing, "");
+					DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Write, "");
 					input_line = input.ReadLine();
 				}
 
@@ -389,7 +479,7 @@ namespace PKCore
 				if (input != null) input.Close();
 			}
 
-			DebugLogger.Instance.LogLn(EDebugLogLevel.hexprocessing, "Done");
+			DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Write, "Done");
 		}
 
 	    /// <summary>
@@ -409,13 +499,13 @@ namespace PKCore
 				uint line = 0;
 				while (input_line != null)
 				{
-					DebugLogger.Instance.LogLn(EDebugLogLevel.serial, string.Format("Line #{0}   {1}", line++, input_line));
+					DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Read, string.Format("Line #{0}   {1}", line++, input_line));
 					if (input_line[0] == ':' && input_line.Length >= 11)
 					{
 						int byteCount = Int32.Parse(input_line.Substring(1, 2), NumberStyles.HexNumber);
 						int fileAddress = Int32.Parse(input_line.Substring(3, 4), NumberStyles.HexNumber);
 						int recordType = Int32.Parse(input_line.Substring(7, 2), NumberStyles.HexNumber);
-						DebugLogger.Instance.LogLn(EDebugLogLevel.serial, "  byteCount = {0}, fileAddress = {1}, recordType = {2}", byteCount, fileAddress, recordType);
+						DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Read, "  byteCount = {0}, fileAddress = {1}, recordType = {2}", byteCount, fileAddress, recordType);
 
 						// Does the line contain program memory data?
 						if (recordType == 0x00 && fileAddress >= 0x2000 && fileAddress < 0x7FE0)
@@ -444,7 +534,7 @@ namespace PKCore
 						if (recordType == 0x01)
 							break;
 					}
-					DebugLogger.Instance.LogLn(EDebugLogLevel.serial, "");
+					DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Read, "");
 					input_line = input.ReadLine();
 				}
 				return true;
@@ -487,7 +577,7 @@ namespace PKCore
 					index++;
 				}
 			}
-			throw new ExitException(EExitCode.OperationFailed, "Failed to put PK2 in bootloader mode (timeout)");
+			throw new ExitException(EExitCode.FirmwareError, "Failed to put PK2 in bootloader mode (timeout)");
 		}
 
 		/// <summary>
@@ -509,7 +599,7 @@ namespace PKCore
 		/// <param name="payload">Contains the target address and 32 bytes of programming data</param>
 		public void PK2_BL_WriteFlash(byte[] payload)
 		{
-			DebugLogger.Instance.LogLn(EDebugLogLevel.hexprocessing, "  PAYLOAD = {0}", payload.Join(", "));
+			DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Write, "  PAYLOAD = {0}", payload.Join(", "));
 			var buffer = new byte[2 + 35];
 			buffer[0] = 0x02; // WRITE_FLASH
 			buffer[1] = 0x20; // CMD_END_FLASH_WRITE
@@ -557,7 +647,7 @@ namespace PKCore
 			usb.WriteUSB(tool, buffer);
 			USBDebugLogger.SetOperationHint($"{nameof(PK2_BL_ReadFlash16)}");
 			usb.ReadUSB(tool);
-			DebugLogger.Instance.LogLn(EDebugLogLevel.serial, "  PAYLOAD = {0}", usb.USB_read_array.Join(", "));
+			DebugLogger.Instance.LogLn(EDebugLogLevel.PK2FlashBootloader_Read, "  PAYLOAD = {0}", usb.USB_read_array.Join(", "));
 		}
 
 		/// <summary>
@@ -579,6 +669,44 @@ namespace PKCore
 		/// </summary>
 		/// <param name="memtypes">Memory types</param>
 		/// <returns>The appropriate Erase mode</returns>
+		/// <summary>
+		/// Refreshes config.vdd from the tool; the erase paths compare it with VddErase.
+		/// </summary>
+		void CheckEraseVoltage() => ReadPICkitVoltages();
+
+		/// <summary>
+		/// Blank device buffers after an erase.
+		/// </summary>
+		void ResetBuffers() => InitBuffers(null);
+
+		/// <summary>
+		/// Writes the program-memory blocks from the one holding the config words to the end of
+		/// program memory, so config words that live there reach the chip.
+		/// </summary>
+		void WriteConfigInsideProgramMem()
+		{
+			int blockWords = CurrentPart.ProgMemWrWords;
+			int start = ConfigLocation/blockWords*blockWords;
+			uint[] tail = deviceBuffers.ProgramMemory.Skip(start).ToArray();
+			// Turbo addresses chunks from the start of program memory, so it is off for this tail.
+			bool turbo = AllowTurboProgramming;
+			AllowTurboProgramming = false;
+			try
+			{
+				WithProgEntryAndExitScript(() =>
+				{
+					DownloadAddress3((uint)(CurrentFamily.ProgMemShift == 0 ? start*2 : start));
+					RunScript(ScriptBufferReservedLocation.PROGMEM_WR_PREP);
+					MultiChunkWrite(tail, ScriptBufferReservedLocation.PROGMEM_WR, tail.Length/blockWords, blockWords,
+						CurrentFamily.BytesPerLocation, 1, DOWNLOAD_BUFFER_SIZE);
+				});
+			}
+			finally
+			{
+				AllowTurboProgramming = turbo;
+			}
+		}
+
 		EEraseMode CalcAppropriateEraseMode(EOpMemTypes memtypes)
 		{
 			// Voltage is checked first, even when no erase turns out to be needed.
@@ -641,7 +769,7 @@ namespace PKCore
 		public DevicePartParams CurrentPart {
 			get {
 				if (currentpart == null)
-					throw new ExitException(EExitCode.NoCurrentPart, "No current part");
+					throw new ExitException(EExitCode.PartNotFound, "No current part");
 			    return currentpart.GetValueOrDefault();
 		    }
 			set { currentpart = value; } // Hack, as this should not be publicly assignable but is in PKFuncs for some reason.
@@ -653,7 +781,7 @@ namespace PKCore
 		public DeviceFamilyParams CurrentFamily {
 			get {
 				if (currentfamily == null)
-					throw new ExitException(EExitCode.NoCurrentPart, "No current family");
+					throw new ExitException(EExitCode.PartNotFound, "No current family");
 			    return currentfamily.GetValueOrDefault();
 			}
 		}
@@ -816,7 +944,7 @@ namespace PKCore
 				if (config.powerStatus == null)
 					CheckTargetPower();
 				if (config.powerStatus == null)
-					throw new ExitException(EExitCode.NoCurrentPart, "powerStatus is null");
+					throw new ExitException(EExitCode.InternalError, "powerStatus is null");
 				return config.powerStatus.calc();
 			}
 		}

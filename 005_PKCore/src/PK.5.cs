@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using infinity.helpers;
-using PKCore.HexFormats;
 
 namespace PKCore
 {
@@ -53,12 +52,21 @@ namespace PKCore
             None = 0,
             OSCCAL = 1 << 0,
             BANDGAP = 1 << 1,
+            /// <summary>
+            /// Enter and leave programming mode but skip the bulk erase.
+            /// </summary>
+            NoBulkErase = 1 << 2,
         }
 
         public enum EToolDescriptorType
         {
             BySerial,
             ByIndex,
+            /// <summary>
+            /// Neither serial nor index: the first tool of the version, as a PICkit 2 in its
+            /// bootloader (which has no serial) is found again.
+            /// </summary>
+            bootloader,
         }
 
         public enum EVDDCommand

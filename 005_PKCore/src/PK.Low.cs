@@ -26,7 +26,11 @@ namespace PKCore
 			None = 0,
 			AllowInvalidOSCCAL = 1,
 			Verify = 2,
-			HEFSAFMode = 4
+			HEFSAFMode = 4,
+			/// <summary>
+			/// The write restores areas after an erase of the same run.
+			/// </summary>
+			Erase = 8
 		}
 
 		[Flags]
@@ -45,28 +49,27 @@ namespace PKCore
 
 		#endregion Flags
 
-		private sealed partial class z
+		/// <summary>
+		/// Reads program memory from <paramref name="address"/> to its end, with the address sent
+		/// through the part's turbo address script.
+		/// </summary>
+		internal void TurboReadProgMem(uint address, int blocks, ushort pageWords)
 		{
-			internal void ReadWithScripts()
-			{
-				ez.ew.WithProgEntryAndExitScript(ReadChunks);
-			}
-
-			internal void ReadChunks()
+			int bytes = blocks*pageWords*CurrentFamily.BytesPerLocation;
 			{
 				// Families with ProgMemShift 0 take a doubled address.
-				ez.ew.TurboDownloadAddress(ez.ew.CurrentFamily.ProgMemShift == 0 ? address*2 : address);
+				TurboDownloadAddress(CurrentFamily.ProgMemShift == 0 ? address*2 : address);
 
-				int numBytesPerLocation = ez.ew.CurrentFamily.BytesPerLocation;
+				int numBytesPerLocation = CurrentFamily.BytesPerLocation;
 				// Locations per chunk come from the upload buffer size. With a 128 buffer, 32 read
 				// words and 2 bytes per location, that is 128/(32*2)=2 blocks, or 64 words per
 				// chunk.
-				int maxChunkLocations = UPLOAD_BUFFER_SIZE/(ez.ew.CurrentPart.ProgMemRdWords*numBytesPerLocation);
-				int maxChunkBytes = maxChunkLocations*ez.ew.CurrentPart.ProgMemRdWords;
-				int totalChunks = (int) Math.Ceiling((float) ez.bytes/(float) maxChunkBytes);
+				int maxChunkLocations = UPLOAD_BUFFER_SIZE/(CurrentPart.ProgMemRdWords*numBytesPerLocation);
+				int maxChunkBytes = maxChunkLocations*CurrentPart.ProgMemRdWords;
+				int totalChunks = (int) Math.Ceiling((float) bytes/(float) maxChunkBytes);
 
-				ez.ew.MultiChunkRead(ez.ew.ProgramMemory, ScriptBufferReservedLocation.AUTO_READ, totalChunks, maxChunkBytes,
-					numBytesPerLocation, maxChunkLocations, UPLOAD_BUFFER_SIZE, address, ez.ey);
+				MultiChunkRead(ProgramMemory, ScriptBufferReservedLocation.PROGMEM_RD, totalChunks, maxChunkBytes,
+					numBytesPerLocation, maxChunkLocations, UPLOAD_BUFFER_SIZE, address, null);
 			}
 		}
 
@@ -93,7 +96,7 @@ namespace PKCore
 				// and 4.49 fails. LowVoltage mode skips this check.
 				if (scope.eraseMode != EEraseMode.LowVoltage && owner.config.vdd + 0.005m < owner.CurrentPart.VddErase)
 				{
-					throw new ExitException(EExitCode.VoltagesTooLow, $@"To erase the target would require a VDD of at least {
+					throw new ExitException(EExitCode.PowerError, $@"To erase the target would require a VDD of at least {
 						owner.CurrentPart.VddErase:0.0#}V, but current VDD is only {owner.config.vdd:0.0#}V");
 				}
 				if (writememtypes.HasFlag(EOpMemTypes.UserIDs) && owner.CurrentPart.UserIDWords > 0)
@@ -103,7 +106,7 @@ namespace PKCore
 					// run.
 					if (family.WritingUserIDsRequiresWritingEE && memtypes.LacksFlag(EOpMemTypes.EEPROM) && scope.eraseMode != EEraseMode.BulkAll &&
 					    scope.eraseMode != EEraseMode.EraseEE)
-						throw new ExitException(EExitCode.ErasureRequired,
+						throw new ExitException(EExitCode.NotPossible,
 							"UserIDs cannot be written on this type of chip without erasing EEPROM");
 				}
 				if (owner.CurrentPart.OSCCALSave)
@@ -128,12 +131,12 @@ namespace PKCore
 					if (memtypes.HasFlag(EOpMemTypes.ConfigWords) && owner.ErasedMemories.LacksFlag(EOpMemTypes.Program) &&
 					    memtypes.LacksFlag(EOpMemTypes.Program))
 					{
-						throw new ExitException(EExitCode.ErasureRequired, "Cannot write config without erasing (or writing) program memory");
+						throw new ExitException(EExitCode.NotPossible, "Cannot write config without erasing (or writing) program memory");
 					}
 					else if (memtypes.HasFlag(EOpMemTypes.Program) && owner.ErasedMemories.LacksFlag(EOpMemTypes.ConfigWords) &&
 					         memtypes.LacksFlag(EOpMemTypes.ConfigWords))
 					{
-						throw new ExitException(EExitCode.ErasureRequired, "Cannot write program memory without erasing (or writing) config");
+						throw new ExitException(EExitCode.NotPossible, "Cannot write program memory without erasing (or writing) config");
 					}
 				}
 				if (scope.eraseMode.HasFlag(EEraseMode.PreserveEE) && owner.CurrentPart.EEMem > 0)
@@ -232,7 +235,7 @@ namespace PKCore
 					foreach (VerificationFailure failure in owner.DeviceVerify(EVerifyMode.WriteVerify, 0, flags,
 						writememtypes.ExceptFlags(EOpMemTypes.ConfigWords)))
 					{
-						throw new ExitException(EExitCode.VerifyFailure, failure.detail);
+						throw new ExitException(EExitCode.VerificationFailed, failure.detail);
 					}
 				}
 				if (owner.IsConfigInProgramSpace)
@@ -282,7 +285,7 @@ namespace PKCore
 					owner.ReadUserIDs();
 					VerificationFailure? failure = owner.VerifyConfigIfNotInProgramMemory();
 					if (failure != null)
-						throw new ExitException(EExitCode.VerifyFailure, failure.Value.detail);
+						throw new ExitException(EExitCode.VerificationFailed, failure.Value.detail);
 				}
 				else if (owner.CurrentPart.ConfigWords > 0 && writememtypes.HasFlag(EOpMemTypes.ConfigWords))
 				{
@@ -381,7 +384,7 @@ namespace PKCore
 					{
 						int? dat = owner.DataDownload(buffer, m, i);
 						if (!dat.HasValue)
-							throw new ExitException(EExitCode.DriverIOError, "Failed to download data from target");
+							throw new ExitException(EExitCode.CommunicationError, "Failed to download data from target");
 						m = dat.Value;
 					}
 					owner.RunScript(ScriptBufferReservedLocation.USERID_WR);
@@ -434,7 +437,7 @@ namespace PKCore
 				{
 					memtype = EOpMemTypes.Program
 				});
-				owner.MultiChunkWrite(owner.deviceBuffers.ProgramMemory, ScriptBufferReservedLocation.WRITE_PROGMEM, endOfBuffer/maxChunkWrWords,
+				owner.MultiChunkWrite(owner.deviceBuffers.ProgramMemory, ScriptBufferReservedLocation.PROGMEM_WR, endOfBuffer/maxChunkWrWords,
 					maxChunkWrWords, numBytesPerLocation, maxChunkBlocks, DOWNLOAD_BUFFER_SIZE, endOfBuffer,
 					operation.OnProgramWordsWritten);
 			}

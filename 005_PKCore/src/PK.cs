@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using infinity.helpers;
 using infinity.helpers.Logging;
-using MPLABCore;
 using static infinity.helpers.Extensions;
 
 namespace PKCore
@@ -658,7 +657,7 @@ namespace PKCore
                 {
                     // Get the next USB config word
                     uint mask = usb.USB_read_array.GetMultibyteWord(bufferIndex,
-                        CurrentPart.IsConfigSwapByteOrder ? EByteOrder.BigEndian : EByteOrder.LittleEndian,
+                        CurrentPart.IsConfigSwapByteOrder ? EByteOrder.MSBFirst : EByteOrder.LSBFirst,
                         2);
                     bufferIndex += 2;
 
@@ -687,7 +686,7 @@ namespace PKCore
         {
             if (!((int)reservebytes).DivisibleBy((int)currentpart.Value.HEFSAFPageSizeWords))
             {
-                throw new ExitException(EExitCode.CommandLineSyntax,
+                throw new ExitException(EExitCode.ArgumentError,
                     $"Cannot reserve {reservebytes} HEF/SAF words. Amount must be a multiple of {currentpart.Value.HEFSAFPageSizeWords} words.");
             }
             return ProgramMemory.Last((int)reservebytes).ToArray();
@@ -876,7 +875,7 @@ namespace PKCore
                         else
                         {
                             // Possible tool failure that should kill the whole thing.
-                            throw new ExitException(EExitCode.NoInputsProcessed,
+                            throw new ExitException(EExitCode.CommunicationError,
                                 "Failed to download data from target");
                         }
                     }
@@ -908,36 +907,13 @@ namespace PKCore
                 throw new ExitException(EExitCode.NotImplemented,
                     "Writing to PIC32 chips is not implemented");
             }
-            WithMCLRAndPower(() =>
+            // The write pipeline (erase mode, OSCCAL and band gap, program memory, EEPROM, user
+            // IDs, verify, config) is DeviceWriteOperation.
+            WithMCLRAndPower(() => new DeviceWriteOperation
             {
-                /* Perform bulk erase */
-                WithProgEntryAndExitScript(() =>
-                {
-                    bool erased = BulkErase(overrides);
-
-                    if (overrides.HasFlag(EOverrides.BANDGAP_FIX) && CurrentPart.BandGapMask > 0)
-                    {
-                        WithDecrementedVDD(() => { WriteUserIDs(); WriteConfigFuse(); }, writememtypes, erased);
-                    }
-                    else
-                    {
-                        WriteUserIDs();
-                        WriteConfigFuse();
-                    }
-
-                    if (CurrentPart.Memory.HasFlag(EOpMemTypes.CALIBRATION_MEM))
-                    {
-                        WriteOSCCAL();
-                    }
-
-                    WriteProgramMemory(erased);
-
-                    if (CurrentPart.EEMem > 0)
-                    {
-                        WriteEEPROM();
-                    }
-                });
-            });
+                owner = this, memtypes = memtypes, writememtypes = writememtypes, overrides = overrides,
+                deviceWriteFlags = deviceWriteFlags, verbosity = verbosity
+            }.Run());
             erasedMemories.RemoveFlags(writememtypes);
         }
         #endregion

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-using Win32; using static Win32.API;
+
 
 using infinity.helpers;
 using infinity.helpers.Logging;

@@ -1,4 +1,4 @@
-using Common;
+using static PKCore.Common;
 using System;
 using System.Collections.Generic;
 

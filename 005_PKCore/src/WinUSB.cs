@@ -1,4 +1,4 @@
-using Common;
+using static PKCore.Common;
 using infinity.helpers;
 using infinity.helpers.Logging;
 using System;
