@@ -43,7 +43,7 @@ namespace PKCore
                 ReadOSCCAL(targetBuffers);
                 // The final program word holds the OSCCAL value read from the chip, so it is not
                 // expected to be blank.
-                targetBuffers.ProgramMemory[deviceBuffers.ProgramMemory.Length - 1] = deviceBuffers.OSCCAL;
+                targetBuffers.ProgramMemory[targetBuffers.ProgramMemory.Length - 1] = targetBuffers.OSCCAL;
             }
 
             //Read the bandgap if the part has one
@@ -51,8 +51,9 @@ namespace PKCore
                 ReadBandGap(targetBuffers);
             }
 
-            // Program is not in the mask, so program memory is scanned only when config words live
-            // inside it.
+            // The chip is compared against the expected blank image. HEFSAFArea carries the
+            // Program bit, so program memory is scanned too.
+            deviceBuffers = targetBuffers;
             return DeviceVerify(EVerifyMode.BlankCheck, 0, EVerifyFlags.None, EOpMemTypes.EEPROM | EOpMemTypes.ConfigWords | EOpMemTypes.UserIDs | EOpMemTypes.HEFSAFArea);
         }
 
@@ -427,6 +428,12 @@ namespace PKCore
             }
 
             WithMCLRAndPower(() => {
+                // OSCCAL (unless overridden) and the band gap are read before the erase and
+                // written back after it.
+                if (CurrentPart.OSCCALSave && !overrides.HasFlag(EOverrides.OSCCAL))
+                    ReadOSCCAL();
+                if (CurrentPart.BandGapMask > 0 && !overrides.HasFlag(BANDGAP))
+                    ReadBandGap();
                 WithProgEntryAndExitScript(() => {
                     // With NoBulkErase the chip is still entered and left, but the erase and the
                     // buffer masking are skipped. The erased flags below are set anyway.
@@ -452,12 +459,20 @@ namespace PKCore
                     }
 
                     //Mask out all config bytes that don't get erased when doing a full die erase
-                    for(int cbword=0;cbword < CurrentPart.ConfigWords; cbword++) {
+                    for(int cbword=0;IsConfigInProgramSpace && cbword < CurrentPart.ConfigWords; cbword++) {
                         // Config bits that a full erase leaves untouched are masked in the buffer
                         // so it matches the chip.
                         deviceBuffers.ProgramMemory[ConfigLocation + cbword] &= CurrentPart.ConfigMasks[cbword];
                     }
                 });
+                if (overrides.HasFlag(NoBulkErase))
+                    return;
+                if (CurrentPart.OSCCALSave) {
+                    WriteOSCCAL();
+                    deviceBuffers.ProgramMemory[deviceBuffers.ProgramMemory.Length - 1] = deviceBuffers.OSCCAL;
+                }
+                if (CurrentPart.BandGapMask > 0)
+                    WriteConfigOutsideProgMem();
             });
 
             erasedMemories.AddFlags(EOpMemTypes.Program | EOpMemTypes.EEPROM | EOpMemTypes.ConfigWords | EOpMemTypes.UserIDs);

@@ -345,6 +345,17 @@ namespace PKCore
 			}, 0, maxindex);
 		   }
 	    
+	    /// <summary>
+	    /// Flashes the firmware of a tool of the given version. Tools with PICkit 2 behaviour go
+	    /// through the PICkit 2 bootloader flasher; no other tool type has flashing code.
+	    /// </summary>
+	    public void FlashPKFirmware(PICkitVersions version)
+	    {
+	        if (version.GetAttr<ToolBehaviourAttribute>()?.behaviour != ToolBehaviour.PK2)
+	            throw new ExitException(EExitCode.NotImplemented, $"Flashing the firmware of a {version.GetDescription()} is not implemented");
+	        DownloadNewFirmwarePK2();
+	    }
+
 	    public void DownloadNewFirmwarePK2()
 	    {
 	        OpenTool(PICkitVersions.PK2);

@@ -684,7 +684,8 @@ namespace PKCore
         /// </summary>
         public uint[] GetReservedProgramMemoryBytes(ushort reservebytes)
         {
-            if (!((int)reservebytes).DivisibleBy((int)currentpart.Value.HEFSAFPageSizeWords))
+            // A part without HEF/SAF pages (page size 0) puts no page constraint on the amount.
+            if (currentpart.Value.HEFSAFPageSizeWords > 0 && !((int)reservebytes).DivisibleBy((int)currentpart.Value.HEFSAFPageSizeWords))
             {
                 throw new ExitException(EExitCode.ArgumentError,
                     $"Cannot reserve {reservebytes} HEF/SAF words. Amount must be a multiple of {currentpart.Value.HEFSAFPageSizeWords} words.");
@@ -802,7 +803,7 @@ namespace PKCore
                     // Copy data
                     buffer[bufIndex + wordsRead++] = mask;
 
-                    if (wordsRead == bufferSize || afterEachLoopCallback?.Invoke(wordsRead) == true)
+                    if (bufIndex + wordsRead == buffer.Length || afterEachLoopCallback?.Invoke(wordsRead) == true)
                     {
                         break;
                     }
