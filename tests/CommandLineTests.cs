@@ -43,6 +43,14 @@ namespace Tests
         }
 
         [Fact]
+        public void NoActionsNeedsAToolFirst()
+        {
+            var (code, output, _) = Cli.Run("-p", "PIC16F84A");
+            Assert.Equal(EExitCode.ToolNotFound, code);
+            Assert.Contains("No PICkit found", output);
+        }
+
+        [Fact]
         public void LogFileComesFromTheIniAndNologTurnsItOff()
         {
             var ini = Path.Combine(Cli.Dir, "PICkitCommandline.ini");

@@ -428,12 +428,16 @@ namespace PKCore
             }
 
             WithMCLRAndPower(() => {
-                // OSCCAL (unless overridden) and the band gap are read before the erase and
-                // written back after it.
+                // OSCCAL (unless overridden) and the band gap are read before the erase, kept
+                // across blank buffers and written back after it.
                 if (CurrentPart.OSCCALSave && !overrides.HasFlag(EOverrides.OSCCAL))
                     ReadOSCCAL();
                 if (CurrentPart.BandGapMask > 0 && !overrides.HasFlag(BANDGAP))
                     ReadBandGap();
+                uint osccal = deviceBuffers.OSCCAL, bandGap = deviceBuffers.BandGap;
+                ResetBuffers();
+                deviceBuffers.OSCCAL = osccal;
+                deviceBuffers.BandGap = bandGap;
                 WithProgEntryAndExitScript(() => {
                     // With NoBulkErase the chip is still entered and left, but the erase and the
                     // buffer masking are skipped. The erased flags below are set anyway.
@@ -580,10 +584,10 @@ namespace PKCore
                     m = ((d[4] * DOWNLOAD_BUFFER_SIZE) + d[3]);
                     config.vpp = (m / 65536m) * 13.7M;
                 } else {
-                    // Other tools send big-endian counts of 0.125 mV from byte 0, e.g. 26400 is
-                    // 3.3 V.
-                    config.vpp = (((d[0] * DOWNLOAD_BUFFER_SIZE) + d[1]) * .000125m);
-                    config.vdd = (((d[2] * DOWNLOAD_BUFFER_SIZE) + d[3]) * .000125m);
+                    // Other tools send big-endian counts of 0.125 mV after the report byte, e.g.
+                    // 26400 is 3.3 V.
+                    config.vpp = (((d[1] * DOWNLOAD_BUFFER_SIZE) + d[2]) * .000125m);
+                    config.vdd = (((d[3] * DOWNLOAD_BUFFER_SIZE) + d[4]) * .000125m);
                 }
             } else {
                 throw new ExitException(EExitCode.CommunicationError, "Unable to read voltages");

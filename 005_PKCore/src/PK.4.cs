@@ -374,7 +374,8 @@ namespace PKCore
 		    Log.ImportantLn("Downloading PICkit 2 Operating System");
 		    PK2_ReadHexAndDownload(FWFileNamePK2);
 		    Log.ImportantLn("Verifying PICkit 2 Operating System");
-		    PK2_ReadHexAndVerify(FWFileNamePK2);
+		    if (!PK2_ReadHexAndVerify(FWFileNamePK2))
+		        throw new ExitException(EExitCode.FirmwareError, "PICkit 2 Operating System verification failed");
 		    // The key is written only after download and verify. The tool is then reset and given
 		    // a second before it is opened again.
 		    PK2_BL_WriteFWLoadedKey();

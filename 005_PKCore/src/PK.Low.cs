@@ -174,6 +174,11 @@ namespace PKCore
 					default:
 						throw new CaseElseException();
 				}
+				// An erase of config memory clears the band gap; unless config words are written
+				// below, the saved band gap goes back now.
+				if (owner.CurrentPart.BandGapMask > 0 && writememtypes.LacksFlag(EOpMemTypes.ConfigWords) &&
+				    scope.eraseMode.HasAnyFlags(new[] {EEraseMode.BulkAll, EEraseMode.BulkProgMemAndConfig}))
+					owner.WriteConfigOutsideProgMem();
 				if (verbosity != EVerbosity.EllipsesOnly)
 					owner.Log.InfoLn("Writing to target...");
 				scope.endOfBuffer = owner.deviceBuffers.ProgramMemory.Length;
