@@ -6,9 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Runtime.CompilerServices;
 using PKCore;
-using PKCore.Common;
+using static PKCore.Common;
 using infinity.helpers;
-using infinity.helpers.Helpers;
+using static infinity.helpers.Helpers;
 using infinity.helpers.Logging;
 
 namespace GUICore
@@ -100,7 +100,7 @@ namespace GUICore
                             await TaskEx.Delay(1000);
                         }
 
-                        Log.InfoLn();
+                        Log.InfoLn("");
                     }
                 
                     await RunAsync(e.Filename, ERunTrigger.Implicit);
@@ -208,7 +208,7 @@ namespace GUICore
                             }
                             else
                             {
-                                exitcode = EExitCode.HEXFileNotFound;
+                                exitcode = EExitCode.FileNotFoundError;
                             }
                         }
                         catch (Exception e)
@@ -216,7 +216,7 @@ namespace GUICore
                             // Any failure while deleting or copying is reported as HEXCopyingError
                             // rather than propagated.
                             Log.Exception(e);
-                            exitcode = EExitCode.HEXCopyingError;
+                            exitcode = EExitCode.SystemError;
                         }
                     }
                     else
@@ -224,9 +224,9 @@ namespace GUICore
                         throw new ExitException(EExitCode.NotImplemented, $"AutoWatcher::RunAsync fallthrough ({Tool.GetType().FullName})");
                     }
 
-                    Log.SeparatorLn();
+                    Log.SeparatorLn("");
                     Log.SeparatorLn($"---");
-                    Log.SeparatorLn();
+                    Log.SeparatorLn("");
 
                     // RunResult and Status are set before re-arming and before RunStopped, so
                     // handlers see Idle or Watching.
@@ -251,7 +251,7 @@ namespace GUICore
                     RunResult = ERunResult.Failure;
                     Status = EStatus.Idle;
                     Log.ErrorLn(File.Exists(watchfile) ? "Error: Hexfile cannot be opened." : "Error: Hexfile does not exist.");
-                    RunStopped?.Raise(this, new RunStoppedEventArgs(EExitCode.FileOpenError, trigger));
+                    RunStopped?.Raise(this, new RunStoppedEventArgs(EExitCode.FileNotFoundError, trigger));
                 }
             }
         }

@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 
 using infinity;
-using infinity.forms;
 using infinity.helpers;
-using infinity.text;
 
 using static System.Threading.Tasks.TaskEx;
 

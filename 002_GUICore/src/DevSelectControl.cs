@@ -4,7 +4,7 @@ using System.Linq;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using PKCore;
-using PKCore.Common;
+using static PKCore.Common;
 using PKCommand;
 using infinity.helpers;
 

@@ -9,22 +9,16 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using GUICore.Controls;
-using GUIControls;
 using infinity;
 using infinity.helpers;
 using JetBrains.Annotations;
 using PKCore;
-using PKCore.Helpers;
-using SergeUtils;
-using SergeUtils.EasyCompressor;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using PKCore.Tools;
 using System.IO;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Reactive;
-using PKCore.Controls;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Microsoft.Runtime.CompilerServices;
@@ -45,13 +39,13 @@ public enum ERectangleCorner
 // wrappers to simplify access to the enum helpers mechanism
 // eg Color col = myenum.GetColour()
 public static Color GetColour<T>(this T self, Color? defaultvalue = null) where T : Enum =>
-    self.GetNameAndAttr<ColourAttribute>().attr
+    self.GetNameAndAttr<ColourAttribute>().Item2
         ?.colour ??
     defaultvalue ??
     Color.Transparent;
 
 public static DotStyleAttribute GetDotStyle<T>(this T self) where T : Enum =>
-    self.GetNameAndAttr<DotStyleAttribute>().attr;
+    self.GetNameAndAttr<DotStyleAttribute>().Item2;
 #endregion
 
 #region Control invocation
@@ -432,8 +426,8 @@ public static void InvokeEvent<T>(this Control self, [NotNull] EventHandler<T> e
 
 #region Collections
 // Returns the index of the first detected match of 'value'
-public static int? IndexOf<T>(this IEnumerable<T> self, T value) => self.Indexed().Where(i => i.item.Equals(value))
-                                                                        .Select(i => i.index).FirstOrNULL();
+public static int? IndexOf<T>(this IEnumerable<T> self, T value) => self.Indexed().Where(i => i.Item1.Equals(value))
+                                                                        .Select(i => i.Item2).FirstOrNULL();
 
 // Runs 'action' on each item as it is enumerated, passing the item on unchanged
 public static IEnumerable<T> Tap<T>(IEnumerable<T> self, Action<T> action)

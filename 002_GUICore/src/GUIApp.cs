@@ -2,9 +2,9 @@ using System;
 using System.Windows.Forms;
 using infinity.helpers;
 using infinity.helpers.Logging;
-using PKCore.Licensing;
+using PKCore;
+using static PKCore.Licensing;
 using static infinity.helpers.Extensions;
-using static infinity.helpers.Functions;
 using static infinity.helpers.Helpers;
 using static infinity.helpers.Meta;
 using static PKCommand.Meta;
@@ -53,12 +53,12 @@ namespace GUICore
 			{
 				License = Licensing.EnsureLicensed();
 				logger.ImportantLn("{0} v{1}", AppTitle, AppVersion.ToString2());
-				logger.ImportantLn("Product licensed to " + (License.LicenseeName ?? "NULL") + ".", ELogFlags.File);
-				logger.File(disclaimer.Dedent(), ELogFlags.File);
+				logger.ImportantLn("Product licensed to " + (License.LicenseeName ?? "NULL") + ".", ELogFlags.None);
+				logger.File(disclaimer.Dedent(), ELogFlags.None);
 
 				var ctor = typeof(TForm).GetConstructor(new[] { typeof(string), typeof(string[]) });
 				if (ctor is null)
-					throw new ExitException(EExitCode.FormNotFound, $"Could not find an appropriate constructor for type {typeof(TForm)}");
+					throw new ExitException(EExitCode.InternalError, $"Could not find an appropriate constructor for type {typeof(TForm)}");
 
 				// Exceptions thrown by the form's constructor arrive wrapped in
 				// TargetInvocationException, which HandleException unwraps.
@@ -77,13 +77,13 @@ namespace GUICore
 		public static void HandleException(Exception exception, bool fatal, IWin32Window? owner = null)
 		{
 			// Report the innermost exception from a reflected call rather than the wrapper.
-			if (exception is TargetInvocationException tie && InnermostException(tie) is Exception x)
+			if (exception is TargetInvocationException tie && tie.InnermostException() is Exception x)
 			{
 				logger.Exception(x);
 				if (x is ExitException)
 					MessageBox.Show(x.Message, AppExeFilename, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				else
-					MessageBox.Show(GetStandardInformation(x), AppExeFilename, MessageBoxButtons.OK, MessageBoxIcon.Error);
+					MessageBox.Show(x.GetStandardInformation(), AppExeFilename, MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			else if (exception is ExitException ee)
 			{
@@ -112,7 +112,7 @@ namespace GUICore
 		{
 			var logger = new Logger();
 			var logfile = MakeLogFilePath();
-			logger.AttachOutput(logfile, ELogLevel.Quiet, ELogLevel.Important, ELogLevel.Fatal, ELogLevel.Exception, ELogLevel.Error, ELogLevel.Verbose, ELogLevel.VeryVerbose);
+			logger.AttachOutput(logfile, ELogLevel.Important, ELogLevel.Error, ELogLevel.Info, ELogLevel.File);
 			return logger;
 		}
 

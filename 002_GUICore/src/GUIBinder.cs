@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using infinity.helpers;
-using SergeUtils;
 
 namespace GUICore
 {
@@ -126,7 +125,7 @@ namespace GUICore
 
 				// Reads the control on the invoker's UI thread, so a push can be triggered from
 				// any thread. A null control value becomes default(TControlValue).
-				Func<TControlValue> getControlValue = () => invoker.Invoke(() => { var v = controlPropInfo.GetValue(control, null); if (v != null) return (TControlValue)v; return default(TControlValue); });
+				Func<TControlValue> getControlValue = () => invoker.Invoke<TControlValue>(() => { var v = controlPropInfo.GetValue(control, null); if (v != null) return (TControlValue)v; return default(TControlValue); });
 
 				var backingPropertySetterHandler = new Action(() => { if (backingPropertySetter != null) backingPropertySetter(getControlValue()); });
 
@@ -381,7 +380,7 @@ namespace GUICore
 			// NumericUpDown.Value rejects values outside its range, so pulled values are clamped
 			// first. With Minimum 0 and Maximum 100, a stored 150 shows as 100 and a stored -5
 			// shows as 0. Pushes are not clamped.
-			AddBinding(Binding.Create<decimal, decimal>(control, "ValueChanged", "Value", () => BackingStore, backingPropertyName, accessibility, value => value.Min(control.Maximum).Max(control.Minimum)));
+			AddBinding(Binding.Create<decimal, decimal>(control, "ValueChanged", "Value", () => BackingStore, backingPropertyName, accessibility, value => Math.Max(Math.Min(value, control.Maximum), control.Minimum)));
 		}
 
 		public void AddBinding(NumericUpDown control, Func<decimal> backingPropertyGetter, Action<decimal> backingPropertySetter, EAccessibility accessibility = EAccessibility.Pushable | EAccessibility.Pullable)
@@ -419,7 +418,7 @@ namespace GUICore
 			control.DisplayMember = "description";
 			control.ValueMember = "value";
 
-			var items = Helpers.EnumerateEnum<TEnum>()
+			var items = infinity.helpers.Helpers.EnumerateEnum<TEnum>()
 				.Select(v => new ComboboxEnumItem<TEnum> { value = v, description = v.GetDescription() })
 				.ToArray();
 			control.Items.AddRange(items.OfType<object>().ToArray());

@@ -1,7 +1,6 @@
 using GUICore.Controls;
 using infinity.helpers;
 using infinity.helpers.Logging;
-using PKCommand.Lib.CommandBuildingBlocks;
 using PKCore;
 using static PKCore.DevFile;
 using System;
@@ -28,7 +27,7 @@ namespace GUICore
 
         protected readonly PowerControlGUIMgr powerControlGUIMgr = new PowerControlGUIMgr();
         protected readonly HotplugWatcher usbDevWatcher = new HotplugWatcher();
-        protected string SettingsFilename { get => SETTINGS_FILE_NAME.MakeUserProfileRelativeFilename(); }
+        protected string SettingsFilename { get => infinity.helpers.Helpers.MakeUserProfileRelativeFilename(SETTINGS_FILE_NAME); }
 
         private TSettings settings = new TSettings();
         /// <summary>
@@ -257,7 +256,7 @@ namespace GUICore
             {
                 var ser = new XmlSerializer(typeof(TSettings));
                 // The settings folder under the user profile may not exist yet on first save.
-                Helpers.EnsureDirectoriesExist(SettingsFilename);
+                infinity.helpers.Helpers.EnsureDirectoriesExist(SettingsFilename);
                 using (FileStream fs = File.Create(SettingsFilename))
                 {
                     ser.Serialize(fs, settings);
@@ -297,7 +296,7 @@ namespace GUICore
                             // The search runs on a worker thread to keep the UI responsive; the
                             // config control stays disabled meanwhile so its selection cannot
                             // change under it.
-                            var valid_params = await Task.Factory.StartNew(() => pk.SearchAllParts(t.descriptor(PK.EToolDescriptorType.Options)));
+                            var valid_params = await Task.Factory.StartNew(() => pk.SearchAllParts(t.descriptor(PK.EToolDescriptorType.BySerial)));
                             // Only an unambiguous single match goes into the MRU.
                             if (valid_params.Length == 1)
                             {
@@ -567,27 +566,27 @@ namespace GUICore
 
     public class GUIFormSettings : IGUIFormSettings
     {
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool AlwaysOnTop = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool ShowToasts = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool MinToTray = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool SupportMChipPoB = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool SupportAVR = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool SoundsMuted = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool UseSuccessSound = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public string? SuccessSoundFile = null;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool UseWarningSound = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public string? WarningSoundFile = null;
-        [Clone(CloneAttribute.ECloneHow.Value)] public bool UseErrorSound = false;
-        [Clone(CloneAttribute.ECloneHow.Value)] public string? ErrorSoundFile = null;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool AlwaysOnTop = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool ShowToasts = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool MinToTray = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool SupportMChipPoB = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool SupportAVR = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool SoundsMuted = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool UseSuccessSound = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public string? SuccessSoundFile = null;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool UseWarningSound = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public string? WarningSoundFile = null;
+        [Clone(CloneAttribute.ECloneHow.Default)] public bool UseErrorSound = false;
+        [Clone(CloneAttribute.ECloneHow.Default)] public string? ErrorSoundFile = null;
 
         /// <summary>
         /// Null means no bounds were saved, so the form opens at its default position.
         /// </summary>
-        [Clone(CloneAttribute.ECloneHow.Value)] public Rect? FormBounds { get; set; } = null;
+        [Clone(CloneAttribute.ECloneHow.Default)] public Rect? FormBounds { get; set; } = null;
         /// <summary>
         /// True if at least one of the three sounds is enabled and has a non-empty file.
         /// </summary>
         public bool AnySoundsEnabledAndConfigured { get => (UseSuccessSound && SuccessSoundFile.IsNotEmpty()) || (UseWarningSound && WarningSoundFile.IsNotEmpty()) || (UseErrorSound && ErrorSoundFile.IsNotEmpty()); }
-        [Clone(CloneAttribute.ECloneHow.Value)] public string? LocaleFile { get; set; } = null;
+        [Clone(CloneAttribute.ECloneHow.Default)] public string? LocaleFile { get; set; } = null;
     }
 }

@@ -85,7 +85,7 @@ namespace GUICore
         public static (bool, decimal) SetToolPowerOn(PKTool tool, Logger log, DevFile.DevicePartParams? part, decimal? overrideVoltage)
             {
             PK pk = new PK(log);
-            pk.OpenTool(tool.descriptor(PK.EToolDescriptorType.Specific));
+            pk.OpenTool(tool.descriptor(PK.EToolDescriptorType.BySerial));
 
             try
                 {
@@ -114,7 +114,7 @@ namespace GUICore
         public static bool SetToolPowerOff(PKTool tool, Logger log)
             {
             PK pk = new PK(log);
-            pk.OpenTool(tool.descriptor(PK.EToolDescriptorType.Specific));
+            pk.OpenTool(tool.descriptor(PK.EToolDescriptorType.BySerial));
 
             try
                 {
@@ -140,7 +140,7 @@ namespace GUICore
                 {
                 tool.status = pk.CheckFirmware();
 
-                if (tool.status == PK.PICkitStatus.NoDeviceDetected || tool.status == PK.PICkitStatus.OperatingNormally)
+                if (tool.status == PK.PICkitStatus.notFound || tool.status == PK.PICkitStatus.ready)
                     return null;
 
                 pk.ReadPICkitVoltages();

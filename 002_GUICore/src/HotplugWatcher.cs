@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Management;
 using System.Linq;
-using PKCore.PK;
+using static PKCore.PK;
 using infinity.helpers;
 using System.Globalization;
 
@@ -216,7 +216,7 @@ namespace GUICore
                         // A device counts as a tool when its vendor and product IDs match the USB
                         // ID attribute of any PICkitVersions member; members without that
                         // attribute are skipped.
-                        if (Helpers.EnumerateEnum<PICkitVersions>().Select(v => v.GetAttr<PICkitUSBDevIDAttribute>()).FirstOrDefault(devID => devID != null && d.vendorId == devID.vendorID && d.productId == devID.productID) != null)
+                        if (infinity.helpers.Helpers.EnumerateEnum<PICkitVersions>().Select(v => v.GetAttr<PICkitUSBDevIDAttribute>()).FirstOrDefault(devID => devID != null && d.vendorId == devID.vendorID && d.productId == devID.productID) != null)
                             ToolAddedOrRemoved.Raise(this, new ToolAddedOrRemovedEventArgs(added_or_removed, d));
                         else
                             OtherDeviceAddedOrRemoved.Raise(this, new USBAddedOrRemovedEventArgs(added_or_removed, d));

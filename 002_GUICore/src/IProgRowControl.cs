@@ -9,7 +9,7 @@ namespace GUICore {
         event EventHandler StatusUpdated;
         event EventHandler HiddenChanged;
 
-        ProgRowManager Manager { get; }
+        IProgRowsPanelManager Manager { get; }
         bool Hidden { get; }
     }
 }

@@ -93,7 +93,7 @@ namespace GUICore
 			{
 				this.filename = localefile;
 				if (this.filename.IsEmpty())
-					throw new ExitException(EExitCode._LocaleError, "Attempted to load a locale file without a filename");
+					throw new ExitException(EExitCode.InternalError, "Attempted to load a locale file without a filename");
 				var localedir = System.IO.Path.GetDirectoryName(this.filename)!;
 				var thisLocaleName = System.IO.Path.GetFileNameWithoutExtension(this.filename);
 				var iconpath = System.IO.Path.Combine(localedir, "icon.png");
@@ -151,7 +151,7 @@ namespace GUICore
 		{
 			// EnsureLocalesFound or FindLocaleFiles must have run first.
 			if (localeFiles == null)
-				throw new ExitException(EExitCode._LocaleError, "Attempted to load a locale by filename before enumerating locales");
+				throw new ExitException(EExitCode.InternalError, "Attempted to load a locale by filename before enumerating locales");
 			if (filename.IsNotEmpty())
 			{
 				// Both sides are made full paths so relative and absolute names match;

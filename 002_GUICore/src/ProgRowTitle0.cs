@@ -11,19 +11,6 @@ using System.Runtime.InteropServices;
 using infinity.helpers;
 
 namespace GUICore {
-	public interface IRowTitle : IGridContainer {
-		event EventHandler SizeChanged;
-		int Width { get; set; }
-		bool CanBeClosed { get; set; }
-		bool Locked { get; set; }
-		bool ShowCheckbox { get; set; }
-		bool ShowConfigButton { get; set; }
-		Color? Colour { get; set; }
-		Size TitleSize { get; set; }
-		bool Checked { get; set; }
-		Size MinSize { get; }
-	}
-
 	public class ProgRowTitle0 : UserControl, IRowTitle {
 		[DllImport("user32.dll")]
 		extern static int GetSystemMetrics(int smIndex);

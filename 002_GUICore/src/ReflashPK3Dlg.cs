@@ -26,22 +26,22 @@ namespace GUICore {
 		public DialogResult ShowDialog(IWin32Window owner, PKCore.PKTool tool) {
 			// The caption is set only for these two versions; others keep the designer text.
 			if (tool == null || !tool.IsValid)
-				throw new ExitException(EExitCode.NullEntityReference, "");
+				throw new ExitException(EExitCode.ArgumentError, "");
 
 			this.tool = tool;
 
 			switch (tool.version) {
-			case PK.PICkitVersions.LegacyMPLAB:
+			case PK.PICkitVersions.PK3:
 				lblCaption.Text = "Reflash " + tool.version.GetDescription() + " firmware";
 				break;
-			case PK.PICkitVersions.LegacyPK2:
+			case PK.PICkitVersions.PK2:
 				lblCaption.Text = "Reflash " + tool.version.GetDescription() + " into legacy mode";
 				break;
 			}
 
 			// The log and control states are set up on Load, before the dialog first paints.
 			Load += (s,e)=>{
-				pkLogTextbox1.AttachTo(log);
+				pkLogTextbox1.AttachTo(log, false, false, 0);
 				EnableControls();
 			};
 			return ShowDialog(owner);
@@ -75,7 +75,7 @@ namespace GUICore {
 					// Refuse to flash if the connected tool reports a different version than the
 					// one chosen.
 					if (pk.Tool.version != tool.version)
-						throw new ExitException(EExitCode.BadFirmware);
+						throw new ExitException(EExitCode.FirmwareError);
 					await Threads.TaskEx.Run(()=>pk.FlashPKFirmware( pk.Tool.version ));
 
 				} catch (Exception x) {
@@ -92,7 +92,7 @@ namespace GUICore {
 				}
 
 				tool = pk.OpenTool(tool);
-				var success = !tool.IsValid || pk.CheckFirmware() == PK.PICkitStatus.Good;
+				var success = !tool.IsValid || pk.CheckFirmware() == PK.PICkitStatus.ready;
 				state = success ? EState.Flashed : EState.Failed;
 
 				if (!success) {

@@ -129,7 +129,7 @@ namespace GUICore
 				else
 				{
 					throw new ExitException(
-						EExitCode._RegistryError,
+						EExitCode.SystemError,
 						"No serialiser for type " + typeof(T).FullName
 					);
 				}

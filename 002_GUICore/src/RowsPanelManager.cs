@@ -1,5 +1,4 @@
 using infinity.helpers;
-using PK.Core.Common;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -6,7 +6,7 @@ using System.Drawing;
 
 using infinity;
 using static infinity.helpers.Extensions;
-using static PKCore.Helpers.Extensions;
+using static GUICore.Extensions;
 using infinity.helpers;
 
 namespace GUICore

@@ -1,9 +1,10 @@
 using PKCore;
-using PKCore.Common;
+using static PKCore.Common;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using infinity.helpers;
 

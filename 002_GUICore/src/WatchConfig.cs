@@ -1,11 +1,7 @@
 using System;
 
-using PKCore.PK;
-using PKCore.Common;
-using PKCore.IPECore;
-using PKCore.PEDP;
-using PKCore.Helpers;
-using PKCore.Platforms;
+using static PKCore.PK;
+using static PKCore.Common;
 
 using infinity.helpers;
 
@@ -37,7 +33,7 @@ namespace GUICore
         /// </summary>
         public void CopyFrom(WatchConfig other)
 		{
-			foreach( var k in Helpers.EnumerateEnum<Key>() )
+			foreach( var k in infinity.helpers.Helpers.EnumerateEnum<Key>() )
 				Import(other, k);
 		}
 

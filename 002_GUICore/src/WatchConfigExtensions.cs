@@ -1,11 +1,5 @@
 using System.Linq;
 
-using PKCore.PK;
-using PKCore.Common;
-using PKCore.IPECore;
-using PKCore.PEDP;
-using PKCore.Helpers;
-using PKCore.Platforms;
 
 using infinity.helpers;
 
@@ -20,7 +14,7 @@ namespace GUICore
 		/// changed keys are joined.
 		/// </summary>
 		public static WatchConfig.KeyImpacts Impacts( this DataStoreBase<WatchConfig.Key>.ChangedEventArgs e) =>
-			(e.keys.Length == 0 ? Helpers.EnumerateEnum<WatchConfig.KeyImpacts>()
+			(e.keys.Length == 0 ? infinity.helpers.Helpers.EnumerateEnum<WatchConfig.KeyImpacts>()
 				: e.keys.Select(key => key.GetAttr<WatchConfig.KeyImpactAttribute>()?.impacts).HavingValues()).Join();
 	}
 }

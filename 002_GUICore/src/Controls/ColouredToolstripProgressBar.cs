@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using SergeUtils;
 using infinity;
 
 namespace GUICore.Controls {

@@ -221,7 +221,7 @@ namespace GUICore.Controls
 				// An object already held by another owning picker cannot be taken; its menu items
 				// are shown disabled.
 				if (TakeOwnership && objectsInUse.Contains(value))
-					throw new ExitException(EExitCode.RegisterNotRead, "Object already in use");
+					throw new ExitException(EExitCode.NotPossible, "Object already in use");
 
 				base.SelectedObject = value;
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Forms;
 using infinity.helpers;
-using PKCore.Common;
+using static PKCore.Common;
 using System.ComponentModel;
 
 namespace GUICore.Controls

@@ -6,7 +6,7 @@ using System;
 using GUICore.Forms;
 using static infinity.helpers.Helpers;
 using static infinity.helpers.Extensions;
-using Locale;
+using static GUICore.Locale;
 
 namespace GUICore.Controls
 {

@@ -42,15 +42,15 @@ namespace GUICore.Controls
                            // before the new text is appended.
                            if (maxLogLines > 0)
                                Text = Text.Split("\n").TakeLast(maxLogLines - 1).Join("\n");
-                           else if (clearLogOnRun && l == ELogLevel.Welcome)
+                           else if (clearLogOnRun && l == ELogLevel.Separator)
                                return;
                        }
 
                        AppendText(s);
                    });
                 }
-            }, ELogLevel.Always, ELogLevel.Error, ELogLevel.Warning,
-            ELogLevel.Dump, ELogLevel.Info, ELogLevel.Verbose, ELogLevel.Debug, ELogLevel.Welcome);
+            }, ELogLevel.Important, ELogLevel.Error, ELogLevel.Warn,
+            ELogLevel.Content, ELogLevel.Info, ELogLevel.Separator);
         }
 
         protected override void Dispose(bool disposing)

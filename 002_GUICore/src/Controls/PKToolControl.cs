@@ -20,10 +20,10 @@ namespace GUICore.Controls
 			// The interpreter yields the label and icon for each entry. A null tool shows "(none)"
 			// and the fallback question icon.
 			picker = new DropdownListPickerController<ITool>(this,
-				interrogator: () => ToolCache.Tools,
+				objectsFinder: () => ToolCache.Tools,
 				objectInterpreter: (t) => (t.IsNull() ? "(none)" : t.Summary(true), GetIcon(t)),
-				emptyStateText: "(no tool)", noObjectsText: "No tools found",
-				rescanAction: () => ToolCache.Scan()
+				noObjectString: "(no tool)", noObjectsFoundString: "No tools found",
+				onRefreshClicked: () => ToolCache.Scan()
 			);
 			InitializeComponent();
 			PKTool.ToolAliasLookupCallbackChanged += (s, e) => picker.RefreshDisplay();
@@ -31,7 +31,7 @@ namespace GUICore.Controls
 			// deselected before the list is rebuilt. With AutoReacquire on, a tool matching that
 			// descriptor is then reselected, unless the picker takes ownership and the tool is in
 			// use. The descriptor is not cleared here.
-			typeof(ToolCache).BlindObservableFromEvent(nameof(ToolCache.Scanned)).ObserveOnCurrent().Subscribe(() => {
+			Helpers.BlindObservableFromEvent(typeof(ToolCache), nameof(ToolCache.Scanned)).ObserveOnCurrent().Subscribe(() => {
 				if (Tool is IRealTool && !ToolCache.Tools.Contains(this.Tool)) {
 					lostToolDescriptor = picker.SelectedObject.Descriptor;
 					picker.SelectedObject = null;

@@ -58,7 +58,7 @@ namespace GUICore.Controls
 			this.lblVolts = new System.Windows.Forms.Label();
 			this.chkPowerOverride = new GUICore.Controls.RetroCheckbox();
 			this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
-			this.localisationProvider1 = new GUICore.LocalisationProvider(this.components);
+			this.localisationProvider1 = new GUICore.Controls.LocalisationProvider(this.components);
 			this.miniToolStrip = new System.Windows.Forms.ToolStrip();
 			this.devicePicker = new GUICore.Controls.TargetDevicePicker();
 			this.grpConfig4.SuspendLayout();

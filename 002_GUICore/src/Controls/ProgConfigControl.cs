@@ -3,13 +3,11 @@ using System.Reactive.Linq;
 using System.Windows.Forms;
 using GUICore;
 using GUICore.Controls;
-using GUICore.Target;
 using infinity.helpers;
 using PKCore;
-using PKCore.Common;
-using PKCore.Target;
+using static PKCore.Common;
 using static PKCore.PK;
-using AutoWatcher = GUICore.Target.AutoWatcher;
+using AutoWatcher = GUICore.AutoWatcher;
 
 namespace GUICore.Controls
 {
@@ -58,7 +56,7 @@ namespace GUICore.Controls
 
 			binder.AddOpMemBinding( chkProgmem, watchConfig, EOpMemTypes.Program );
 			binder.AddOpMemBinding( chkEEMem, watchConfig, EOpMemTypes.EEPROM );
-			binder.AddOpMemBinding( chkCfgMem, watchConfig, EOpMemTypes.Config );
+			binder.AddOpMemBinding( chkCfgMem, watchConfig, EOpMemTypes.ConfigWords );
 			binder.AddOpMemBinding( chkUserIDs, watchConfig, EOpMemTypes.UserIDs );
 
 			binder.AddBinding( chkSlowMode, nameof( WatchConfig.SlowMode ) );

@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
 using GUICore.Forms;
-using PICkit5.Dialogs;
 
 namespace GUICore.Controls
 {

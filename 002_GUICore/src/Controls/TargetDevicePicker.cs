@@ -1,9 +1,3 @@
-using GUICore.Target;
-using PICkit5.Dialogs;
-using PICkit5.FileFormats;
-using PICkit5.Part;
-using PICkit5.Programmer;
-using PICkit5.Serializers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,9 +7,8 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using System.ComponentModel;
-using SergeUtils;
-using PKCore.DevFile;
-using PKCore.Common;
+using static PKCore.DevFile;
+using static PKCore.Common;
 using infinity.helpers;
 
 namespace GUICore.Controls
