@@ -113,7 +113,9 @@ namespace GUICore
         public HotplugWatcher()
         {
             // Registration needs a window handle, so it waits for HandleCreated and is undone when
-            // that handle is destroyed.
+            // that handle is destroyed. Off Windows (Mono has no RegisterDeviceNotification)
+            // nothing registers, so no WM_DEVICECHANGE arrives.
+            if (Meta.Platform == Meta.EPlatform.Windows)
             HandleCreated += (s, e) => {
                 var dbcc = new DevBroadcastDeviceinterface
                 {
@@ -130,8 +132,9 @@ namespace GUICore
                 this.HandleDestroyed += (s2, e2) => UnregisterDeviceNotification(notificationHandle);
             };
 
-            // On XP no WMI volume watcher starts, so VolumeAddedOrRemoved never fires there.
-            if (!Meta.IsRunningOnXP)
+            // On XP, and off Windows (Mono has no WMI), no WMI volume watcher starts, so
+            // VolumeAddedOrRemoved never fires there.
+            if (Meta.Platform == Meta.EPlatform.Windows && !Meta.IsRunningOnXP)
             {
                 // USB volumes
                 var watcher = new ManagementEventWatcher();
