@@ -112,8 +112,9 @@ namespace GUICore {
 
 
 		protected override string ShowLoadOrSaveProjectDialog(DialogPurpose purpose, string extension, string defaultFile = null, string initialPath = null) {
-			var initialFile = mruList.FirstOrDefault();
-			// Fall back to the first recent project's folder only when the caller gives no folder.
+			// The caller's default file is offered; without one, the most recent project.
+			var initialFile = defaultFile ?? mruList.FirstOrDefault();
+			// Fall back to that file's folder only when the caller gives no folder.
 			if (initialPath.IsEmpty() && initialFile.IsNotEmpty())
 				initialPath = System.IO.Path.GetDirectoryName(initialFile);
 
