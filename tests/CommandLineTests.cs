@@ -65,6 +65,11 @@ namespace Tests
                 Assert.Contains("Error 19: Product license could not be validated", File.ReadAllText(logfile));
             }
             finally { File.Delete(ini); }
+            // Without a LOGFILE setting the log goes to the user's application data folder.
+            var defaultLog = Helpers.MakeLogFilePath();
+            File.Delete(defaultLog);
+            Cli.RunExe();
+            Assert.Contains("Error 19:", File.ReadAllText(defaultLog));
         }
 
         [Fact]

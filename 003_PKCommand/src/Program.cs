@@ -354,10 +354,9 @@ namespace PKCommand
                     throw new ExitException(EExitCode.Success, EExitFlags.NoFooter);
                 }
 
-                Prepare3_ConnectToTool();
-
-                /// Cut power now, unless the firmware is going to be flashed
-                if (!parsedArgs.PendingArgs().Includes("FIRMWARE"))
+                /// Cut power now, if the tool is ready and the firmware is not going to be flashed;
+                /// PerformActions reports a tool that is not ready
+                if (Prepare3_ConnectToTool() && !parsedArgs.PendingArgs().Includes("FIRMWARE"))
                     pk.CutPower();
 
                 PerformActions(parsedArgs);
@@ -615,11 +614,12 @@ namespace PKCommand
                     // The operand is plain hex with no "0x" prefix, four digits per word, so
                     // "3FE43FFF" gives 0x3FE4 and 0x3FFF. The word count must match the part
                     // exactly.
-                    pk.ConfigWords = operand.Batch(4)
+                    var configwords = operand.Batch(4)
                        .Select(chunk => uint.Parse(new string(chunk.ToArray()), System.Globalization.NumberStyles.HexNumber))
                        .ToArray();
-                    if (pk.ConfigWords.Length != pk.CurrentPart.ConfigWords)
+                    if (configwords.Length != pk.CurrentPart.ConfigWords)
                         throw new ExitException(EExitCode.ArgumentError, $"Must specify exactly {pk.CurrentPart.ConfigWords} literal configwords");
+                    pk.ConfigWords = configwords;
                 }
             }
             else

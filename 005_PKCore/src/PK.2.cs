@@ -49,6 +49,9 @@ namespace PKCore
             //Read the bandgap if the part has one
             if (CurrentPart.BandGapMask > 0) {
                 ReadBandGap(targetBuffers);
+                // An erase keeps the band gap bits of the first config word, so they are expected
+                // as read.
+                targetBuffers.ConfigWords[0] = (targetBuffers.ConfigWords[0] & ~CurrentPart.BandGapMask) | targetBuffers.BandGap;
             }
 
             // The chip is compared against the expected blank image. HEFSAFArea carries the

@@ -765,7 +765,7 @@ namespace PKCore
 				return EEraseMode.BulkProgMemAndConfig |
 					((CurrentPart.DebugRowEraseScript > 0 && CurrentPart.DebugRowEraseSize > 0
 						? EEraseMode.LowVoltage
-						: EEraseMode.None));
+						: 0));
 			}
 			// None is returned when no erase script fits the request.
 			return EEraseMode.None;

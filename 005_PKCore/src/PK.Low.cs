@@ -55,7 +55,7 @@ namespace PKCore
 		/// </summary>
 		internal void TurboReadProgMem(uint address, int blocks, ushort pageWords)
 		{
-			int bytes = blocks*pageWords*CurrentFamily.BytesPerLocation;
+			int words = blocks*pageWords;
 			{
 				// Families with ProgMemShift 0 take a doubled address.
 				TurboDownloadAddress(CurrentFamily.ProgMemShift == 0 ? address*2 : address);
@@ -66,7 +66,7 @@ namespace PKCore
 				// chunk.
 				int maxChunkLocations = UPLOAD_BUFFER_SIZE/(CurrentPart.ProgMemRdWords*numBytesPerLocation);
 				int maxChunkBytes = maxChunkLocations*CurrentPart.ProgMemRdWords;
-				int totalChunks = (int) Math.Ceiling((float) bytes/(float) maxChunkBytes);
+				int totalChunks = (int) Math.Ceiling((float) words/(float) maxChunkBytes);
 
 				MultiChunkRead(ProgramMemory, ScriptBufferReservedLocation.PROGMEM_RD, totalChunks, maxChunkBytes,
 					numBytesPerLocation, maxChunkLocations, UPLOAD_BUFFER_SIZE, address, null);

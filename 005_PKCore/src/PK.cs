@@ -449,7 +449,7 @@ namespace PKCore
                     Action turboread = () => WithProgEntryAndExitScript(() =>
                     {
                         TurboReadProgMem(address,
-                            bytes / CurrentPart.HEFSAFPageSizeWords / CurrentFamily.BytesPerLocation,
+                            bytes / CurrentPart.HEFSAFPageSizeWords,
                             CurrentPart.HEFSAFPageSizeWords);
                     });
                     WithMCLRAndPower(turboread);
@@ -710,6 +710,7 @@ namespace PKCore
                 hefsafIndex++;
                 bufferIndex++;
             }
+            deviceBuffers.MarkLoaded(EOpMemTypes.Program);
         }
 
         /// <summary>
