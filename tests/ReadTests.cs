@@ -106,7 +106,7 @@ namespace Tests
             using (var sim = new Sim("PIC18F25J10", vdd: "3.3"))
             {
                 sim.WriteKnown("pc");
-                Assert.Contains("ConfigWords = F4E1 FDC7 F8FF F1FF", sim.Ok("-gPC"));
+                Assert.Contains("ConfigWords = F4E1 FDC7 F8FF F1FF", sim.Ok("-gC"));
                 var (code, output) = sim.Job("-f", sim.In("c.hex"), "-gC");
                 Assert.Equal(EExitCode.NotSupported, code);
                 Assert.Contains("Cannot export config words by themselves", output);

@@ -515,6 +515,9 @@ namespace PKCommand
 
             if (memtypes.HasFlag(PK.EOpMemTypes.ConfigWords))
             {
+                // Config words kept in program memory are read with it.
+                if (pk.IsConfigInProgramSpace && memtypes.LacksFlag(PK.EOpMemTypes.Program))
+                    pk.ReadProgramMemory();
                 pk.ReadFuses();
 
                 if (opts.filename.IsEmpty())
