@@ -50,9 +50,10 @@ namespace GUICore {
 		void EnableControls() {
 			tblButtons.Enabled = state == EState.Ready;
 			tblFlashing.Visible = state == EState.Flashing;
-			// During flashing the buttons stay visible but disabled.
-			tblButtons.Visible = state.IsAny(EState.Ready, EState.Flashing, EState.Failed);
-			tblComplete.Visible = state == EState.Flashed;
+			// During flashing the buttons stay visible but disabled. A failure shows its message
+			// and the Close button, like a success.
+			tblButtons.Visible = state.IsAny(EState.Ready, EState.Flashing);
+			tblComplete.Visible = state.IsAny(EState.Flashed, EState.Failed);
 
 			// btnClose lies in tblComplete, so Enter and Esc move to it only while that panel
 			// shows.
@@ -82,7 +83,7 @@ namespace GUICore {
 					// The return still runs the finally block, which shows the Failed state.
 					log.Exception( x );
 					lblComplete1.Text = "Failed";
-					lblComplete2.Text = x.GetType().Name;
+					lblComplete2.Text = x.MessageOrName();
 					state = EState.Failed;
 					return;
 
