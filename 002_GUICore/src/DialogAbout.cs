@@ -136,8 +136,8 @@ namespace GUICore
         }
 
         /// <summary>
-        /// This builds the layout with "?" placeholders, which Prepare later overwrites. Every
-        /// constructor must call this first.
+        /// This builds the layout with "?" placeholders, which Prepare later overwrites, and
+        /// applies the current locale before that. Every constructor must call this first.
         /// </summary>
         private void InitializeComponent()
         {
@@ -403,6 +403,8 @@ namespace GUICore
             this.tableLayoutPanel3.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
+            this.localisationProvider1.AttachLayout(this);
+            this.localisationProvider1.ApplyLocale(GUIApp.Locale);
         }
     }
 }
