@@ -224,7 +224,9 @@ namespace GUICore
             // 
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.AutoSize = true;
+            // DoLayout sizes the row itself; with AutoSize on as well, Mono lays the list out
+            // over and over for seconds whenever rows are added.
+            this.AutoSize = false;
             this.Controls.Add(this.ApplyButton);
             this.Controls.Add(this.SummaryLabel);
             this.Controls.Add(this.SerialTextbox);

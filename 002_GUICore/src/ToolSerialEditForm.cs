@@ -28,6 +28,8 @@ namespace GUICore
         public ToolSerialEditForm()
         {
             InitializeComponent();
+            localisationProvider1.AttachLayout(this);
+            localisationProvider1.ApplyLocale(GUIApp.Locale);
         }
 
         public ToolSerialEditForm(Logger log) : this()
@@ -40,9 +42,9 @@ namespace GUICore
                 Enabled = false;
             };
             // The list is rebuilt only here, on each Scanned notification, not when Rescan
-            // returns. Scan runs on a pool thread.
-            Helpers.BlindObservableFromEvent(typeof(ToolCache), "Scanned")
-                .ObserveOnCurrent().Subscribe(() =>
+            // returns. Scan runs on a pool thread. The subscription ends when the form is
+            // disposed, so a closed form opens no tools on later scans.
+            Helpers.ObserveEventPatternOnCurrent<EventArgs>(typeof(ToolCache), "Scanned", this, _ =>
                 {
                     PopulateList();
                     Enabled = true;
@@ -62,6 +64,10 @@ namespace GUICore
         {
             this.WithSuspendLayoutAndUpdate(() =>
             {
+                // Each row keeps its tool open until its handle is destroyed, so the old rows are
+                // disposed rather than only removed.
+                foreach (var row in SerialListControl1.Controls.OfType<Control>().ToArray())
+                    row.Dispose();
                 SerialListControl1.Clear();
                 // Only PKTool entries get a row; other tools in the cache are skipped. Every
                 // rebuild creates fresh row controls.
