@@ -299,8 +299,10 @@ namespace GUICore
 					.Select(v => (v.Item2!.id, v.Item2!.defaultstring ?? v.Item1)));
 
 				// The id is padded to four digits, e.g. id 12 with text "Hi" and no source gives
-				// "0012,Hi,".
+				// "0012,Hi,". An id shared by several texts (AutoWatcher.EStatus.Watching and
+				// EProgOpStatus.Monitoring) is written once, as Load refuses a repeated id.
 				var allValues = fromMFormEnum.Union(enumEntries).OrderBy(m => m.Item1)
+					.GroupBy(m => m.Item1).Select(g => g.First())
 					.Select(v => string.Format("{0:0000},{1},{2}", v.Item1, v.Item2, sourceLocale?.GetString(v.Item1)))
 					.Join("\n");
 
