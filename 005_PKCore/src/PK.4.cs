@@ -358,7 +358,9 @@ namespace PKCore
 
 	    public void DownloadNewFirmwarePK2()
 	    {
-	        OpenTool(PICkitVersions.PK2);
+	        // The tool already open is the one flashed; otherwise the first PICkit 2.
+	        if (tool?.version != PICkitVersions.PK2)
+	            OpenTool(PICkitVersions.PK2);
 	        if (tool.status == PICkitStatus.notFound)
 	        {
 		        throw new ExitException(EExitCode.ToolNotFound, "No PICkit 2 found");
