@@ -126,7 +126,7 @@ namespace GUICore
 		{
 			var _ = AddRowInternal(control, position);
 			this.RowsChanged.Raise(this);
-			RowsAdded.Raise(this, new RowsChangedEventArgs(entries.Last()));
+			RowsAdded.Raise(this, new RowsChangedEventArgs(_));
 			return _;
 		}
 
@@ -345,7 +345,8 @@ namespace GUICore
 
 		/// <summary>
 		/// The equality check ends the loop if setting Selected raises RowSelected back into this
-		/// setter. Null clears the selection.
+		/// setter; the new row is recorded before the old one is deselected, so its RowDeselected
+		/// is a late one. Null clears the selection.
 		/// </summary>
 		public TRowControl SelectedRow
 		{
@@ -354,8 +355,9 @@ namespace GUICore
 			{
 				if (selectedRow == value) return;
 
-				if (selectedRow is ISelectableRowControl r) r.Selected = false;
+				var previous = selectedRow;
 				selectedRow = value;
+				if (previous is ISelectableRowControl r) r.Selected = false;
 				if (selectedRow is ISelectableRowControl r2) r2.Selected = true;
 				rowsPanel.Invalidate();
 				SelectedRowChanged.Raise(this, selectedRow);

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using GUICore;
+using GUICore.Controls;
+using GUICore.Forms;
+using infinity.helpers;
+using infinity.helpers.Logging;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// GUICore's rows, status bar, logs, file pickers, tabs and widget kit, each shown under Xvfb.
+    /// </summary>
+    public class GUIKitTests
+    {
+        // A row and its definition as a GUI program would write them.
+        [DataContract]
+        public class TestDef : IRowExportDefinition
+        {
+            [DataMember] public string Name { get; set; }
+        }
+
+        public class TestRow : UserControl, IRowControl, IColouredRowControl, INumberedRowControl, ISelectableRowControl
+        {
+            public readonly ProgRowTitle title = new ProgRowTitle { Dock = DockStyle.Left };
+            public int number;
+            bool selected;
+            public event EventHandler RowSelected, RowDeselected;
+
+            public TestRow()
+            {
+                Height = 60;
+                Controls.Add(title);
+                title.MouseDown += (s, e) => RowSelected?.Invoke(this, e);
+            }
+
+            public IRowExportDefinition Definition
+            {
+                get => new TestDef { Name = title.Text };
+                set => title.Text = ((TestDef)value).Name;
+            }
+
+            public void SetColour(Color colour) => title.SetColour(colour);
+            public int Number { set => number = value; }
+            public bool Selected
+            {
+                get => selected;
+                set
+                {
+                    if (selected == value) return;
+                    selected = value;
+                    (value ? RowSelected : RowDeselected)?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
+
+        class TestRows : RowsPanelManager<TestRow, TestDef>
+        {
+            public TestRows(ScrollableRowsContainer container) : base(container) { }
+        }
+
+        static Form ShowForm(params Control[] controls)
+        {
+            var form = new Form { ShowInTaskbar = false, ClientSize = new Size(400, 300) };
+            form.Controls.AddRange(controls);
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>Pumps messages until the condition holds or the time runs out.</summary>
+        static bool Pump(Func<bool> until, int ms = 3000)
+        {
+            var end = DateTime.Now.AddMilliseconds(ms);
+            while (!until() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return until();
+        }
+
+        static void UseFormsContext() => SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+
+        static T Invoke<T>(object target, string method, params object[] args) =>
+            (T)target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
+
+        static void Call(object target, string method, params object[] args) => Invoke<object>(target, method, args);
+
+        static void Click(Control c, Point p)
+        {
+            Call(c, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+            Call(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+        }
+
+        static Bitmap Snap(Control c)
+        {
+            var bmp = new Bitmap(c.Width, c.Height);
+            c.DrawToBitmap(bmp, new Rectangle(Point.Empty, c.Size));
+            return bmp;
+        }
+
+        [Fact]
+        public void GangedRowsAddMoveDeleteSelectAndRoundTripThroughAProjectFile()
+        {
+            var container = new ScrollableRowsContainer { Dock = DockStyle.Fill };
+            var rows = new TestRows(container);
+            int added = 0, deleted = 0;
+            rows.RowsAdded += (s, e) => added += e.controls.Length;
+            rows.RowsDeleted += (s, e) => deleted += e.controls.Length;
+
+            using (var form = ShowForm(container))
+            {
+                foreach (var name in new[] { "A", "B", "C" })
+                    rows.AddRow().Definition = new TestDef { Name = name };
+                Application.DoEvents();
+                string Names() => string.Join("", rows.Rows.Select(r => r.title.Text));
+
+                Assert.Equal(3, added);
+                var r = rows.Rows.ToArray();
+                Assert.Equal(new[] { 1, 2, 3 }, r.Select(x => x.number));
+                Assert.True(r[0].Top < r[1].Top && r[1].Top < r[2].Top);
+                Assert.Equal(r[0].Bottom + 2 + 5, r[1].Top);
+                Assert.Equal(RowsPanelManager.colours[2], r[1].title.Colour);
+
+                // Inserting at a position reports that row, not the last one.
+                TestRow inserted = null;
+                rows.RowsAdded += (s, e) => inserted = e.controls[0];
+                var x0 = rows.AddRow(position: 0);
+                Assert.Same(x0, inserted);
+                rows.DeleteRow(x0);
+
+                rows.MoveRowUp(r[2]);
+                Application.DoEvents();
+                Assert.Equal("ACB", Names());
+                Assert.True(r[2].Top < r[1].Top);
+                Assert.Equal(2, r[2].number);
+                rows.MoveRowDown(r[1]);   // already last
+                rows.MoveRowUp(r[0]);     // already first
+                Assert.Equal("ACB", Names());
+
+                r[1].title.Checked = false;
+                Assert.Equal(Color.LightGray, r[1].title.BackColor);
+
+                // Selecting a row, another, then clicking empty space.
+                var selections = new List<TestRow>();
+                rows.SelectedRowChanged += (s, e) => selections.Add(e.Value);
+                Call(r[0].title, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 30, 0));
+                Call(r[1].title, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 30, 0));
+                Assert.Same(r[1], rows.SelectedRow);
+                Assert.True(r[1].Selected);
+                Call(container.rowsPanel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+                Assert.Null(rows.SelectedRow);
+                Assert.False(r[1].Selected);
+                Assert.Equal(new[] { r[0], r[1], null }, selections);
+
+                var file = Path.GetTempFileName();
+                try
+                {
+                    rows.ExportRows(file);
+                    rows.DeleteRow(r[0]);
+                    Assert.Equal("CB", Names());
+                    rows.DeleteAllRows();
+                    Assert.Empty(rows.Rows);
+                    Assert.Equal(1 + 1 + 2, deleted);
+
+                    Assert.True(rows.ImportRows(file));
+                    Application.DoEvents();
+                    Assert.Equal("ACB", Names());
+                    Assert.Equal(new[] { 1, 2, 3 }, rows.Rows.Select(x => x.number));
+                    Assert.False(rows.ImportRows(new IRowExportDefinition[0]));
+                    Assert.Equal(3, rows.Rows.Count());
+                }
+                finally { File.Delete(file); }
+            }
+        }
+
+        [Fact]
+        public void ProgRowTitleButtonsLockAndStatusColours()
+        {
+            var title = new ProgRowTitle { Text = "1", Height = 120 };
+            int closed = 0, config = 0, log = 0, changed = 0;
+            title.CloseClicked += delegate { closed++; };
+            title.ConfigClicked += delegate { config++; };
+            title.LogButtonClicked += delegate { log++; };
+            title.CheckedChanged += delegate { changed++; };
+            title.CanBeClosed = true;
+
+            using (var form = ShowForm(title))
+            {
+                Snap(title).Dispose();   // paint lays out the items
+                Point At(ProgRowTitle.PRTKey k)
+                {
+                    var b = (Rectangle)typeof(ProgRowTitle.TitleItem).GetProperty("Bounds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(title[k]);
+                    return new Point(b.X + b.Width / 2, b.Y + b.Height / 2);
+                }
+                void Press(ProgRowTitle.PRTKey k)
+                {
+                    Call(title, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, At(k).X, At(k).Y, 0));
+                    Click(title, At(k));
+                }
+
+                Press(ProgRowTitle.PRTKey.Close);
+                Press(ProgRowTitle.PRTKey.Config);
+                Press(ProgRowTitle.PRTKey.Log);
+                Press(ProgRowTitle.PRTKey.Checkbox);
+                Assert.Equal((1, 1, 1, 1), (closed, config, log, changed));
+                Assert.False(title.Checked);
+                Assert.Equal(Color.LightGray, title.BackColor);
+
+                title.Locked = true;
+                Assert.False(title[ProgRowTitle.PRTKey.Close].Visible);
+                Assert.True(title[ProgRowTitle.PRTKey.Lock].Visible);
+            }
+
+            Assert.Equal(Color.Red, EProgOpStatus.Failed.GetColour());
+            Assert.Equal(Color.DarkGreen, EProgOpStatus.Running.GetColour());
+            Assert.Equal(Color.FromArgb(unchecked((int)0xFF5AD75A)), EProgOpStatus.Success.GetDotStyle().colour);
+            Assert.True(EProgOpStatus.Ready.GetDotStyle().filled);
+            Assert.False(EProgOpStatus.Disabled.GetDotStyle().filled);
+            Assert.Equal("Not Ready", EProgOpStatus.NotReady.GetLocalised());
+        }
+
+        [Fact]
+        public void ColourFaderFadesAndACancelStopsTheFade()
+        {
+            UseFormsContext();
+            var label = new FadingToolStripStatusLabel { Text = "Ready", ForeColor = Color.Black };
+            var strip = new StatusStrip();
+            strip.Items.Add(label);
+            using (var form = ShowForm(strip))
+            {
+                var fade = label.FadeColourAsync(Color.FromArgb(255, 200, 0, 0), 0, 4, 200);
+                Assert.True(Pump(() => fade.IsCompleted));
+                Assert.Equal(Color.FromArgb(255, 200, 0, 0), label.ForeColor);
+
+                fade = label.FadeColourAsync(Color.Blue, 100, 10, 2000);
+                var set = label.SetColourAsync(Color.Green);
+                Assert.True(Pump(() => set.IsCompleted && fade.IsCompleted, 1000));
+                Pump(() => false, 200);
+                Assert.Equal(Color.Green, label.ForeColor);
+            }
+        }
+    }
+}
