@@ -102,6 +102,15 @@ namespace Tests
             Call(c, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
         }
 
+        /// <summary>A tool strip item's own painting, on a bitmap of its size.</summary>
+        static Bitmap Snap(ToolStripItem item)
+        {
+            var bmp = new Bitmap(item.Width, item.Height);
+            using (var g = Graphics.FromImage(bmp))
+                Call(item, "OnPaint", new PaintEventArgs(g, new Rectangle(Point.Empty, item.Size)));
+            return bmp;
+        }
+
         static Bitmap Snap(Control c)
         {
             var bmp = new Bitmap(c.Width, c.Height);
@@ -249,6 +258,139 @@ namespace Tests
                 Pump(() => false, 200);
                 Assert.Equal(Color.Green, label.ForeColor);
             }
+        }
+            [Fact]
+        public void StatusBarProgressShowsValuePendingAndBusyAndItsThreadsOutliveNoStrip()
+        {
+            var bar = new ColouredToolstripProgressBar { AutoSize = false, Width = 200, ForeColor = Color.Blue, BackColor = Color.White };
+            var spinner = new ToolStripSpinner { AutoSize = false, Width = 20 };
+            var strip = new StatusStrip { BackColor = Color.White };
+            strip.Items.AddRange(new ToolStripItem[] { bar, spinner });
+            var faults = new List<object>();
+            UnhandledExceptionEventHandler onFault = (s, e) => faults.Add(e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += onFault;
+            using (var form = ShowForm(strip))
+            {
+                bar.Value = 25;
+                bar.PendingValue = 75;
+                Application.DoEvents();
+                if (bar.Height == 0) bar.Height = 16; var y = bar.Height / 2;
+                using (var bmp = Snap(bar))
+                {
+                    Assert.True(bmp.GetPixel(10, y).B > 150 && bmp.GetPixel(10, y).R < 150);   // filled
+                    var pending = Enumerable.Range(60, 80).Select(x => bmp.GetPixel(x, y)).ToArray();
+                    Assert.Contains(pending, c => c.R < 100);       // hatch
+                    Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(190, y).ToArgb());
+                }
+                bar.Value = 30;
+                Assert.Null(bar.PendingValue);
+
+                bar.Value = 100;
+                Assert.False(bar.AnimateBusy);
+                using (var still = Snap(bar))
+                {
+                    bar.AnimateBusy = true;
+                    Assert.True(Pump(() => { using (var bmp = Snap(bar)) return Enumerable.Range(0, 200).Any(x => bmp.GetPixel(x, y) != still.GetPixel(x, y)); }, 8000), "busy");
+                }
+
+                var rotation = typeof(ToolStripSpinner).GetField("rotation", BindingFlags.Instance | BindingFlags.NonPublic);
+                var r0 = (int)rotation.GetValue(spinner);
+                Assert.True(Pump(() => (int)rotation.GetValue(spinner) != r0), "spin");
+
+                // Taken off its strip, or its strip closed, the bar's threads end without a fault.
+                strip.Items.Remove(bar);
+                Pump(() => false, 300);
+                strip.Items.Add(bar);
+                Pump(() => false, 300);
+            }
+            Pump(() => false, 300);
+            AppDomain.CurrentDomain.UnhandledException -= onFault;
+            Assert.Empty(faults);
+        }
+
+        [Fact]
+        public void RunCounterClickEditsTheCountInItsDialog()
+        {
+            var counter = new RunCounterToolStripItem { Value = 7 };
+            var strip = new StatusStrip();
+            strip.Items.Add(counter);
+            using (var form = ShowForm(strip))
+            {
+                Assert.Equal(3 * 9 - 1 + 6, counter.Width);
+                var timer = new System.Windows.Forms.Timer { Interval = 50, Enabled = true };
+                timer.Tick += delegate
+                {
+                    if (Application.OpenForms.OfType<EditCounterDialog>().FirstOrDefault() is EditCounterDialog dlg && dlg.Visible)
+                    {
+                        timer.Stop();
+                        var ud = All(dlg).OfType<NumericUpDown>().Single();
+                        Assert.Equal(7, ud.Value);
+                        ud.Value = 1234;
+                        dlg.DialogResult = DialogResult.OK;
+                    }
+                };
+                counter.PerformClick();
+                timer.Dispose();
+                Assert.Equal(1234, counter.Value);
+                Assert.Equal(4 * 9 - 1 + 6, counter.Width);
+            }
+        }
+
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        [Fact]
+        public void PKLogTextboxFollowsItsLoggerWithLineLimitAndClearOnRun()
+        {
+            var log = new Logger();
+            var limited = new PKLogTextbox();
+            var cleared = new PKLogTextbox();
+            limited.AttachTo(log, true, false, 3);
+            log.InfoLn("before the handle");
+            using (var form = ShowForm(limited, cleared))
+            {
+                cleared.AttachTo(log, true, true, 0);
+                cleared.AttachTo(log, true, true, 0);   // again: no doubled lines
+                for (int i = 1; i <= 5; i++) log.InfoLn("line {0}", i);
+                string[] Lines(TextBox t) => t.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(new[] { "line 3", "line 4", "line 5" }, Lines(limited));
+                Assert.Equal(5, Lines(cleared).Length);
+
+                log.SeparatorLn("---");
+                log.InfoLn("run 2");
+                Assert.Equal(new[] { "run 2" }, Lines(cleared));
+                log.ProgressLn("not shown");
+                Assert.DoesNotContain("not shown", cleared.Text);
+            }
+        }
+
+        [Fact]
+        public void LogTextboxTrimsWholeLinesAndLogStringCollectionCapsItsLines()
+        {
+            var box = new LogTextbox();
+            using (var form = ShowForm(box))
+            {
+                var nl = Environment.NewLine;
+                box.Append("one" + nl + "two" + nl);
+                box.Append("thr");
+                box.Append("ee" + nl + "four" + nl);
+                box.TrimStartLines(2);
+                var text = (TextBox)box.Controls[0];
+                Assert.Equal("three" + nl + "four" + nl, text.Text);
+                box.SetText("only");
+                Assert.Equal("only", text.Text);
+            }
+
+            var lines = new LogStringCollection();
+            int trimmed = 0, appended = 0;
+            lines.ContentTrimmed += (s, e) => trimmed += e.lineCount;
+            lines.ContentAppended += (s, e) => appended++;
+            var n = Environment.NewLine;
+            lines.Append("a" + n + "b" + n + "c");
+            lines.Append(n + "d" + n);
+            Assert.Equal(new[] { "a" + n, "b" + n, "c" + n, "d" + n }, lines.Content);
+            lines.MaxLines = 2;
+            Assert.Equal(new[] { "c" + n, "d" + n }, lines.Content);
+            Assert.Equal((2, 2), (trimmed, appended));
         }
     }
 }

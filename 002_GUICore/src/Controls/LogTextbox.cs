@@ -59,7 +59,8 @@ namespace GUICore.Controls
 
             foreach (var str in strings)
             {
-                if (lines.FirstOrAdd().ToString().EndsWith(Environment.NewLine)) lines.Add(new StringBuilder(str));
+                lines.FirstOrAdd();
+                if (lines.Last().ToString().EndsWith(Environment.NewLine)) lines.Add(new StringBuilder(str));
                 else lines.Last().Append(str);
 
                 // A line that ends in NewLine is closed. An empty builder then takes the next

@@ -38,12 +38,18 @@ namespace GUICore.Controls
                    {
                        if (autoCleanLog)
                        {
-                           // With 100 as the limit, the last 99 lines split on "\n" are kept
-                           // before the new text is appended.
+                           // With 100 as the limit, the last 99 lines split on "\n" (and the
+                           // empty piece after the final one) are kept before the new text is
+                           // appended.
                            if (maxLogLines > 0)
-                               Text = Text.Split("\n").TakeLast(maxLogLines - 1).Join("\n");
+                               Text = Text.Split("\n").TakeLast(maxLogLines).Join("\n");
+                           // Without a line limit, a run's separator clears the log and is
+                           // not shown itself.
                            else if (clearLogOnRun && l == ELogLevel.Separator)
+                           {
+                               Clear();
                                return;
+                           }
                        }
 
                        AppendText(s);

@@ -27,7 +27,9 @@ namespace GUICore.Controls
 				while (!Control.IsHandleCreated)
 					Thread.Sleep(stepDelayMS);
 
-				while (!Control.IsDisposed)
+				// Control turns null when the item leaves its strip (also when the strip is
+				// disposed); the thread then ends, as the progress bar's own one does.
+				while (Control?.IsDisposed == false)
 				{
 					if (!highlightPos.HasValue)
 					{
@@ -39,7 +41,7 @@ namespace GUICore.Controls
 
 					Thread.Sleep(stepDelayMS);
 
-					Control.Invalidate();
+					Control?.Invalidate();
 					highlightPos = highlightPos + 1;
 
 					int barWidth = barWidthGetter();
