@@ -12,9 +12,6 @@ using infinity.helpers;
 
 namespace GUICore {
 	public class ProgRowTitle0 : UserControl, IRowTitle {
-		[DllImport("user32.dll")]
-		extern static int GetSystemMetrics(int smIndex);
-
 		public class MouseDragStartedEventArgs : EventArgs {
 			public readonly Size mouseOffset;
 
@@ -38,10 +35,10 @@ namespace GUICore {
 		public event EventHandler LockedChanged;
 		public event EventHandler ConfigClicked;
 		public event EventHandler LogButtonClicked;
+		public event EventHandler MoveUpClicked;
+		public event EventHandler MoveDownClicked;
 		public event EventHandler<MouseDragStartedEventArgs> DragStarted;
 		public event EventHandler<MouseDragEndedEventArgs> DragEnded;
-		private const int SM_CXDRAG = 68;
-		private const int SM_CYDRAG = 69;
 		private bool closeable_ = true;
 		private bool locked__ = false;
 		private Size titleSize__ = new Size(0, 0);
@@ -75,8 +72,9 @@ namespace GUICore {
 			// double buffering avoids flicker.
 			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 			btnClose.Click += (s, e) => CloseClicked.Raise(this);
-			btnLog.Click += (s, e) => AddClicked.Raise(this);
 			btnConfig.Click += (s, e) => ConfigClicked.Raise(this);
+			MoveUpButton.Click += (s, e) => MoveUpClicked.Raise(this);
+			MoveDownButton.Click += (s, e) => MoveDownClicked.Raise(this);
 			TextChanged += (s, e) => { DoLayout(); };
 			// This runs before the handlers below are attached, so the first assignment neither
 			// restyles the control nor is forwarded.
@@ -86,8 +84,7 @@ namespace GUICore {
 			};
 			btnChecked.CheckedChanged += (_s, _e) => CheckedChanged.Raise(this);
 			// The system drag threshold in pixels, so a jittery click does not start a drag.
-			// Math.Abs keeps the size non-negative.
-			dragGraceDistance = new Size(Math.Abs(GetSystemMetrics(SM_CXDRAG)), Math.Abs(GetSystemMetrics(SM_CYDRAG)));
+			dragGraceDistance = SystemInformation.DragSize;
 		}
 
 		/// <summary>
@@ -166,7 +163,7 @@ namespace GUICore {
 			if(!locked__) {
 				if(mouseDownLocation is Point start) {
 					var offset = e.Location.Subtract(start);
-					if(Math.Abs(start.X - offset.Width) > dragGraceDistance.Width || Math.Abs(start.Y - offset.Height) > dragGraceDistance.Height) {
+					if(Math.Abs(offset.Width) > dragGraceDistance.Width || Math.Abs(offset.Height) > dragGraceDistance.Height) {
 						dragStartOffset = start.Subtract(Location);
 						DragStarted.Raise(this, new MouseDragStartedEventArgs(dragStartOffset.Value));
 					}
@@ -333,7 +330,7 @@ namespace GUICore {
 			this.MoveDownButton.Size = new Size(20, 12);
 			this.MoveDownButton.TabIndex = 9;
 			this.MoveDownButton.TabStop = false;
-			this.toolTip1.SetToolTip(this.MoveDownButton, "Close");
+			this.toolTip1.SetToolTip(this.MoveDownButton, "Move down");
 			this.MoveDownButton.Visible = false;
 			// 
 			// MoveDownSeparator
@@ -428,7 +425,7 @@ namespace GUICore {
 			this.MoveUpButton.Size = new Size(20, 12);
 			this.MoveUpButton.TabIndex = 6;
 			this.MoveUpButton.TabStop = false;
-			this.toolTip1.SetToolTip(this.MoveUpButton, "Close");
+			this.toolTip1.SetToolTip(this.MoveUpButton, "Move up");
 			this.MoveUpButton.Visible = false;
 			// 
 			// MoveUpSeparator

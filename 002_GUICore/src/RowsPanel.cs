@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.Layout;
 
@@ -22,5 +23,12 @@ namespace GUICore
 		}
 
 		public override LayoutEngine LayoutEngine => layoutEngine ?? base.LayoutEngine;
+
+		/// <summary>
+		/// A layout engine of one's own has no say in the preferred size, so an AutoSize panel
+		/// measures itself: down to the lowest visible row and its margin, plus the padding.
+		/// </summary>
+		public override System.Drawing.Size GetPreferredSize(System.Drawing.Size proposedSize) =>
+			new System.Drawing.Size(proposedSize.Width, Controls.Cast<Control>().Where(c => c.Visible).Select(c => c.Bounds.Bottom + c.Margin.Bottom).DefaultIfEmpty(0).Max() + Padding.Bottom);
 	}
 }
