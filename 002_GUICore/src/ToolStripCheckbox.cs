@@ -61,7 +61,7 @@ namespace GUICore
 
         private void InitializeComponent()
         {
-            this.CheckedChanged += new EventHandler(this.ToolStripCheckbox_CheckedChanged);
+            this.CheckStateChanged += new EventHandler(this.ToolStripCheckbox_CheckedChanged);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace GUICore.Controls
 				//NOTE: funny looking workaround needed for digit to be rendered perfectly in the middle vertically by DrawString()
 				e.Graphics.TranslateTransform(0.5f, 0);
 				e.Graphics.DrawString(digits[i].ToString(), font, Brushes.White, digitRect, stringFormat);
-				e.Graphics.ResetTransform();
+				e.Graphics.TranslateTransform(-0.5f, 0);
 
 				rect.Offset(digitSegmentWidth + digitGap, 0);
 			}
@@ -72,8 +72,8 @@ namespace GUICore.Controls
 		public int Value {
 			get { return count; }
 			set {
-				// Resizing at once lets the item widen when the value gains a digit.
-				count = value; if (this.AutoSize) this.Size = this.GetPreferredSize(new Size());
+				// Resizing at once lets the item widen when the value gains a digit; the height is kept.
+				count = value; if (this.AutoSize) this.Size = this.GetPreferredSize(this.Size);
 			}
 		}
 

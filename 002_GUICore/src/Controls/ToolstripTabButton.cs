@@ -16,8 +16,9 @@ namespace GUICore.Controls
 
 		protected override void OnCheckedChanged(EventArgs e) {
 			base.OnCheckedChanged(e);
-			// Raised on every change of Checked, unchecking included, after the base handlers.
-			BecameChecked.Raise(this);
+			// Raised when the button becomes checked, after the base handlers.
+			if (Checked)
+				BecameChecked.Raise(this);
 		}
 	}
 }
