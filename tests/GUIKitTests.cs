@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using GUICore;
 using GUICore.Controls;
@@ -83,18 +82,29 @@ namespace Tests
             var end = DateTime.Now.AddMilliseconds(ms);
             while (!until() && DateTime.Now < end)
             {
+                while (SynchronizationContext.Current is PumpContext pc && pc.posted.TryDequeue(out var a)) a();
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
             return until();
         }
 
-        static void UseFormsContext() => SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        /// <summary>Runs awaited continuations on the test thread, from Pump.</summary>
+        class PumpContext : SynchronizationContext
+        {
+            public readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(() => d(state));
+        }
+
+        static void UsePumpContext() => SynchronizationContext.SetSynchronizationContext(new PumpContext());
 
         static T Invoke<T>(object target, string method, params object[] args) =>
-            (T)target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
+            (T)target.GetType().GetMethod(method, Private | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
 
         static void Call(object target, string method, params object[] args) => Invoke<object>(target, method, args);
+
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+        static object Field(object o, string name) => o.GetType().GetField(name, Private).GetValue(o);
 
         static void Click(Control c, Point p)
         {
@@ -139,6 +149,7 @@ namespace Tests
                 Assert.Equal(new[] { 1, 2, 3 }, r.Select(x => x.number));
                 Assert.True(r[0].Top < r[1].Top && r[1].Top < r[2].Top);
                 Assert.Equal(r[0].Bottom + 2 + 5, r[1].Top);
+                Assert.Equal(r[2].Bottom + 5 + 2, container.rowsPanel.Height);   // the panel grows to its rows
                 Assert.Equal(RowsPanelManager.colours[2], r[1].title.Colour);
 
                 // Inserting at a position reports that row, not the last one.
@@ -209,7 +220,7 @@ namespace Tests
                 Snap(title).Dispose();   // paint lays out the items
                 Point At(ProgRowTitle.PRTKey k)
                 {
-                    var b = (Rectangle)typeof(ProgRowTitle.TitleItem).GetProperty("Bounds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(title[k]);
+                    var b = (Rectangle)typeof(ProgRowTitle.TitleItem).GetProperty("Bounds", Private).GetValue(title[k]);
                     return new Point(b.X + b.Width / 2, b.Y + b.Height / 2);
                 }
                 void Press(ProgRowTitle.PRTKey k)
@@ -231,6 +242,16 @@ namespace Tests
                 Assert.True(title[ProgRowTitle.PRTKey.Lock].Visible);
             }
 
+            // The older title strip: move buttons and the log button each raise their own event.
+            var title0 = new ProgRowTitle0 { Text = "2", ShowUpDownButtons = true };
+            var raised = new List<string>();
+            foreach (var ev in new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked", "AddClicked", "CloseClicked" })
+                typeof(ProgRowTitle0).GetEvent(ev).AddEventHandler(title0, new EventHandler((s, e) => raised.Add(ev)));
+            using (var form = ShowForm(title0))
+                foreach (var button in new[] { "MoveUpButton", "MoveDownButton", "btnLog" })
+                    Call(Field(title0, button), "OnClick", EventArgs.Empty);
+            Assert.Equal(new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked" }, raised);
+
             Assert.Equal(Color.Red, EProgOpStatus.Failed.GetColour());
             Assert.Equal(Color.DarkGreen, EProgOpStatus.Running.GetColour());
             Assert.Equal(Color.FromArgb(unchecked((int)0xFF5AD75A)), EProgOpStatus.Success.GetDotStyle().colour);
@@ -242,12 +263,12 @@ namespace Tests
         [Fact]
         public void ColourFaderFadesAndACancelStopsTheFade()
         {
-            UseFormsContext();
             var label = new FadingToolStripStatusLabel { Text = "Ready", ForeColor = Color.Black };
             var strip = new StatusStrip();
             strip.Items.Add(label);
             using (var form = ShowForm(strip))
             {
+                UsePumpContext();
                 var fade = label.FadeColourAsync(Color.FromArgb(255, 200, 0, 0), 0, 4, 200);
                 Assert.True(Pump(() => fade.IsCompleted));
                 Assert.Equal(Color.FromArgb(255, 200, 0, 0), label.ForeColor);
@@ -262,7 +283,7 @@ namespace Tests
             [Fact]
         public void StatusBarProgressShowsValuePendingAndBusyAndItsThreadsOutliveNoStrip()
         {
-            var bar = new ColouredToolstripProgressBar { AutoSize = false, Width = 200, ForeColor = Color.Blue, BackColor = Color.White };
+            var bar = new ColouredToolstripProgressBar { AutoSize = false, Size = new Size(200, 16), ForeColor = Color.Blue, BackColor = Color.White };
             var spinner = new ToolStripSpinner { AutoSize = false, Width = 20 };
             var strip = new StatusStrip { BackColor = Color.White };
             strip.Items.AddRange(new ToolStripItem[] { bar, spinner });
@@ -274,7 +295,7 @@ namespace Tests
                 bar.Value = 25;
                 bar.PendingValue = 75;
                 Application.DoEvents();
-                if (bar.Height == 0) bar.Height = 16; var y = bar.Height / 2;
+                var y = bar.Height / 2;
                 using (var bmp = Snap(bar))
                 {
                     Assert.True(bmp.GetPixel(10, y).B > 150 && bmp.GetPixel(10, y).R < 150);   // filled
@@ -293,9 +314,8 @@ namespace Tests
                     Assert.True(Pump(() => { using (var bmp = Snap(bar)) return Enumerable.Range(0, 200).Any(x => bmp.GetPixel(x, y) != still.GetPixel(x, y)); }, 8000), "busy");
                 }
 
-                var rotation = typeof(ToolStripSpinner).GetField("rotation", BindingFlags.Instance | BindingFlags.NonPublic);
-                var r0 = (int)rotation.GetValue(spinner);
-                Assert.True(Pump(() => (int)rotation.GetValue(spinner) != r0), "spin");
+                var r0 = (int)Field(spinner, "rotation");
+                Assert.True(Pump(() => (int)Field(spinner, "rotation") != r0), "spin");
 
                 // Taken off its strip, or its strip closed, the bar's threads end without a fault.
                 strip.Items.Remove(bar);
@@ -313,7 +333,7 @@ namespace Tests
         {
             var counter = new RunCounterToolStripItem { Value = 7 };
             var strip = new StatusStrip();
-            strip.Items.Add(counter);
+            strip.Items.AddRange(new ToolStripItem[] { new ToolStripStatusLabel("Runs:"), counter });
             using (var form = ShowForm(strip))
             {
                 Assert.Equal(3 * 9 - 1 + 6, counter.Width);
@@ -333,6 +353,15 @@ namespace Tests
                 timer.Dispose();
                 Assert.Equal(1234, counter.Value);
                 Assert.Equal(4 * 9 - 1 + 6, counter.Width);
+
+                // Painted where its strip puts it: every digit inside its own bounds.
+                using (var bmp = new Bitmap(100, counter.Height))
+                using (var g = Graphics.FromImage(bmp))
+                {
+                    g.TranslateTransform(50, 0);
+                    Call(counter, "OnPaint", new PaintEventArgs(g, new Rectangle(Point.Empty, counter.Size)));
+                    Assert.All(Enumerable.Range(0, 50), x => Assert.Equal(0, bmp.GetPixel(x, counter.Height / 2).A));
+                }
             }
         }
 
@@ -391,6 +420,186 @@ namespace Tests
             lines.MaxLines = 2;
             Assert.Equal(new[] { "c" + n, "d" + n }, lines.Content);
             Assert.Equal((2, 2), (trimmed, appended));
+        }
+            public class PickerSettings
+        {
+            public string HexFile { get; set; } = "";
+            public string Folder { get; set; } = "";
+            public string Sound { get; set; } = "";
+        }
+
+        /// <summary>Closes the next modal dialog of type T the way a user would, after act.</summary>
+        static System.Windows.Forms.Timer OnDialog<T>(Action<T> act) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50, Enabled = true };
+            timer.Tick += delegate
+            {
+                if (Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal) is T dlg) { timer.Stop(); act(dlg); }
+            };
+            return timer;
+        }
+
+        [Fact]
+        public void FilePickersBrowseAndBindTheirTextThroughGUIBinder()
+        {
+            var file = new FilenameTextbox { Top = 0, Width = 300 };
+            var folder = new FolderTextbox { Top = 40, Width = 300 };
+            var sound = new SoundFilenameTextbox { Top = 80, Width = 300 };
+            var settings = new PickerSettings { HexFile = "/tmp/a.hex" };
+            var binder = GUIBinder.Create(settings);
+            binder.AddBinding(file, nameof(PickerSettings.HexFile));
+            binder.AddBinding(folder, nameof(PickerSettings.Folder));
+            binder.AddBinding<string, string>(sound, "TextChanged", "Text", nameof(PickerSettings.Sound));
+            var wav = Path.Combine(Path.GetTempPath(), "gui-kit-test.wav");
+            File.WriteAllBytes(wav, new byte[44]);
+            try
+            {
+                using (var form = ShowForm(file, folder, sound))
+                {
+                    binder.Pull();
+                    Assert.Equal("/tmp/a.hex", file.Text);
+                    file.Text = "/tmp/b.hex";
+                    folder.Text = "/tmp";
+                    sound.Text = wav;
+                    Assert.Equal(("/tmp/b.hex", "/tmp", wav), (settings.HexFile, settings.Folder, settings.Sound));
+                    Assert.True(All(sound).OfType<HoverButton>().Count(b => b.Enabled) == 2);   // browse and play
+                    sound.Text = "/tmp/none.wav";
+                    Assert.Single(All(sound).OfType<HoverButton>(), b => b.Enabled);
+
+                    // Browse: a cancelled dialog leaves the box as it was.
+                    var browse = All(file).OfType<HoverButton>().Single();
+                    using (OnDialog<Form>(d => d.DialogResult = DialogResult.Cancel))
+                        Call(browse, "OnClick", EventArgs.Empty);
+                    Assert.Equal("/tmp/b.hex", file.Text);
+                }
+            }
+            finally { File.Delete(wav); }
+        }
+
+        class MnemonicTabs : MnemonicTabControl
+        {
+            public bool Press(char c) => ProcessMnemonic(c);
+        }
+
+        [Fact]
+        public void TabsSelectByClickMnemonicAndCheckedButton()
+        {
+            var bar = new TabBarControl { Width = 300, Height = 30 };
+            bar.AddTabs("One", "Two", "Three");
+            var changes = 0;
+            bar.SelectedIndexChanged += delegate { changes++; };
+            var tabs = new MnemonicTabs { Top = 40, Size = new Size(300, 100) };
+            tabs.TabPages.Add("&Alpha");
+            tabs.TabPages.Add("&Beta");
+            tabs.TabPages[1].Enabled = false;
+
+            using (var form = ShowForm(bar, tabs))
+            {
+                Snap(bar).Dispose();
+                Snap(tabs).Dispose();
+                var second = (Rectangle)Field(((System.Collections.IList)Field(bar, "tabs"))[1], "bounds");
+                Click(bar, new Point(second.X + 2, second.Y + 2));
+                Assert.Equal(1, bar.SelectedIndex);
+                Click(bar, new Point(bar.Width - 2, 2));
+                Assert.Equal(0, bar.SelectedIndex);
+                Assert.Equal(2, changes);
+                bar.SelectedIndex = 9;
+                Assert.Equal(2, bar.SelectedIndex);
+
+                Assert.True(tabs.Press('b'));
+                Assert.Equal(1, tabs.SelectedIndex);
+                Assert.False(tabs.Press('z'));
+            }
+
+            var button = new ToolstripTabButton { CheckOnClick = true, ActiveColour = Color.Gold };
+            var strip = new GUICore.ToolStrip { Renderer = new TabControlToolstripRenderer() };
+            strip.Items.Add(button);
+            var became = 0;
+            button.BecameChecked += delegate { became++; };
+            using (var form = ShowForm(strip))
+            {
+                button.PerformClick();
+                button.PerformClick();
+                Snap(strip).Dispose();
+                Assert.Equal(1, became);
+            }
+        }
+
+        class Splitter : CollapsableSplitter
+        {
+            public void ClickAt(Point p)
+            {
+                OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
+                OnClick(EventArgs.Empty);
+            }
+        }
+
+        class LetterPainter : IconPanelController<string>.IIconPanelPainter
+        {
+            public void PaintObjects(PaintEventArgs pe, Control control, (string Object, Rectangle Bounds)[] objects)
+            {
+                foreach (var o in objects) pe.Graphics.DrawString(o.Object, control.Font, Brushes.Black, o.Bounds);
+            }
+            public IEnumerable<Size> MeasureObjects(PaintEventArgs e, Control control, IEnumerable<string> objects) => objects.Select(o => new Size(20, 20));
+            public string GetTooltip(string item) => item;
+            public void PaintPanel(Graphics g, Control control) => g.Clear(Color.White);
+        }
+
+        [Fact]
+        public void SplitterIconPanelAndToolStripCheckboxWork()
+        {
+            var target = new Panel { Dock = DockStyle.Top, Height = 80 };
+            var splitter = new Splitter { Dock = DockStyle.Top, Height = 60, Target = target };
+            var panel = new IconPanel { Dock = DockStyle.Bottom, Height = 50 };
+            var icons = new IconPanelController<string>(panel)
+            {
+                Objects = new[] { "a", "b", "c", "d" },
+                Painter = new LetterPainter(),
+                Layout = new IconPanelFlowLayout<string>(new IconPanelFlowLayout<string>.FlowBehaviour { direction = FlowDirection.LeftToRight }),
+            };
+            var selected = new HashSet<string>();
+            new IconPanelSelectionController<string>(icons, selected.Contains, (o, on) => { if (on) selected.Add(o); else selected.Remove(o); });
+            var box = new ToolStripCheckbox { CheckOnClick = true };
+            var strip = new GUICore.ToolStrip();
+            strip.Items.Add(box);
+
+            using (var form = ShowForm(splitter, target, panel, strip))
+            {
+                splitter.ClickAt(new Point(5, 30));
+                Assert.False(target.Visible);
+                splitter.ClickAt(new Point(5, 2));   // outside the toggle area
+                Assert.False(target.Visible);
+                splitter.ClickAt(new Point(5, 30));
+                Assert.True(target.Visible);
+
+                Snap(panel).Dispose();
+                MouseEventArgs At(int x) => new MouseEventArgs(MouseButtons.Left, 1, x, 12, 0);
+                Call(panel, "OnMouseMove", At(12));
+                Call(panel, "OnMouseDown", At(12));
+                Call(panel, "OnMouseMove", At(34));
+                Call(panel, "OnMouseUp", At(34));
+                Assert.Equal(new[] { "a", "b" }, selected.OrderBy(x => x));
+
+                var unchecked_ = box.Image;
+                box.PerformClick();
+                var checked_ = box.Image;
+                Assert.NotSame(unchecked_, checked_);
+                box.CheckState = CheckState.Indeterminate;
+                Assert.NotSame(checked_, box.Image);
+            }
+        }
+
+        [Fact]
+        public void ToastPopupShowsAndDismissesItself()
+        {
+            _ = Cli.LicenceExitCode;
+            var toast = new ToastPopup { Text = "Programmed", TimeoutSeconds = 1 };
+            UsePumpContext();
+            var shown = toast.Show();
+            Assert.True(Pump(() => shown.IsCompleted));
+            Assert.True(toast.Visible && toast.Available);
+            Assert.Equal(1.0, toast.Opacity, 1);
+            Assert.True(Pump(() => toast.IsDisposed, 4000));
         }
     }
 }
