@@ -140,7 +140,7 @@ namespace GUICore.Controls
 			chkEEMem.Applicable = ( Config.SelectedChip == null ) || Config.SelectedChip.HasEEPROM;
 			// EEPROM writing is only ever cleared here, never set back, when the chosen part has
 			// no EEPROM.
-			if ( part != null )
+			if ( part is not null )
 				chkEEMem.Checked &= ( part.part.EEMem > 0 );
 			// With the options table hidden, the picker takes its bottom gap.
 			devicePicker.Padding = tblConfig3.Visible ? new Padding( 0 ) : new Padding( 0, 0, 0, 4 );
