@@ -227,7 +227,8 @@ namespace GUICore.Controls
 
 				if (TakeOwnership)
 				{
-					objectsInUse.Add(value);
+					// No selection claims nothing, or the next owning picker to clear would throw.
+					if (value is not null) objectsInUse.Add(value);
 					ObjectsInUseChanged.Raise(this);
 				}
 
