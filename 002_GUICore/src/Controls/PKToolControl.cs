@@ -30,15 +30,17 @@ namespace GUICore.Controls
 			// After every scan, a selected real tool that has gone is remembered by descriptor and
 			// deselected before the list is rebuilt. With AutoReacquire on, a tool matching that
 			// descriptor is then reselected, unless the picker takes ownership and the tool is in
-			// use. The descriptor is not cleared here.
+			// use; once reselected it is forgotten, so later scans leave the user's choice alone.
 			Helpers.BlindObservableFromEvent(typeof(ToolCache), nameof(ToolCache.Scanned)).ObserveOnCurrent().Subscribe(() => {
 				if (Tool is IRealTool && !ToolCache.Tools.Contains(this.Tool)) {
 					lostToolDescriptor = picker.SelectedObject.Descriptor;
 					picker.SelectedObject = null;
 				}
 				picker.Populate();
-				if (AutoReacquire && lostToolDescriptor is var desc && desc != null && ToolCache.Tools.FindByDescriptor(desc) is var t && t != null && (!picker.TakeOwnership || !picker.IsObjectInUse(t)))
+				if (AutoReacquire && lostToolDescriptor is var desc && desc != null && ToolCache.Tools.FindByDescriptor(desc) is var t && t != null && (!picker.TakeOwnership || !picker.IsObjectInUse(t))) {
 					picker.SelectedObject = t;
+					lostToolDescriptor = null;
+				}
 			});
 			// Listeners get Tool, so "no selection" arrives as NullTool.Instance rather than null.
 			picker.SelectedObjectChanged += (s, e) => ToolChanged.Raise(this, Tool);
