@@ -220,6 +220,7 @@ namespace GUICore
             this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.Image = Properties.Resources.down2;
             this.Click += new EventHandler(this.ToolPickerButton_Click);
+            this.HandleCreated += new EventHandler(this.PKToolControl_Load);
             this.ResumeLayout(false);
         }
     }
