@@ -140,7 +140,7 @@ namespace GUICore
                 {
                 tool.status = pk.CheckFirmware();
 
-                if (tool.status == PK.PICkitStatus.notFound || tool.status == PK.PICkitStatus.ready)
+                if (tool.status == PK.PICkitStatus.notFound || tool.status != PK.PICkitStatus.ready)
                     return null;
 
                 pk.ReadPICkitVoltages();
