@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -13,6 +12,7 @@ using infinity.helpers;
 using infinity.helpers.Logging;
 using PKCore;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -22,44 +22,13 @@ namespace Tests
     /// </summary>
     public class GUIDialogTests : IDisposable
     {
-        static T Field<T>(object o, string name) =>
-            (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-
-        /// <summary>
-        /// The UI thread's context for the test's thread. Mono's WindowsFormsSynchronizationContext
-        /// sends every Post to the first thread that used WinForms, which xunit may not run this
-        /// test on; here what the dialogs post (Rx ObserveOn, await) runs when the test pumps.
-        /// WinForms installs its own only while AutoInstall is on.
-        /// </summary>
-        class PumpedContext : SynchronizationContext
-        {
-            readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> posted =
-                new System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)>();
-            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue((d, state));
-            public void Run()
-            {
-                while (posted.TryDequeue(out var work))
-                    work.Item1(work.Item2);
-            }
-        }
-
+        /// <summary>The dialogs' posts (Rx ObserveOn, await), run when the test pumps; one for all tests.</summary>
         static readonly PumpedContext context = new PumpedContext();
 
         public void Dispose()
         {
             WindowsFormsSynchronizationContext.AutoInstall = true;
             Environment.SetEnvironmentVariable("PKSIM_TOOLS", null);
-        }
-
-        static void Pump(Func<bool> until, int ms = 10000)
-        {
-            var sw = Stopwatch.StartNew();
-            while (!until() && sw.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                context.Run();
-                Thread.Sleep(10);
-            }
         }
 
         /// <summary>The state GUIApp.Main leaves behind its licence check: the entry assembly and the log.</summary>
@@ -125,7 +94,7 @@ namespace Tests
             using (var form = new ToolSerialEditForm(new Logger()))
             {
                 form.Show();
-                Pump(() => Serials(form).Length == 2);
+                Pump(() => Serials(form).Length == 2, 10000);
                 Assert.Equal(new[] { "OLD1", "OLD2" }, Serials(form));
 
                 var row = Field<RichListControl>(form, "SerialListControl1").Controls.OfType<ToolSerialEditControl>()
@@ -143,7 +112,7 @@ namespace Tests
 
                 apply.PerformClick();
                 Assert.False(form.Enabled);
-                Pump(() => form.Enabled);
+                Pump(() => form.Enabled, 10000);
                 Assert.Equal(new[] { "FIFTEEN_CHARS15", "OLD2" }, Serials(form));
             }
 
@@ -163,7 +132,7 @@ namespace Tests
             using (var form = new ToolSerialEditForm(new Logger()))
             {
                 form.Show();
-                Pump(() => Serials(form).Length == 2);
+                Pump(() => Serials(form).Length == 2, 10000);
                 var refresh = Field<ToolStripButton>(form, "RefreshButton");
                 for (int i = 0; i < 20; i++)
                 {
@@ -171,7 +140,7 @@ namespace Tests
                     EventHandler onScan = (s, e) => scanned = true;
                     ToolCache.Scanned += onScan;
                     refresh.PerformClick();
-                    Pump(() => scanned);
+                    Pump(() => scanned, 10000);
                     ToolCache.Scanned -= onScan;
                     Application.DoEvents();
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
@@ -13,6 +12,7 @@ using GUICore.Forms;
 using infinity.helpers;
 using infinity.helpers.Logging;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -75,36 +75,6 @@ namespace Tests
             Application.DoEvents();
             return form;
         }
-
-        /// <summary>Pumps messages until the condition holds or the time runs out.</summary>
-        static bool Pump(Func<bool> until, int ms = 3000)
-        {
-            var end = DateTime.Now.AddMilliseconds(ms);
-            while (!until() && DateTime.Now < end)
-            {
-                while (SynchronizationContext.Current is PumpContext pc && pc.posted.TryDequeue(out var a)) a();
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return until();
-        }
-
-        /// <summary>Runs awaited continuations on the test thread, from Pump.</summary>
-        class PumpContext : SynchronizationContext
-        {
-            public readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
-            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue(() => d(state));
-        }
-
-        static void UsePumpContext() => SynchronizationContext.SetSynchronizationContext(new PumpContext());
-
-        static T Invoke<T>(object target, string method, params object[] args) =>
-            (T)target.GetType().GetMethod(method, Private | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
-
-        static void Call(object target, string method, params object[] args) => Invoke<object>(target, method, args);
-
-        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-        static object Field(object o, string name) => o.GetType().GetField(name, Private).GetValue(o);
 
         static void Click(Control c, Point p)
         {
@@ -249,7 +219,7 @@ namespace Tests
                 typeof(ProgRowTitle0).GetEvent(ev).AddEventHandler(title0, new EventHandler((s, e) => raised.Add(ev)));
             using (var form = ShowForm(title0))
                 foreach (var button in new[] { "MoveUpButton", "MoveDownButton", "btnLog" })
-                    Call(Field(title0, button), "OnClick", EventArgs.Empty);
+                    Call(Field<object>(title0, button), "OnClick", EventArgs.Empty);
             Assert.Equal(new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked" }, raised);
 
             Assert.Equal(Color.Red, EProgOpStatus.Failed.GetColour());
@@ -268,9 +238,9 @@ namespace Tests
             strip.Items.Add(label);
             using (var form = ShowForm(strip))
             {
-                UsePumpContext();
+                SynchronizationContext.SetSynchronizationContext(new PumpedContext());
                 var fade = label.FadeColourAsync(Color.FromArgb(255, 200, 0, 0), 0, 4, 200);
-                Assert.True(Pump(() => fade.IsCompleted));
+                Assert.True(Pump(() => fade.IsCompleted, 3000));
                 Assert.Equal(Color.FromArgb(255, 200, 0, 0), label.ForeColor);
 
                 fade = label.FadeColourAsync(Color.Blue, 100, 10, 2000);
@@ -314,8 +284,8 @@ namespace Tests
                     Assert.True(Pump(() => { using (var bmp = Snap(bar)) return Enumerable.Range(0, 200).Any(x => bmp.GetPixel(x, y) != still.GetPixel(x, y)); }, 8000), "busy");
                 }
 
-                var r0 = (int)Field(spinner, "rotation");
-                Assert.True(Pump(() => (int)Field(spinner, "rotation") != r0), "spin");
+                var r0 = Field<int>(spinner, "rotation");
+                Assert.True(Pump(() => Field<int>(spinner, "rotation") != r0, 3000), "spin");
 
                 // Taken off its strip, or its strip closed, the bar's threads end without a fault.
                 strip.Items.Remove(bar);
@@ -497,7 +467,7 @@ namespace Tests
             {
                 Snap(bar).Dispose();
                 Snap(tabs).Dispose();
-                var second = (Rectangle)Field(((System.Collections.IList)Field(bar, "tabs"))[1], "bounds");
+                var second = Field<Rectangle>(Field<System.Collections.IList>(bar, "tabs")[1], "bounds");
                 Click(bar, new Point(second.X + 2, second.Y + 2));
                 Assert.Equal(1, bar.SelectedIndex);
                 Click(bar, new Point(bar.Width - 2, 2));
@@ -594,9 +564,9 @@ namespace Tests
         {
             _ = Cli.LicenceExitCode;
             var toast = new ToastPopup { Text = "Programmed", TimeoutSeconds = 1 };
-            UsePumpContext();
+            SynchronizationContext.SetSynchronizationContext(new PumpedContext());
             var shown = toast.Show();
-            Assert.True(Pump(() => shown.IsCompleted));
+            Assert.True(Pump(() => shown.IsCompleted, 3000));
             Assert.True(toast.Visible && toast.Available);
             Assert.Equal(1.0, toast.Opacity, 1);
             Assert.True(Pump(() => toast.IsDisposed, 4000));

@@ -11,6 +11,7 @@ using infinity.helpers;
 using infinity.helpers.Logging;
 using PKCore;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -24,7 +25,6 @@ namespace Tests
         readonly string dir = Path.Combine(Path.GetTempPath(), "guiprog-" + Guid.NewGuid().ToString("N"));
         readonly Logger log = new Logger();
         readonly StringWriter logText = new StringWriter();
-        readonly SynchronizationContext xunitContext = SynchronizationContext.Current;
         Form form;
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Tests
         class FormContext : SynchronizationContext
         {
             readonly Control control;
-            public FormContext(Control control) => this.control = control;
+            public FormContext(Control control) { this.control = control; _ = control.Handle; }
             public override void Post(SendOrPostCallback d, object state) { if (!control.IsDisposed) control.BeginInvoke(d, new[] { state }); }
             public override void Send(SendOrPostCallback d, object state) { if (!control.IsDisposed) control.Invoke(d, new[] { state }); }
         }
@@ -58,35 +58,14 @@ namespace Tests
         }
 
         /// <summary>Runs a test with its posts and awaits coming back to this thread's form.</summary>
-        void OnThisThread(Action test)
-        {
-            WindowsFormsSynchronizationContext.AutoInstall = false;
-            form = new Form { ShowInTaskbar = false, Width = 480, Height = 420 };
-            _ = form.Handle;
-            SynchronizationContext.SetSynchronizationContext(new FormContext(form));
-            try { test(); }
-            finally
-            {
-                form.Dispose();
-                WindowsFormsSynchronizationContext.AutoInstall = true;
-                SynchronizationContext.SetSynchronizationContext(xunitContext);
-            }
-        }
+        void OnThisThread(Action test) => Ui.With(() => { try { test(); } finally { form.Dispose(); } },
+            () => new FormContext(form = new Form { ShowInTaskbar = false, Width = 480, Height = 420 }));
 
         static void Attach(string tools, string part)
         {
             Environment.SetEnvironmentVariable("PKSIM_TOOLS", tools);
             Environment.SetEnvironmentVariable("PKSIM_PART", part);
         }
-
-        static void Pump(Func<bool> until, int ms = 5000)
-        {
-            for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end && !until(); Thread.Sleep(10))
-                Application.DoEvents();
-        }
-
-        static T Field<T>(object o, string name) =>
-            (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
         static string[] Texts(ContextMenuStrip menu) => menu.Items.Cast<ToolStripItem>().Select(i => i.Text + (i.Enabled ? "" : " (x)")).ToArray();
 

@@ -14,6 +14,7 @@ using infinity.helpers;
 using infinity.helpers.Logging;
 using PKCore;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -66,43 +67,7 @@ namespace Tests
                 typeof(GUIApp).GetProperty(nameof(GUIApp.ChipMRU)).SetValue(null, new ChipMRU(10));
         }
 
-        /// <summary>
-        /// Continuations posted to this thread: Mono's WindowsFormsSynchronizationContext sends
-        /// them to the thread that first used it, which need not be the test's thread.
-        /// </summary>
-        class ThisThreadContext : SynchronizationContext
-        {
-            public readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> posted = new();
-            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue((d, state));
-        }
-
-        static void Pump(Func<bool> done, int ms = 5000)
-        {
-            var end = DateTime.Now.AddMilliseconds(ms);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                while (SynchronizationContext.Current is ThisThreadContext c && c.posted.TryDequeue(out var p))
-                    p.Item1(p.Item2);
-                Thread.Sleep(10);
-            }
-        }
-
         static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
-
-        /// <summary>Runs code whose awaits and Rx observers come back to this thread.</summary>
-        static void OnUIContext(Action action)
-        {
-            var old = SynchronizationContext.Current;
-            WindowsFormsSynchronizationContext.AutoInstall = false;   // new controls would replace it
-            SynchronizationContext.SetSynchronizationContext(new ThisThreadContext());
-            try { action(); }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(old);
-                WindowsFormsSynchronizationContext.AutoInstall = true;
-            }
-        }
 
         [Fact]
         public void UnlicensedStartShowsTheLicenceErrorAndASecondStartIsRefused()
@@ -281,7 +246,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("PKSIM_PART", "PIC16F84A");
             try
             {
-                OnUIContext(() =>
+                Ui.With(() =>
                 {
                     using (var form = new ShellForm())
                     {
@@ -349,7 +314,7 @@ namespace Tests
         public void MinimisedWindowGoesToTheTrayAndToastsShowAndGo()
         {
             Start();
-            OnUIContext(() =>
+            Ui.With(() =>
             {
                 using (var form = new ShellForm())
                 {
