@@ -136,13 +136,11 @@ namespace Tests
                 var refresh = Field<ToolStripButton>(form, "RefreshButton");
                 for (int i = 0; i < 20; i++)
                 {
-                    var scanned = false;
-                    EventHandler onScan = (s, e) => scanned = true;
-                    ToolCache.Scanned += onScan;
+                    // The next scan may start only after the form rebuilt its rows from this one:
+                    // the old rows are disposed by the rebuild.
+                    var row = Field<RichListControl>(form, "SerialListControl1").Controls.OfType<ToolSerialEditControl>().First();
                     refresh.PerformClick();
-                    Pump(() => scanned, 10000);
-                    ToolCache.Scanned -= onScan;
-                    Application.DoEvents();
+                    Pump(() => row.IsDisposed, 10000);
                 }
                 Assert.Equal(new[] { "KEEP1", "KEEP2" }, Serials(form));
             }
