@@ -255,7 +255,7 @@ namespace Tests
         {
             var bar = new ColouredToolstripProgressBar { AutoSize = false, Size = new Size(200, 16), ForeColor = Color.Blue, BackColor = Color.White };
             var spinner = new ToolStripSpinner { AutoSize = false, Width = 20 };
-            var strip = new StatusStrip { BackColor = Color.White };
+            var strip = new UiThreadStrip { BackColor = Color.White };
             strip.Items.AddRange(new ToolStripItem[] { bar, spinner });
             var faults = new List<object>();
             UnhandledExceptionEventHandler onFault = (s, e) => faults.Add(e.ExceptionObject);
@@ -296,6 +296,19 @@ namespace Tests
             Pump(() => false, 300);
             AppDomain.CurrentDomain.UnhandledException -= onFault;
             Assert.Empty(faults);
+            Assert.Equal(0, strip.offThreadInvalidations);
+        }
+
+        /// <summary>Counts the repaints asked of it from other threads than the one that made it.</summary>
+        class UiThreadStrip : StatusStrip
+        {
+            readonly Thread uiThread = Thread.CurrentThread;
+            public int offThreadInvalidations;
+            protected override void OnInvalidated(InvalidateEventArgs e)
+            {
+                if (Thread.CurrentThread != uiThread) Interlocked.Increment(ref offThreadInvalidations);
+                base.OnInvalidated(e);
+            }
         }
 
         [Fact]
@@ -355,6 +368,7 @@ namespace Tests
                 Assert.Equal(5, Lines(cleared).Length);
 
                 log.SeparatorLn("---");
+                Assert.Equal(5, Lines(cleared).Length);   // the last run stays until the next writes
                 log.InfoLn("run 2");
                 Assert.Equal(new[] { "run 2" }, Lines(cleared));
                 log.ProgressLn("not shown");
@@ -499,7 +513,10 @@ namespace Tests
         {
             public void ClickAt(Point p)
             {
+                var press = new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0);
                 OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
+                OnMouseDown(press);
+                OnMouseUp(press);
                 OnClick(EventArgs.Empty);
             }
         }
@@ -541,6 +558,7 @@ namespace Tests
                 Assert.False(target.Visible);
                 splitter.ClickAt(new Point(5, 30));
                 Assert.True(target.Visible);
+                Assert.Equal(80, target.Height);
 
                 Snap(panel).Dispose();
                 MouseEventArgs At(int x) => new MouseEventArgs(MouseButtons.Left, 1, x, 12, 0);

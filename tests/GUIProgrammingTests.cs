@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -161,12 +162,23 @@ namespace Tests
                 combo.Focus();
                 combo.Text = "675";
                 typeof(ComboBox).GetMethod("OnTextUpdate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { EventArgs.Empty });
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { new KeyEventArgs(Keys.Enter) });
-                Assert.Equal("PIC12F675", picker.TargetDeviceName);
+                // Enter comes as the key messages a press sends (down, char, up).
+                foreach (var msg in new[] { 0x100, 0x102, 0x101 })
+                    typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { Message.Create(combo.Handle, msg, (IntPtr)Keys.Enter, IntPtr.Zero) });
+                Assert.Equal("PIC12F675", picker.TargetDevice?.name);
+                Assert.Equal(SystemColors.Window, combo.BackColor);
                 Assert.Equal(Chip("PIC12F675"), config.SelectedChip);
                 Assert.Equal("PIC12F675", GUIApp.ChipMRU.First());
 
-                // The list popup: "(recently used)" holds the remembered parts; a double-click picks one.
+                // The "..." popup, with its search box: "(recently used)" holds the remembered
+                // parts; a double-click picks one.
+                Exception fault = null;
+                ThreadExceptionEventHandler onFault = (s, e) => fault = e.Exception;
+                Application.ThreadException += onFault;
+                Field<Button>(picker, "btnDevicePopup").PerformClick();
+                Pump(() => false, 200);
+                Application.ThreadException -= onFault;
+                Assert.Null(fault);
                 var list = Field<DevSelectControl>(picker, "devSelectControl");
                 var families = Field<ListBox>(list, "lstFamilies");
                 var chips = Field<ListBox>(list, "lstChips");
@@ -327,6 +339,7 @@ namespace Tests
                 watcher.Error += (s, e) => error = e.message;
                 watcher.SetWatch(true);
                 Assert.Equal("Hex file does not exist", error);
+                Assert.Contains("Hex file does not exist" + Environment.NewLine, logText.ToString());
                 Assert.Equal(AutoWatcher.EStatus.Idle, watcher.Status);
             });
 

@@ -133,7 +133,7 @@ namespace GUICore
                 var filename = Path.GetFullPath(Config.HexFile);
                 if (!File.Exists(filename))
                 {
-                    Log.Error("Hex file does not exist");
+                    Log.ErrorLn("Hex file does not exist");
                     RunResult = ERunResult.Failure;
                     Error?.Raise(this, new ErrorEventArgs("Hex file does not exist"));
                     return;

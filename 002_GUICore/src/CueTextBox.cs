@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using infinity.helpers;
 
 namespace GUICore
 {
@@ -31,8 +32,9 @@ namespace GUICore
 		private void updateCue()
 		{
 			// Sent only once a native handle exists. A cue set earlier is kept and sent from
-			// OnHandleCreated, which also runs again when the handle is recreated.
-			if (this.IsHandleCreated && this.mCue != null)
+			// OnHandleCreated, which also runs again when the handle is recreated. The cue banner
+			// is a Windows edit control feature; elsewhere user32 is not there.
+			if (this.IsHandleCreated && this.mCue != null && Meta.Platform == Meta.EPlatform.Windows)
 				SendMessage(this.Handle, 0x1501, (IntPtr)1, this.mCue);
 		}
 

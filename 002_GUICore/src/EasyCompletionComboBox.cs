@@ -148,6 +148,7 @@ namespace SergeUtils
 					case Keys.Enter:
 					case Keys.Tab:
 						AcceptMatch();
+						e.Handled = e.SuppressKeyPress = true;
 						break;
 
 					case Keys.Escape:

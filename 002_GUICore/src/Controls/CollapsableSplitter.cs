@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using GUICore.Properties;
+using infinity.helpers;
 
 namespace GUICore.Controls
 {
@@ -39,13 +40,19 @@ namespace GUICore.Controls
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			//If location is in toggle area, pass the event on with a click count of 0, so that no resize operation is started.
-			if (controller.ToggleArea.Contains(e.Location))
+			bool toggle = controller.ToggleArea.Contains(e.Location);
+			if (toggle)
 			{
 				MouseButtons b = e.Button;
 				int d = e.Delta;
 				e = new MouseEventArgs(b, 0, e.X, e.Y, d);
 			}
 			base.OnMouseDown(e);
+			// Mono's Splitter starts a resize on any left press, also in the toggle area or with
+			// the target hidden, and follows it while it holds the capture; letting the capture go
+			// ends that resize before it moves anything.
+			if ((toggle || Target?.Visible == false) && Meta.Platform != Meta.EPlatform.Windows)
+				Capture = false;
 		}
 
 		Image IHoverControl.Image

@@ -34,15 +34,15 @@ namespace GUICore.Controls {
 			highlighter = new ProgressBarHighlighter(Owner, 150, () => DisplayRectangle.Width - Padding.Horizontal, 250, 10, 0.4f);
 			OwnerChanged += (s, e) => highlighter.Control = Owner;
 			// This background thread waits until the owner has a handle, then advances the hatch
-			// offset every 50 ms and repaints the owner. It ends once the owner is disposed or
-			// detached. Being a background thread, it does not keep the process alive.
+			// offset every 50 ms and has the owner's UI thread repaint it. It ends once the owner
+			// is disposed or detached. Being a background thread, it does not keep the process alive.
 			new Thread(() => {
 				while (Owner == null || !Owner.IsHandleCreated)
 					Thread.Sleep(50);
 				while (Owner?.IsDisposed == false) {
 					pendingValueDrawOffset++;
 					Thread.Sleep(50);
-					Owner?.Invalidate();
+					Owner?.BeginInvokeChecked(() => Owner?.Invalidate());
 				}
 			}) { IsBackground = true }.Start();
 		}

@@ -25,6 +25,7 @@ namespace GUICore.Controls
         public void AttachTo(Logger log, bool autoCleanLog, bool clearLogOnRun, int maxLogLines)
         {
             attachedLogItem?.Dispose();
+            var runEnded = false;
 
             attachedLogItem = log.AttachOutput((s, l) =>
             {
@@ -43,12 +44,17 @@ namespace GUICore.Controls
                            // appended.
                            if (maxLogLines > 0)
                                Text = Text.Split("\n").TakeLast(maxLogLines).Join("\n");
-                           // Without a line limit, a run's separator clears the log and is
-                           // not shown itself.
+                           // Without a line limit, a run's separator is not shown itself; the
+                           // log keeps that run's output until the next run writes to it.
                            else if (clearLogOnRun && l == ELogLevel.Separator)
                            {
-                               Clear();
+                               runEnded = true;
                                return;
+                           }
+                           else if (runEnded)
+                           {
+                               runEnded = false;
+                               Clear();
                            }
                        }
 

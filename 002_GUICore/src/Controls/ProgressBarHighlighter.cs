@@ -41,7 +41,8 @@ namespace GUICore.Controls
 
 					Thread.Sleep(stepDelayMS);
 
-					Control?.Invalidate();
+					// The repaint is asked of the control's UI thread, which alone may paint it.
+					Control?.BeginInvokeChecked(() => Control?.Invalidate());
 					highlightPos = highlightPos + 1;
 
 					int barWidth = barWidthGetter();
