@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using infinity.helpers;
 
 namespace SergeUtils
 {
@@ -164,6 +165,14 @@ namespace SergeUtils
 		}
 
 		protected override bool IsInputKey(Keys keyData) => (keyData == Keys.Tab && matches.Count > 0) || base.IsInputKey(keyData);
+
+		protected override void OnSelectedIndexChanged(EventArgs e)
+		{
+			base.OnSelectedIndexChanged(e);
+			// A selection sets the text; Windows then raises TextChanged, Mono's ComboBox does not.
+			if (Meta.Platform != Meta.EPlatform.Windows)
+				OnTextChanged(EventArgs.Empty);
+		}
 
 		protected override void OnDropDown(EventArgs e)
 		{

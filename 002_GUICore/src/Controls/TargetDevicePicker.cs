@@ -43,11 +43,8 @@ namespace GUICore.Controls
 				};
 				this.devSelectControl.MRU = GUIApp.ChipMRU;
 
-				// Moccasin marks text that is neither empty nor a chosen chip. Mono's ComboBox raises
-				// no TextChanged when a selection sets its text, so a selection marks it too.
-				EventHandler markUnknownText = delegate { this.cmbPart.BackColor = this.cmbPart.Text.IsEmpty() || this.cmbPart.SelectedItem is PKCore.Common.IChipRef ? SystemColors.Window : Color.Moccasin; };
-				this.cmbPart.TextChanged += markUnknownText;
-				this.cmbPart.SelectedIndexChanged += markUnknownText;
+				// Moccasin marks text that is neither empty nor a chosen chip.
+				this.cmbPart.TextChanged += delegate { this.cmbPart.BackColor = this.cmbPart.Text.IsEmpty() || this.cmbPart.SelectedItem is PKCore.Common.IChipRef ? SystemColors.Window : Color.Moccasin; };
 				this.cmbPart.TextChanged += delegate { TargetDeviceNameChanging.Raise(this); };
 
 				this.btnDevicePopup.Click += delegate {
