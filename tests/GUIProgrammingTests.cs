@@ -262,6 +262,24 @@ namespace Tests
                 watcher.Config.CopyFrom(config);
                 Assert.Equal("-p PIC16F1509 -w -l --icsp-delay 32 -r64 -mpc", watcher.GenerateCommandline());
 
+                // The ICSP delay and override-voltage boxes are as high as a text box, and take typed values.
+                Box("chkPowerOverride").Checked = true;
+                var height = new TextBox { Font = options.Font }.PreferredHeight;
+                foreach (var (name, typed, value) in new[] { ("udSlowValue", "20", (Func<decimal>)(() => config.SlowModeValue)), ("udPowerOverride", "4.5", () => (decimal)config.PowerOverrideValue) })
+                {
+                    var box = Field<NumericUpDown>(options, name);
+                    Pump(() => box.Enabled);
+                    Assert.True(box.Height >= height, $"{name} is {box.Height} px high");
+                    box.Focus();
+                    var text = box.Controls.OfType<TextBox>().Single();
+                    text.SelectAll();
+                    foreach (var c in typed)
+                        typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { Message.Create(text.Handle, 0x102, (IntPtr)c, IntPtr.Zero) });
+                    Box("chkProgmem").Focus();
+                    Pump(() => value() == decimal.Parse(typed));
+                    Assert.Equal(decimal.Parse(typed), value());
+                }
+
                 options.Status = AutoWatcher.EStatus.Watching;
                 Assert.False(options.devicePicker.Enabled);
                 Assert.False(Box("chkPower").Enabled);

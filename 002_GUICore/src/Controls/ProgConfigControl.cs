@@ -20,6 +20,9 @@ namespace GUICore.Controls
 		public ProgConfigControl ()
 		{
 			InitializeComponent();
+			// Mono's NumericUpDown prefers a 4 px height, so there both boxes keep their designed size.
+			if (Meta.Platform != Meta.EPlatform.Windows)
+				udSlowValue.AutoSize = udPowerOverride.AutoSize = false;
 			localisationProvider1.AttachLayout( this );
 			localisationProvider1.ApplyLocale( GUIApp.Locale );
 		}
