@@ -70,6 +70,10 @@ namespace Tests
 
         static string[] Texts(ContextMenuStrip menu) => menu.Items.Cast<ToolStripItem>().Select(i => i.Text + (i.Enabled ? "" : " (x)")).ToArray();
 
+        /// <summary>Hands a window message (here a key press) to the control's own WndProc.</summary>
+        static void Send(Control control, int msg, IntPtr wParam) =>
+            typeof(Control).GetMethod("WndProc", Private).Invoke(control, new object[] { Message.Create(control.Handle, msg, wParam, IntPtr.Zero) });
+
         T Show<T>(T control) where T : Control
         {
             form.Controls.Add(control);
@@ -164,7 +168,7 @@ namespace Tests
                 typeof(ComboBox).GetMethod("OnTextUpdate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { EventArgs.Empty });
                 // Enter comes as the key messages a press sends (down, char, up).
                 foreach (var msg in new[] { 0x100, 0x102, 0x101 })
-                    typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { Message.Create(combo.Handle, msg, (IntPtr)Keys.Enter, IntPtr.Zero) });
+                    Send(combo, msg, (IntPtr)Keys.Enter);
                 Assert.Equal("PIC12F675", picker.TargetDevice?.name);
                 Assert.Equal(SystemColors.Window, combo.BackColor);
                 Assert.Equal(Chip("PIC12F675"), config.SelectedChip);
@@ -265,7 +269,7 @@ namespace Tests
                 // The ICSP delay and override-voltage boxes are as high as a text box, and take typed values.
                 Box("chkPowerOverride").Checked = true;
                 var height = new TextBox { Font = options.Font }.PreferredHeight;
-                foreach (var (name, typed, value) in new[] { ("udSlowValue", "20", (Func<decimal>)(() => config.SlowModeValue)), ("udPowerOverride", "4.5", () => (decimal)config.PowerOverrideValue) })
+                void Type(string name, string typed)
                 {
                     var box = Field<NumericUpDown>(options, name);
                     Pump(() => box.Enabled);
@@ -274,11 +278,15 @@ namespace Tests
                     var text = box.Controls.OfType<TextBox>().Single();
                     text.SelectAll();
                     foreach (var c in typed)
-                        typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { Message.Create(text.Handle, 0x102, (IntPtr)c, IntPtr.Zero) });
+                        Send(text, 0x102, (IntPtr)c);
                     Box("chkProgmem").Focus();
-                    Pump(() => value() == decimal.Parse(typed));
-                    Assert.Equal(decimal.Parse(typed), value());
                 }
+                Type("udSlowValue", "20");
+                Pump(() => config.SlowModeValue == 20);
+                Assert.Equal(20, config.SlowModeValue);
+                Type("udPowerOverride", "4.5");
+                Pump(() => config.PowerOverrideValue == 4.5m);
+                Assert.Equal(4.5m, config.PowerOverrideValue);
 
                 options.Status = AutoWatcher.EStatus.Watching;
                 Assert.False(options.devicePicker.Enabled);
