@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using infinity.helpers;
 using PKCore;
 using Xunit;
@@ -90,6 +91,19 @@ namespace Tests
             lines.Add(":00000001FF");
             File.WriteAllLines(In(name), lines);
             return In(name);
+        }
+
+        /// <summary>
+        /// A copy of the device file with bytes put at an offset after a family's or part's name,
+        /// which the stand-in reads from now on (the program too, given it with -b).
+        /// </summary>
+        public string DeviceFileWith(string name, int offset, params byte[] bytes)
+        {
+            var data = File.ReadAllBytes(Path.Combine(Cli.Dir, "PKPlusDeviceFile.dat"));
+            bytes.CopyTo(data, Encoding.ASCII.GetString(data).IndexOf(name, StringComparison.Ordinal) + name.Length + offset);
+            File.WriteAllBytes(In("dev.dat"), data);
+            Set("PKSIM_DEVFILE", In("dev.dat"));
+            return In("dev.dat");
         }
 
         public static string Record(int addr, int type, params byte[] data)

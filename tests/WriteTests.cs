@@ -37,6 +37,24 @@ namespace Tests
                 Assert.Equal(EExitCode.VerificationFailed, code);
                 Assert.Contains("Program memory: Verification of program memory failed at address 0x000001", output);
                 Assert.Contains("Configwords: pass", output);
+                // The last used word opens a read chunk.
+                (code, output) = sim.Job("-f", sim.KnownHex("last.hex", (0x80, new[] { 0x1234 })), "-vp");
+                Assert.Equal(EExitCode.VerificationFailed, code);
+                Assert.Contains("Verification of program memory failed at address 0x000040", output);
+            }
+        }
+
+        [Fact]
+        public void TurboVerifyReadsEverySliceHoldingData()
+        {
+            using (var sim = new Sim("PIC16F1509"))
+            {
+                // The stand-in's chip keeps only 64 words, so the word at 0x41, in a 64-word slice
+                // with blank words, is not written.
+                sim.DeviceFileWith("PIC16F1509", 6, 0x40, 0, 0, 0);
+                var (code, output) = sim.Job("-f", sim.KnownHex("k.hex", (0x82, new[] { 0x1234 })), "-mpc");
+                Assert.Equal(EExitCode.VerificationFailed, code);
+                Assert.Contains("Verification of program memory failed at address 0x000041", output);
             }
         }
 

@@ -174,11 +174,12 @@ namespace PKCore
                         int turboSliceSize = 64;
                         do {
                             if (AllowTurboProgramming && verifyFlags.HasFlag(EVerifyFlags.AllowTurbo)) {
-                                // Turbo works on 64-word slices of the buffer. A slice with any
-                                // blank word in the buffer is skipped unread and uncompared. A
-                                // slice with none first has its start address sent.
+                                // Turbo works on 64-word slices of the buffer. A slice that is
+                                // all blank in the buffer is skipped unread and uncompared, as
+                                // the turbo write skips blank chunks. Any other slice first has
+                                // its start address sent.
                                 if (CurrentPart.SupportsTurboMode && wordsRead % turboSliceSize == 0) {
-                                    if (Enumerable.Range(0, turboSliceSize).None(n => deviceBuffers.ProgramMemory[wordsRead + n] == family.BlankValue)) {
+                                    if (Enumerable.Range(0, turboSliceSize).Any(n => deviceBuffers.ProgramMemory[wordsRead + n] != family.BlankValue)) {
                                         // The address is in bytes when ProgMemShift is 0 (two per
                                         // word) and in words otherwise.
                                         TurboDownloadAddress(family.ProgMemShift == 0 ? wordsRead * 2 : wordsRead);
@@ -261,7 +262,7 @@ namespace PKCore
                             }
 
                             reportProgress();
-                        } while (wordsRead < verifyStop);
+                        } while (wordsRead <= verifyStop);
                     });
                 }
 
