@@ -82,7 +82,7 @@ namespace PKCore
                     return false;
                 }
 
-                if (config.vdd - lastseen >= 1) {
+                if (lastseen - config.vdd >= 1) {
                     lastseen = config.vdd;
                     onevoltEnds = DateTime.Now + (onevolt_timeout ?? TimeSpan.FromSeconds(1));
                 }
