@@ -24,6 +24,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ReadsWholeWordsOfAFamilyWiderThan16Bits()
+        {
+            using (var sim = new Sim("PIC18F25J10", vdd: "3.3"))
+            {
+                // The PIC18F J family made 24 bits wide: blank value 0xFFFFFF, 3 bytes a location.
+                var wide = sim.DeviceFileWith("PIC18F J", 10, 0xFF, 0xFF, 0xFF, 0, 3);
+                Assert.Contains("\nFFFFFF FFFFFF FFFFFF ", sim.Ok("-b", wide, "-gP"));
+            }
+        }
+
+        [Fact]
         public void ReadsEeprom()
         {
             using (var sim = new Sim())

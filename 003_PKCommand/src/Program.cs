@@ -487,7 +487,7 @@ namespace PKCommand
                 });
                 Log.ImportantLn("done");
 
-                if (opts.filename.IsEmpty()) DoOutputData(data, 2, pk.ProgMemDataGroupSize, null);
+                if (opts.filename.IsEmpty()) DoOutputData(data, pk.CurrentFamily.BytesPerLocation, pk.ProgMemDataGroupSize, null);
             }
 
             if (memtypes.HasFlag(PK.EOpMemTypes.EEPROM))

@@ -432,7 +432,7 @@ namespace PKCore
             }));
 
             return ((uint[])deviceBuffers.ProgramMemory).SelectMany((m) =>
-                BitConverter.GetBytes(m & 0xFFFF).Take(2).Reverse(), (m, b) => b);
+                BitConverter.GetBytes(m).Take(CurrentFamily.BytesPerLocation).Reverse(), (m, b) => b);
         }
 
         /// <summary>
@@ -454,7 +454,7 @@ namespace PKCore
                     });
                     WithMCLRAndPower(turboread);
                     return ((uint[])deviceBuffers.ProgramMemory).SelectMany((m) =>
-                        BitConverter.GetBytes(m & 0xFFFF).Take(2).Reverse(),
+                        BitConverter.GetBytes(m).Take(CurrentFamily.BytesPerLocation).Reverse(),
                         (m, b) => b);
                 }
             }
