@@ -1,3 +1,4 @@
+using System.Linq;
 using infinity.helpers;
 using infinity.helpers.Logging;
 using PKCore;
@@ -47,6 +48,24 @@ namespace Tests
                 var (code, output) = sim.Job("-n", "SIM3", "-i");
                 Assert.Equal(EExitCode.ToolNotFound, code);
                 Assert.Contains("No PICkit found with the requested name", output);
+            }
+        }
+
+        [Fact]
+        public void ScanLooksOnlyForTheSupportedTools()
+        {
+            using (var sim = new Sim())
+            {
+                ToolCache.SupportedTools = ToolCache.ESupportedTools.MChipPoB;
+                try
+                {
+                    ToolCache.Scan();
+                    Assert.Empty(ToolCache.Tools.OfType<PKTool>());
+                }
+                finally { ToolCache.SupportedTools = ToolCache.ESupportedTools.Pickit; }
+                ToolCache.Scan();
+                Assert.Single(ToolCache.Tools.OfType<PKTool>());
+                ToolCache.Clear();
             }
         }
 

@@ -33,8 +33,10 @@ namespace PKCore
             // scan drop out.
             tools.Clear();
 
-            // OfType keeps only the results that implement ITool.
-            tools.AddRange(pk.DetectAll().OfType<ITool>().ToList());
+            // OfType keeps only the results that implement ITool. PICkits are only looked for
+            // when Pickit is set.
+            if (supportedTools_.HasFlag(ESupportedTools.Pickit))
+                tools.AddRange(pk.DetectAll().OfType<ITool>().ToList());
 
             // Removable-drive boards are only looked for when MChipPoB is set; the default is
             // Pickit alone.
