@@ -770,8 +770,9 @@ namespace PKCore
                     {
                         if (CurrentPart.EERdPrepScript != 0)
                         {
-                            // EEAddr is converted to a word address before the prep script runs.
-                            this.DownloadAddress3(CurrentPart.EEAddr / CurrentFamily.EEMemBytesPerWord);
+                            // The prep script gets the EEPROM start address the read and write
+                            // paths give it: EEAddr/2 for 4 hex bytes per word, else 0.
+                            this.DownloadAddress3(CurrentFamily.EEMemHexBytes == 4 ? CurrentPart.EEAddr / 2 : 0);
                             RunScript(ScriptBufferReservedLocation.EE_RD_PREP);
                         }
                         do

@@ -637,9 +637,9 @@ namespace PKCore
 			{
 				if (owner.CurrentPart.EERdPrepScript != 0)
 				{
-					// The EEPROM start address is converted from bytes to words before the
-					// read-prep script runs.
-					owner.DownloadAddress3(owner.CurrentPart.EEAddr/owner.CurrentFamily.EEMemBytesPerWord);
+					// The read-prep script gets the EEPROM start address the read and write
+					// paths give it: EEAddr/2 for 4 hex bytes per word, else 0.
+					owner.DownloadAddress3(owner.CurrentFamily.EEMemHexBytes == 4 ? owner.CurrentPart.EEAddr/2 : 0);
 					owner.RunScript(ScriptBufferReservedLocation.EE_RD_PREP);
 				}
 
