@@ -852,6 +852,13 @@ int GetOverlappedResult(intptr_t h, void *overlapped, u32 *transferred, int wait
     return 1;
 }
 
+/* A read that found no reply never completes here, so there is nothing to cancel. */
+int CancelIo(intptr_t h)
+{
+    if (!tool_of(h, NULL)) { last_error = 6; return 0; }                /* ERROR_INVALID_HANDLE */
+    return 1;
+}
+
 __attribute__((destructor)) static void flush_at_exit(void)
 {
     LOCK; save_state(); UNLOCK;

@@ -176,6 +176,9 @@ namespace PKCore
         private static extern IntPtr CreateEvent(IntPtr lpEventAttributes, bool bManualReset, bool bInitialState, string lpName);
 
         [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CancelIo(IntPtr hFile);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
         private unsafe static extern bool GetOverlappedResult(IntPtr hFile, NativeOverlapped* lpOverlapped, out uint lpNumberOfBytesTransferred, bool wait);
 
         private const uint GENERIC_READ = 2147483648u;
@@ -220,6 +223,11 @@ namespace PKCore
         /// GetOverlappedResult reports this while a read started with wait: false is still pending.
         /// </summary>
         private const uint ERROR_IO_INCOMPLETE = 996u;
+
+        /// <summary>
+        /// ReadFile reports this when an overlapped read has started but not yet finished.
+        /// </summary>
+        private const uint ERROR_IO_PENDING = 997u;
 		#endregion HID-API declaration
 
 		#region Fields
@@ -310,8 +318,10 @@ namespace PKCore
                                 if (answer.include) {
                                     if (answer.keepopen) {
                                         // The write handle moves into the USBDev. A second,
-                                        // read-only handle is opened for reads.
-                                        var readHandle = CreateFile(SingledevicePathName, GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, ref Security, OPEN_EXISTING, 0, 0);
+                                        // read-only handle is opened for reads, with
+                                        // FILE_FLAG_OVERLAPPED because ReadUSB issues overlapped
+                                        // reads on it.
+                                        var readHandle = CreateFile(SingledevicePathName, GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, ref Security, OPEN_EXISTING, FILE_FLAG_OVERLAPPED, 0);
                                         results.Add(new USBDev(serialString, foundindex, readHandle, writeHandle));
                                         writeHandle = IntPtr.Zero; // Discard handle, do not close it below.
                                     } else {
@@ -471,13 +481,15 @@ namespace PKCore
 		private unsafe byte[] ReadUSBOverlapped(USBDev device)
 		{
 			Overlapped overlapped = new Overlapped();
-            // The completion callback is empty because completion is polled below.
-            NativeOverlapped* pOverlapped = overlapped.Pack(delegate(uint _1, uint _2, NativeOverlapped* _3) { }, null);
+            // The completion callback is empty because completion is polled below. Pack pins the
+            // read array until Free, so the driver's write into it cannot land on a moved array.
+            NativeOverlapped* pOverlapped = overlapped.Pack(delegate(uint _1, uint _2, NativeOverlapped* _3) { }, usb_read_array);
+			bool pending = false;
 			try
 			{
-				// The return value is not checked. Success, pending and error all surface through
-				// GetOverlappedResult.
-				ReadFile(device.readHandle, usb_read_array, PACKET_SIZE, IntPtr.Zero, pOverlapped);
+				// Success, pending and error all surface through GetOverlappedResult. A read that
+				// started is pending until GetOverlappedResult reports it done.
+				pending = ReadFile(device.readHandle, usb_read_array, PACKET_SIZE, IntPtr.Zero, pOverlapped) || GetLastError() == ERROR_IO_PENDING;
 				DateTime timeout = DateTime.Now.AddMilliseconds(OVERLAPPED_READ_TIMEOUT_MS);
 				uint realSize;
 				while (!GetOverlappedResult(
@@ -490,11 +502,18 @@ namespace PKCore
 					if (DateTime.Now > timeout)
 						throw new ToolUSBCommunicationException("USB read failed (timeout)");
 				}
+				pending = false;
 				if (realSize != PACKET_SIZE)
 					throw new ToolUSBCommunicationException("USB read failed (missing data)");
 			}
 			finally
 			{
+				// A read still pending is cancelled, and its end awaited, before its OVERLAPPED
+				// and the pinned array are let go.
+				if (pending) {
+					CancelIo(device.readHandle);
+					GetOverlappedResult(device.readHandle, pOverlapped, out _, wait: true);
+				}
 				// Unpack has to come before Free. Both run whether the read succeeded or threw.
 				Overlapped.Unpack(pOverlapped);
                 Overlapped.Free(pOverlapped);
