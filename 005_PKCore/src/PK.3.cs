@@ -65,7 +65,7 @@ namespace PKCore
             }
             else
             {
-                this.config.powerStatus.selfPowered = false;
+                this.config.powerStatus.providingPower = false;
             }
         }
 

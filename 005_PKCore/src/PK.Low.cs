@@ -116,7 +116,7 @@ namespace PKCore
 					// The OSCCAL value goes into the last program word, so the program write puts
 					// it back on the chip.
 					owner.deviceBuffers.ProgramMemory[owner.deviceBuffers.ProgramMemory.Length - 1] = owner.deviceBuffers.OSCCAL;
-					if (!owner.IsStoredOSCCALValid && deviceWriteFlags.LacksFlag(EDeviceWriteFlags.Verify))
+					if (!owner.IsStoredOSCCALValid && deviceWriteFlags.LacksFlag(EDeviceWriteFlags.AllowInvalidOSCCAL))
 						owner.Log.WarnLn($"WARNING: {owner.deviceBuffers.OSCCAL:X4} is not a valid OSCCAL value");
 				}
 				if (!overrides.HasFlag(EOverrides.BANDGAP) && owner.CurrentPart.BandGapMask > 0)
