@@ -91,6 +91,9 @@ namespace Tests
             => OnThisThread(() =>
             {
                 ToolCache.Scan();
+                int[] Listeners() => new[] { Handlers(typeof(ToolCache), "Scanned"), Handlers(typeof(ToolCache), "SupportedToolsChanged"), Handlers(typeof(PKTool), "ToolAliasLookupCallbackChanged"),
+                    Handlers(typeof(DropdownListPickerController<ITool>), "ObjectsInUseChanged"), Handlers(typeof(ToolPickerButton), "ToolsInUseChanged") };
+                var listeners = Listeners();
                 var picker = Show(new PKToolControl());
                 var button = Show(new ToolPickerButton { Top = 60 });
                 var menu = picker.DropdownMenu.Value.Item1;
@@ -114,6 +117,12 @@ namespace Tests
                 Pump(() => menu.Items.Count == 3);
                 Assert.Equal(new[] { "PICkit 3 <SERIAL2> (Ready)", "", "Refresh" }, Texts(menu));
                 menu.Close();
+
+                // Disposed pickers stop listening to the tool cache, aliases and claims.
+                picker.Dispose();
+                button.Dispose();
+                Pump(() => Listeners().SequenceEqual(listeners), 1000);
+                Assert.Equal(listeners, Listeners());
             });
 
         [Fact]

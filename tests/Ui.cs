@@ -60,6 +60,10 @@ namespace Tests
 
         public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, Private).GetValue(o);
 
+        /// <summary>How many handlers an event holds: a static one, or <paramref name="instance"/>'s.</summary>
+        public static int Handlers(Type type, string name, object instance = null) =>
+            ((Delegate)type.GetField(name, BindingFlags.Static | Private).GetValue(instance))?.GetInvocationList().Length ?? 0;
+
         public static object Call(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, Private | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
     }

@@ -49,19 +49,23 @@ namespace GUICore
             HandleDestroyed += (s, e) => { if (TakeOwnership) { toolsInUse.Remove(tool); ToolsInUseChanged.Raise(this);} };
             // ToolsInUseChanged is static, so every picker hears about every claim change. Only
             // owning pickers rebuild, because only they disable tools that are in use.
-            ToolsInUseChanged += (s, e) => { if (TakeOwnership) { UpdateMenu(); } };
+            EventHandler onToolsInUseChanged = (s, e) => { if (TakeOwnership) { UpdateMenu(); } };
+            ToolsInUseChanged += onToolsInUseChanged;
             Disposed += (s, e) => { Tool = null; };
 
             // Scan can run on a worker thread (see RefreshToolList), so the menu is rebuilt on the
             // current context.
-            Helpers.BlindObservableFromEvent(typeof(ToolCache), "Scanned").ObserveOnCurrent().Subscribe(UpdateMenu);
-            Helpers.BlindObservableFromEvent(typeof(ToolCache), "SupportedToolsChanged").ObserveOnCurrent().Subscribe(() =>
+            var scanned = Helpers.BlindObservableFromEvent(typeof(ToolCache), "Scanned").ObserveOnCurrent().Subscribe(UpdateMenu);
+            var supportedToolsChanged = Helpers.BlindObservableFromEvent(typeof(ToolCache), "SupportedToolsChanged").ObserveOnCurrent().Subscribe(() =>
             {
                 if (Tool is MChipPoBTool) { ClearTool(); }
                 UpdateMenu();
             });
 
-            PKTool.ToolAliasLookupCallbackChanged += (s, e) => { UpdateMenu(); };
+            EventHandler onAliasLookupChanged = (s, e) => { UpdateMenu(); };
+            PKTool.ToolAliasLookupCallbackChanged += onAliasLookupChanged;
+            // The static sources would keep a disposed picker alive and rebuilding its menu.
+            Disposed += (s, e) => { ToolsInUseChanged -= onToolsInUseChanged; scanned.Dispose(); supportedToolsChanged.Dispose(); PKTool.ToolAliasLookupCallbackChanged -= onAliasLookupChanged; };
         }
 
         public void Clear()

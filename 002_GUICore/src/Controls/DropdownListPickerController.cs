@@ -46,12 +46,14 @@ namespace GUICore.Controls
 			mnuNoObject.Click += (s, e) => SelectedObject = default;
 
 			// The event is static, so every list picker for the same TObject rebuilds its menu
-			// when any of them takes or releases an object.
-			ObjectsInUseChanged += (s, e) =>
+			// when any of them takes or releases an object, until its control is disposed.
+			EventHandler onObjectsInUseChanged = (s, e) =>
 			{
 				if (TakeOwnership)
 					UpdateMenu();
 			};
+			ObjectsInUseChanged += onObjectsInUseChanged;
+			pickerControl.Disposed += (s, e) => ObjectsInUseChanged -= onObjectsInUseChanged;
 
 			Populate();
 

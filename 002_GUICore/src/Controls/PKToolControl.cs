@@ -26,12 +26,13 @@ namespace GUICore.Controls
 				onRefreshClicked: () => ToolCache.Scan()
 			);
 			InitializeComponent();
-			PKTool.ToolAliasLookupCallbackChanged += (s, e) => picker.RefreshDisplay();
+			EventHandler onAliasLookupChanged = (s, e) => picker.RefreshDisplay();
+			PKTool.ToolAliasLookupCallbackChanged += onAliasLookupChanged;
 			// After every scan, a selected real tool that has gone is remembered by descriptor and
 			// deselected before the list is rebuilt. With AutoReacquire on, a tool matching that
 			// descriptor is then reselected, unless the picker takes ownership and the tool is in
 			// use; once reselected it is forgotten, so later scans leave the user's choice alone.
-			Helpers.BlindObservableFromEvent(typeof(ToolCache), nameof(ToolCache.Scanned)).ObserveOnCurrent().Subscribe(() => {
+			var scanned = Helpers.BlindObservableFromEvent(typeof(ToolCache), nameof(ToolCache.Scanned)).ObserveOnCurrent().Subscribe(() => {
 				if (Tool is IRealTool && !ToolCache.Tools.Contains(this.Tool)) {
 					lostToolDescriptor = picker.SelectedObject.Descriptor;
 					picker.SelectedObject = null;
@@ -42,6 +43,8 @@ namespace GUICore.Controls
 					lostToolDescriptor = null;
 				}
 			});
+			// Both static sources would keep a disposed control alive and calling into it.
+			Disposed += (s, e) => { PKTool.ToolAliasLookupCallbackChanged -= onAliasLookupChanged; scanned.Dispose(); };
 			// Listeners get Tool, so "no selection" arrives as NullTool.Instance rather than null.
 			picker.SelectedObjectChanged += (s, e) => ToolChanged.Raise(this, Tool);
 			HandleCreated += (s, e) => BorderStyle = BorderStyle.FixedSingle;
