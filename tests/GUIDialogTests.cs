@@ -129,6 +129,7 @@ namespace Tests
             // The stand-in has 64 handles, 2 per open tool: rows that never close their tool use
             // them up within 16 lists of two tools.
             Attach("PK2:KEEP1,PK2:KEEP2");
+            var listening = Handlers(typeof(ToolSerialEditControl), "ChangingSerial");
             using (var form = new ToolSerialEditForm(new Logger()))
             {
                 form.Show();
@@ -144,6 +145,7 @@ namespace Tests
                 }
                 Assert.Equal(new[] { "KEEP1", "KEEP2" }, Serials(form));
             }
+            Assert.Equal(listening, Handlers(typeof(ToolSerialEditControl), "ChangingSerial"));
             // A closed form builds no rows on later scans (a main window rescans on hot-plug).
             for (int i = 0; i < 20; i++)
             {
@@ -250,6 +252,7 @@ namespace Tests
                 button.LocaleSelected += (s, e) => GUIApp.Locale.Load(e.localeFile);
                 var strip = new System.Windows.Forms.ToolStrip();
                 strip.Items.Add(button);
+                var listening = Handlers(typeof(Locale), "LocaleLoaded", GUIApp.Locale);
                 using (var main = new Form())
                 using (var about = new DialogAbout("today", "AW"))
                 {
@@ -274,6 +277,8 @@ namespace Tests
                     Assert.Equal("  About", about.Text);
                     Assert.Equal("Application version:", Field<Label>(about, "label3").Text);
                 }
+                // Closed forms' texts are no longer translated.
+                Assert.Equal(listening, Handlers(typeof(Locale), "LocaleLoaded", GUIApp.Locale));
             });
         }
 

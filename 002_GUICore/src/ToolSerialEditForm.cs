@@ -36,11 +36,13 @@ namespace GUICore
         {
             this.log = log;
             // Disables the whole form as soon as any serial change starts. Only the next ToolCache
-            // "Scanned" notification enables it again.
-            ToolSerialEditControl.ChangingSerial += (s, e) =>
+            // "Scanned" notification enables it again. A disposed form stops listening.
+            EventHandler onChangingSerial = (s, e) =>
             {
                 Enabled = false;
             };
+            ToolSerialEditControl.ChangingSerial += onChangingSerial;
+            Disposed += (s, e) => ToolSerialEditControl.ChangingSerial -= onChangingSerial;
             // The list is rebuilt only here, on each Scanned notification, not when Rescan
             // returns. Scan runs on a pool thread. The subscription ends when the form is
             // disposed, so a closed form opens no tools on later scans.

@@ -30,7 +30,10 @@ namespace GUICore.Controls
 		private readonly Dictionary<Component, Properties> properties = new Dictionary<Component, Properties>();
 
 		public LocalisationProvider() {
-			GUIApp.Locale.LocaleLoaded += ((s_, e_) => ApplyLocale(GUIApp.Locale));
+			EventHandler<LocaleLoadedEventArgs> onLocaleLoaded = (s_, e_) => ApplyLocale(GUIApp.Locale);
+			GUIApp.Locale.LocaleLoaded += onLocaleLoaded;
+			// The locale is static: a disposed provider stops translating its components.
+			Disposed += (s_, e_) => GUIApp.Locale.LocaleLoaded -= onLocaleLoaded;
 		}
 		public LocalisationProvider(IContainer container) : this() => container.Add(this);
 
