@@ -200,6 +200,12 @@ namespace Tests
                 Assert.Equal(ContentAlignment.MiddleRight, picker.ImageAlign);
                 using (var bitmap = new Bitmap(picker.Width, picker.Height))
                     picker.DrawToBitmap(bitmap, new Rectangle(Point.Empty, picker.Size));
+
+                // With no text getter, an object shows its ToString and no object no text.
+                var controller = new DropdownPickerController<string>(picker, null) { SelectedObject = "x" };
+                Assert.Equal("x", picker.Text);
+                controller.SelectedObject = null;
+                Assert.Equal("", picker.Text);
             }
         }
 

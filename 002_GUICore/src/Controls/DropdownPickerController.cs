@@ -14,8 +14,9 @@ namespace GUICore.Controls
 			// below are set up.
 			pickerControl.SetController(this);
 
-			// Without a text getter, the selected object's ToString is shown.
-			this.textGetter = textGetter ?? (o => o.ToString());
+			// Without a text getter, the selected object's ToString is shown, and no text for no
+			// selection.
+			this.textGetter = textGetter ?? (o => o?.ToString());
 
 			pickerControl.DropdownMenu = (new ContextMenuStrip(), ToolStripDropDownDirection.BelowRight);
 
@@ -27,7 +28,7 @@ namespace GUICore.Controls
 			pickerControl.HandleDestroyed += (s, e) => OnControlDestroyed();
 
 			// Mouse wheel turns over the open menu are sent as arrow key presses.
-			pickerControl.DropdownMenu.Value.Item1.MouseWheel += (ob, ev) => SendKeys.SendWait(ev.Delta < 0 ? "{UP}" : "{DOWN}");
+			pickerControl.DropdownMenu.Value.Item1.MouseWheel += (ob, ev) => SendKeys.SendWait(ev.Delta < 0 ? "{DOWN}" : "{UP}");
 		}
 
 		protected void RaiseSelectedObjectChanged() => SelectedObjectChanged.Raise(this, selectedObject);
