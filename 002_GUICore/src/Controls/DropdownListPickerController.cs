@@ -212,10 +212,6 @@ namespace GUICore.Controls
 				if (Equals(value, base.SelectedObject))
 					return;
 
-				// The current object is released before the new value is checked.
-				if (TakeOwnership)
-					objectsInUse.Remove(base.SelectedObject);
-
 				// Values that are not in the current list are ignored.
 				if (value is not null && !objects.Contains(value))
 					return;
@@ -224,6 +220,11 @@ namespace GUICore.Controls
 				// are shown disabled.
 				if (TakeOwnership && objectsInUse.Contains(value))
 					throw new ExitException(EExitCode.NotPossible, "Object already in use");
+
+				// The current object is released only once the new value is accepted, so an ignored
+				// or refused value leaves it claimed.
+				if (TakeOwnership)
+					objectsInUse.Remove(base.SelectedObject);
 
 				base.SelectedObject = value;
 
