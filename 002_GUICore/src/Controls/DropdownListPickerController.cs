@@ -46,12 +46,14 @@ namespace GUICore.Controls
 			mnuNoObject.Click += (s, e) => SelectedObject = default;
 
 			// The event is static, so every list picker for the same TObject rebuilds its menu
-			// when any of them takes or releases an object.
-			ObjectsInUseChanged += (s, e) =>
+			// when any of them takes or releases an object, until its control is disposed.
+			EventHandler onObjectsInUseChanged = (s, e) =>
 			{
 				if (TakeOwnership)
 					UpdateMenu();
 			};
+			ObjectsInUseChanged += onObjectsInUseChanged;
+			pickerControl.Disposed += (s, e) => ObjectsInUseChanged -= onObjectsInUseChanged;
 
 			Populate();
 
@@ -210,10 +212,6 @@ namespace GUICore.Controls
 				if (Equals(value, base.SelectedObject))
 					return;
 
-				// The current object is released before the new value is checked.
-				if (TakeOwnership)
-					objectsInUse.Remove(base.SelectedObject);
-
 				// Values that are not in the current list are ignored.
 				if (value is not null && !objects.Contains(value))
 					return;
@@ -222,6 +220,11 @@ namespace GUICore.Controls
 				// are shown disabled.
 				if (TakeOwnership && objectsInUse.Contains(value))
 					throw new ExitException(EExitCode.NotPossible, "Object already in use");
+
+				// The current object is released only once the new value is accepted, so an ignored
+				// or refused value leaves it claimed.
+				if (TakeOwnership)
+					objectsInUse.Remove(base.SelectedObject);
 
 				base.SelectedObject = value;
 
