@@ -249,6 +249,12 @@ namespace Tests
                 Pump(() => false, 200);
                 Assert.Equal(Color.Green, label.ForeColor);
             }
+
+            // A row title without a handle yet takes each new colour at once.
+            var title = new ProgRowTitle();
+            title.SetColour(Color.Red).Wait();
+            title.SetColour(Color.Blue).Wait();
+            Assert.Equal(Color.Blue, title.BackColor);
         }
             [Fact]
         public void StatusBarProgressShowsValuePendingAndBusyAndItsThreadsOutliveNoStrip()

@@ -55,6 +55,8 @@ namespace GUICore
                         // about 820 ms of fading.
                         await FadeASync(boundControl.BackColor, colour, 40, 20, SetBoundControlBackColour, 500);
                     }
+                    else
+                        boundControl.BackColor = colour;
                 }
                 else
                 {
