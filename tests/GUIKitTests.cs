@@ -542,7 +542,7 @@ namespace Tests
         public void SplitterIconPanelAndToolStripCheckboxWork()
         {
             var target = new Panel { Dock = DockStyle.Top, Height = 80 };
-            var splitter = new Splitter { Dock = DockStyle.Top, Height = 60, Target = target };
+            var splitter = new Splitter { Dock = DockStyle.Top, Height = 6, Target = target };
             var panel = new IconPanel { Dock = DockStyle.Bottom, Height = 50 };
             var icons = new IconPanelController<string>(panel)
             {
@@ -558,11 +558,11 @@ namespace Tests
 
             using (var form = ShowForm(splitter, target, panel, strip))
             {
-                splitter.ClickAt(new Point(5, 30));
+                splitter.ClickAt(new Point(200, 3));
                 Assert.False(target.Visible);
-                splitter.ClickAt(new Point(5, 2));   // outside the toggle area
+                splitter.ClickAt(new Point(5, 3));   // outside the toggle area, mid-width
                 Assert.False(target.Visible);
-                splitter.ClickAt(new Point(5, 30));
+                splitter.ClickAt(new Point(200, 3));
                 Assert.True(target.Visible);
                 Assert.Equal(80, target.Height);
 

@@ -129,11 +129,14 @@ namespace GUICore.Controls
 		public CollapsableSplitterController(CollapsableSplitter control) : base(control) {}
 
 		/// <summary>
-		/// This is centred on the control height, with one pixel added when both lengths have the
-		/// same parity. With Height 100 and ButtonLength 40 it is 41 high from y 30; with Height
-		/// 101 it is 40 high from y 30.
+		/// This is centred along the splitter (the width when docked top or bottom, else the height)
+		/// and spans its thickness, with one pixel added when both lengths have the same parity.
+		/// With Height 100 and ButtonLength 40 it is 41 high from y 30; with Height 101 it is 40
+		/// high from y 30.
 		/// </summary>
-		public Rectangle ToggleArea => new Rectangle(0, control.Height / 2 - control.ButtonLength / 2, control.Width, control.Height.IsEven() == control.ButtonLength.IsEven() ? control.ButtonLength + 1 : control.ButtonLength);
+		public Rectangle ToggleArea => control.IsHorizontal
+			? new Rectangle(control.Width / 2 - control.ButtonLength / 2, 0, control.Width.IsEven() == control.ButtonLength.IsEven() ? control.ButtonLength + 1 : control.ButtonLength, control.Height)
+			: new Rectangle(0, control.Height / 2 - control.ButtonLength / 2, control.Width, control.Height.IsEven() == control.ButtonLength.IsEven() ? control.ButtonLength + 1 : control.ButtonLength);
 
 		protected override void PaintBackground(PaintEventArgs e)
 		{
