@@ -574,6 +574,17 @@ namespace Tests
                 Call(panel, "OnMouseUp", At(34));
                 Assert.Equal(new[] { "a", "b" }, selected.OrderBy(x => x));
 
+                // Top-down, an item taller than the panel still starts the first column.
+                var tall = new IconPanelFlowLayout<string>(new IconPanelFlowLayout<string>.FlowBehaviour { direction = FlowDirection.TopDown })
+                    .LayoutObjects(icons, panel, new[] { ("a", new Size(20, 80)) });
+                Assert.Equal(1, tall.items[0].Bounds.X);
+                // A mouse move before any layout is set points at nothing.
+                var bare = new IconPanel { Dock = DockStyle.Bottom, Height = 20 };
+                form.Controls.Add(bare);
+                new IconPanelController<string>(bare);
+                Call(bare, "OnMouseMove", At(5));
+                Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(typeof(IconPanel))["BorderStyle"].ShouldSerializeValue(new IconPanel { BorderStyle = BorderStyle.FixedSingle }));
+
                 var unchecked_ = box.Image;
                 box.PerformClick();
                 var checked_ = box.Image;

@@ -13,7 +13,7 @@ namespace GUICore.Controls
     {
         private BorderStyle borderStyle = BorderStyle.Fixed3D;
         [Browsable(true)]
-        [DefaultValue(typeof(BorderStyle), "FixedSingle")]
+        [DefaultValue(typeof(BorderStyle), "Fixed3D")]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         public BorderStyle BorderStyle
         {

@@ -124,7 +124,7 @@ namespace GUICore.Controls
                 // A copy is taken because a paint can replace objectBounds. Before the first paint
                 // it is null, so no item is pointed at.
                 var bounds = objectBounds;
-                PointedItem = layout.GetContentArea(control).Contains(e.Location) && bounds != null ? bounds.Where(o => o.Bounds.Contains(e.Location)).SingleOrNone(o => o.Object) : default;
+                PointedItem = layout != null && layout.GetContentArea(control).Contains(e.Location) && bounds != null ? bounds.Where(o => o.Bounds.Contains(e.Location)).SingleOrNone(o => o.Object) : default;
             };
             // A control with an empty size gets a size of 1 by 1 so that it can receive a Paint,
             // where layout and AutoSize growth happen.

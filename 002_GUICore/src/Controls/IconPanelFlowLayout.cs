@@ -67,7 +67,7 @@ namespace GUICore.Controls
                         x += imageSize.Width + margin.Horizontal;
                         break;
                     case FlowDirection.TopDown:
-                        if (behaviour.wrap && y + imageSize.Height + margin.Vertical > contentRectangle.Bottom)
+                        if (behaviour.wrap && y + imageSize.Height + margin.Vertical > contentRectangle.Bottom && y > contentRectangle.Y)
                         {
                             y = contentRectangle.Y;
                             x += maxSize.Width + margin.Horizontal;
