@@ -362,10 +362,12 @@ namespace Tests
             var log = new Logger();
             var limited = new PKLogTextbox();
             var cleared = new PKLogTextbox();
+            var both = new PKLogTextbox();
             limited.AttachTo(log, true, false, 3);
             log.InfoLn("before the handle");
-            using (var form = ShowForm(limited, cleared))
+            using (var form = ShowForm(limited, cleared, both))
             {
+                both.AttachTo(log, true, true, 3);
                 cleared.AttachTo(log, true, true, 0);
                 cleared.AttachTo(log, true, true, 0);   // again: no doubled lines
                 for (int i = 1; i <= 5; i++) log.InfoLn("line {0}", i);
@@ -377,6 +379,7 @@ namespace Tests
                 Assert.Equal(5, Lines(cleared).Length);   // the last run stays until the next writes
                 log.InfoLn("run 2");
                 Assert.Equal(new[] { "run 2" }, Lines(cleared));
+                Assert.Equal(new[] { "run 2" }, Lines(both));   // a line limit keeps clear-on-run
                 log.ProgressLn("not shown");
                 Assert.DoesNotContain("not shown", cleared.Text);
             }

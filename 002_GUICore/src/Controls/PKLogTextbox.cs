@@ -44,9 +44,9 @@ namespace GUICore.Controls
                            // appended.
                            if (maxLogLines > 0)
                                Text = Text.Split("\n").TakeLast(maxLogLines).Join("\n");
-                           // Without a line limit, a run's separator is not shown itself; the
+                           // With clearLogOnRun, a run's separator is not shown itself; the
                            // log keeps that run's output until the next run writes to it.
-                           else if (clearLogOnRun && l == ELogLevel.Separator)
+                           if (clearLogOnRun && l == ELogLevel.Separator)
                            {
                                runEnded = true;
                                return;
