@@ -284,6 +284,7 @@ namespace Tests
 
                 bar.Value = 100;
                 Assert.False(bar.AnimateBusy);
+                Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(typeof(ColouredToolstripProgressBar))["AnimateBusy"].ShouldSerializeValue(new ColouredToolstripProgressBar { AnimateBusy = true }));
                 using (var still = Snap(bar))
                 {
                     bar.AnimateBusy = true;

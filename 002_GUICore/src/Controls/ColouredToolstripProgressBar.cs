@@ -142,7 +142,7 @@ namespace GUICore.Controls {
         /// <summary>
 		/// Gets/sets whether the busy highlight animation is drawn over the bar.
 		/// </summary>
-		[DefaultValue(true)]
+		[DefaultValue(false)]
 		public bool AnimateBusy { get; set; }
 
 		/// <summary>
