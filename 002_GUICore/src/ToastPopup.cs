@@ -141,8 +141,8 @@ namespace GUICore
 			drawRectangle = drawRectangle.Deflate(0, titleSize.Height + 4, 0, 0);
 			ControlPaint.DrawBorder3D(e.Graphics, drawRectangle, Border3DStyle.Sunken);
 
-			drawRectangle = drawRectangle.Deflate(-2);
-			e.Graphics.FillRectangle(new SolidBrush(BackColor), drawRectangle.Truncate(1));
+			drawRectangle = drawRectangle.Deflate(2);
+			using (var backBrush = new SolidBrush(BackColor)) e.Graphics.FillRectangle(backBrush, drawRectangle.Truncate(1));
 
 			valueSize = PaintString(e.Graphics, Text, drawRectangle.WithOffset(0, -1), Font,
 				TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);

@@ -14,7 +14,8 @@ namespace GUICore.Controls
 		protected override void OnPaint(PaintEventArgs pe)
 		{
 			var r = ClientRectangle.Truncate(1);
-			pe.Graphics.DrawRectangle(new Pen(Color.Gray) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dot }, r);
+			using (var pen = new Pen(Color.Gray) { DashStyle = System.Drawing.Drawing2D.DashStyle.Dot })
+				pe.Graphics.DrawRectangle(pen, r);
 
 			if(Image != null)
 				pe.Graphics.DrawImageCentred(Image, ClientRectangle.Centre());

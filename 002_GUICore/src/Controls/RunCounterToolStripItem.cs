@@ -28,8 +28,8 @@ namespace GUICore.Controls
 
 			// A format string of DigitCount zeros pads with leading zeros, e.g. 7 becomes "007".
 			var digits = this.Value.ToString(new string('0', this.DigitCount)).ToCharArray();
-			var font = new Font("Tahoma", 7);
-			var stringFormat = new StringFormat(StringFormatFlags.NoWrap)
+			using var font = new Font("Tahoma", 7);
+			using var stringFormat = new StringFormat(StringFormatFlags.NoWrap)
 			{
 				Alignment = StringAlignment.Center,
 				LineAlignment = StringAlignment.Center
@@ -74,6 +74,7 @@ namespace GUICore.Controls
 			set {
 				// Resizing at once lets the item widen when the value gains a digit; the height is kept.
 				count = value; if (this.AutoSize) this.Size = this.GetPreferredSize(this.Size);
+				Invalidate();
 			}
 		}
 

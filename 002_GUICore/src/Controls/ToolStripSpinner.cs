@@ -11,8 +11,8 @@ namespace GUICore.Controls
 	{
 		int rotation;
 		/// <summary>
-		/// 2 degrees per 10ms tick, one turn per 180 ticks; the timer runs from construction even
-		/// while hidden.
+		/// 2 degrees per 10ms tick, one turn per 180 ticks; the timer runs from construction until
+		/// the item is disposed, even while hidden.
 		/// </summary>
 		readonly Timer timer = new Timer() { Interval = 10, Enabled = true };
 
@@ -23,6 +23,12 @@ namespace GUICore.Controls
 				if (this.rotation > 359) this.rotation = 0;
 				if (this.Visible) this.Invalidate();
 			};
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing) this.timer.Dispose();
+			base.Dispose(disposing);
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
