@@ -249,6 +249,12 @@ namespace Tests
                 Pump(() => false, 200);
                 Assert.Equal(Color.Green, label.ForeColor);
             }
+
+            // A row title without a handle yet takes each new colour at once.
+            var title = new ProgRowTitle();
+            title.SetColour(Color.Red).Wait();
+            title.SetColour(Color.Blue).Wait();
+            Assert.Equal(Color.Blue, title.BackColor);
         }
             [Fact]
         public void StatusBarProgressShowsValuePendingAndBusyAndItsThreadsOutliveNoStrip()
@@ -278,6 +284,7 @@ namespace Tests
 
                 bar.Value = 100;
                 Assert.False(bar.AnimateBusy);
+                Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(typeof(ColouredToolstripProgressBar))["AnimateBusy"].ShouldSerializeValue(new ColouredToolstripProgressBar { AnimateBusy = true }));
                 using (var still = Snap(bar))
                 {
                     bar.AnimateBusy = true;
@@ -356,10 +363,12 @@ namespace Tests
             var log = new Logger();
             var limited = new PKLogTextbox();
             var cleared = new PKLogTextbox();
+            var both = new PKLogTextbox();
             limited.AttachTo(log, true, false, 3);
             log.InfoLn("before the handle");
-            using (var form = ShowForm(limited, cleared))
+            using (var form = ShowForm(limited, cleared, both))
             {
+                both.AttachTo(log, true, true, 3);
                 cleared.AttachTo(log, true, true, 0);
                 cleared.AttachTo(log, true, true, 0);   // again: no doubled lines
                 for (int i = 1; i <= 5; i++) log.InfoLn("line {0}", i);
@@ -371,6 +380,7 @@ namespace Tests
                 Assert.Equal(5, Lines(cleared).Length);   // the last run stays until the next writes
                 log.InfoLn("run 2");
                 Assert.Equal(new[] { "run 2" }, Lines(cleared));
+                Assert.Equal(new[] { "run 2" }, Lines(both));   // a line limit keeps clear-on-run
                 log.ProgressLn("not shown");
                 Assert.DoesNotContain("not shown", cleared.Text);
             }
@@ -536,7 +546,7 @@ namespace Tests
         public void SplitterIconPanelAndToolStripCheckboxWork()
         {
             var target = new Panel { Dock = DockStyle.Top, Height = 80 };
-            var splitter = new Splitter { Dock = DockStyle.Top, Height = 60, Target = target };
+            var splitter = new Splitter { Dock = DockStyle.Top, Height = 6, Target = target };
             var panel = new IconPanel { Dock = DockStyle.Bottom, Height = 50 };
             var icons = new IconPanelController<string>(panel)
             {
@@ -552,11 +562,11 @@ namespace Tests
 
             using (var form = ShowForm(splitter, target, panel, strip))
             {
-                splitter.ClickAt(new Point(5, 30));
+                splitter.ClickAt(new Point(200, 3));
                 Assert.False(target.Visible);
-                splitter.ClickAt(new Point(5, 2));   // outside the toggle area
+                splitter.ClickAt(new Point(5, 3));   // outside the toggle area, mid-width
                 Assert.False(target.Visible);
-                splitter.ClickAt(new Point(5, 30));
+                splitter.ClickAt(new Point(200, 3));
                 Assert.True(target.Visible);
                 Assert.Equal(80, target.Height);
 
@@ -567,6 +577,17 @@ namespace Tests
                 Call(panel, "OnMouseMove", At(34));
                 Call(panel, "OnMouseUp", At(34));
                 Assert.Equal(new[] { "a", "b" }, selected.OrderBy(x => x));
+
+                // Top-down, an item taller than the panel still starts the first column.
+                var tall = new IconPanelFlowLayout<string>(new IconPanelFlowLayout<string>.FlowBehaviour { direction = FlowDirection.TopDown })
+                    .LayoutObjects(icons, panel, new[] { ("a", new Size(20, 80)) });
+                Assert.Equal(1, tall.items[0].Bounds.X);
+                // A mouse move before any layout is set points at nothing.
+                var bare = new IconPanel { Dock = DockStyle.Bottom, Height = 20 };
+                form.Controls.Add(bare);
+                new IconPanelController<string>(bare);
+                Call(bare, "OnMouseMove", At(5));
+                Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(typeof(IconPanel))["BorderStyle"].ShouldSerializeValue(new IconPanel { BorderStyle = BorderStyle.FixedSingle }));
 
                 var unchecked_ = box.Image;
                 box.PerformClick();
