@@ -328,6 +328,7 @@ namespace Tests
                 Assert.Contains("Connected to PICkit 2 <SERIAL1>", logText.ToString());
                 Assert.Contains("Writing program memory", logText.ToString());
                 Assert.Equal(AutoWatcher.EStatus.Watching, watcher.Status);
+                Assert.Equal(AutoWatcher.ERunResult.Success, watcher.RunResult);
                 watcher.SetWatch(false);
             });
 

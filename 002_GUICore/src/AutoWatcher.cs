@@ -113,6 +113,13 @@ namespace GUICore
 
         public void SetWatch(bool onoff)
         {
+            // The previous result is cleared on every request to watch, even when already
+            // watching. A run re-arming the watch keeps its own result.
+            if (onoff)
+            {
+                RunResult = ERunResult.None;
+            }
+
             SetWatchInternal(onoff);
             // shouldWatch records whether watching actually started. A missing hex file leaves it
             // false, so no later run re-arms the watch.
@@ -121,13 +128,6 @@ namespace GUICore
 
         private void SetWatchInternal(bool onoff)
         {
-            // The previous result is cleared on every request to watch, even when already
-            // watching.
-            if (onoff)
-            {
-                RunResult = ERunResult.None;
-            }
-            
             if (onoff && Status != EStatus.Watching)
             {
                 var filename = Path.GetFullPath(Config.HexFile);
