@@ -330,6 +330,15 @@ namespace Tests
                 Assert.Equal(AutoWatcher.EStatus.Watching, watcher.Status);
                 Assert.Equal(AutoWatcher.ERunResult.Success, watcher.RunResult);
                 watcher.SetWatch(false);
+
+                // A change that no one listens to is let pass.
+                using (var timer = new FileWatchTimer { Interval = 50, Filename = hexfile })
+                {
+                    timer.Start();
+                    Pump(() => false, 200);
+                    File.SetLastWriteTime(hexfile, DateTime.Now.AddSeconds(4));
+                    Pump(() => false, 200);
+                }
             });
 
         [Fact]

@@ -24,6 +24,8 @@ namespace GUICore
         public FileWatchTimer()
         {
             InitializeComponent();
+            // Disposing the component disposes the timer, which stops its ticks.
+            components.Add(timer);
 
             timer.Tick += (sender, e) =>
             {
@@ -46,7 +48,7 @@ namespace GUICore
 
                 lastWriteTime = curWriteTime;
                 
-                FileChanged(this, new FileChangedEventArgs(Filename));
+                FileChanged?.Invoke(this, new FileChangedEventArgs(Filename));
             };
         }
 
