@@ -41,6 +41,7 @@ namespace Tests
             public Task Toast(string message, bool persistent) => ShowToast(message, persistent);
             public Task Dismiss() => DismissToast();
             public HotplugWatcher Watcher => usbDevWatcher;
+            public PowerControlGUIMgr PowerControl => powerControlGUIMgr;
         }
 
         public class ShellSettingsForm : SettingsFormBase<Form, ShellSettings>
@@ -275,6 +276,14 @@ namespace Tests
                         Assert.Equal(new[] { "PIC16F84A" }, Listed());
                         Assert.Equal("PIC16F84A", config.devicePicker.TargetDeviceName);
                         Assert.Equal("PIC16F84A", GUIApp.ChipMRU.First());
+
+                        // A tool unplugged during detection fails the search, and power control
+                        // comes back.
+                        Environment.SetEnvironmentVariable("PKSIM_TOOLS", null);
+                        task = form.Parts(tool, config, strip);
+                        Pump(() => task.IsCompleted, 20000);
+                        Assert.NotNull(task.Exception);
+                        Assert.False(form.PowerControl.Suspend);
                         form.Close();
                     }
                 });

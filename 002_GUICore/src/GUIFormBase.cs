@@ -325,9 +325,14 @@ namespace GUICore
                 }
             }
 
-            await widgetToolstrip.WithSuspendLayoutAndUpdateAsync(update_device_list);
-
-            powerControlGUIMgr.Suspend = false;
+            try
+            {
+                await widgetToolstrip.WithSuspendLayoutAndUpdateAsync(update_device_list);
+            }
+            finally
+            {
+                powerControlGUIMgr.Suspend = false;
+            }
         }
 
         protected void PlaySound(AutoWatcher.ERunResult sound)
