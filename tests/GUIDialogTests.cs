@@ -143,6 +143,20 @@ namespace Tests
                     Pump(() => row.IsDisposed, 10000);
                 }
                 Assert.Equal(new[] { "KEEP1", "KEEP2" }, Serials(form));
+
+                // The rows share one label column: each row is in it once, and a row that goes
+                // takes its label out of it, as does one taken out of the layout for good.
+                var layout = (GUICore.GUILayout.GUILayoutManager)typeof(ToolSerialEditControl).GetField("layoutManager", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                var laidOut = Field<List<Control>>(layout, "controls");
+                var rows = Field<RichListControl>(form, "SerialListControl1").Controls.OfType<ToolSerialEditControl>().ToArray();
+                Assert.Single(laidOut, c => c == rows[1]);
+                Field<Label>(rows[0], "SummaryLabel").Text = "A label wider than the others";
+                Assert.Equal(rows[0].SummaryLabelWidth, rows[1].SummaryLabelSpace);
+                rows[0].Dispose();
+                Assert.Equal(rows[1].SummaryLabelWidth, rows[1].SummaryLabelSpace);
+                layout.RemoveControl(rows[1]);
+                Call(rows[1], "RecreateHandle");
+                Assert.DoesNotContain(rows[1], laidOut);
             }
             // A closed form builds no rows on later scans (a main window rescans on hot-plug).
             for (int i = 0; i < 20; i++)

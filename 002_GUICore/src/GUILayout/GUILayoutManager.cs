@@ -19,11 +19,14 @@ namespace GUICore.GUILayout
 
         public void AddControl(Control control)
         {
+            // A control is registered once, however often its handle is created.
+            if (controls.Contains(control))
+                return;
             controls.Add(control);
             // A destroyed handle takes the control out of layout; a new handle adds it back.
-            control.HandleCreated += (s, e) => AddControl(control);
-            control.HandleDestroyed += (s, e) => RemoveControl(control);
-            control.ParentChanged += (s, e) => OnControlLayoutChanged(control, EventArgs.Empty);
+            control.HandleCreated += OnHandleCreated;
+            control.HandleDestroyed += OnHandleDestroyed;
+            control.ParentChanged += OnControlLayoutChanged;
             AddControlChangeHandler(control, OnControlLayoutChanged);
             // A parentless control gets laid out later, when ParentChanged fires.
             if (control.Parent != null)
@@ -35,9 +38,28 @@ namespace GUICore.GUILayout
             // below, after Remove has run.
             var siblings = control.Parent != null ? AllSiblings(control, false) : Enumerable.Empty<Control>();
             controls.Remove(control);
+            control.HandleCreated -= OnHandleCreated;
+            control.HandleDestroyed -= OnHandleDestroyed;
+            control.ParentChanged -= OnControlLayoutChanged;
             RemoveControlChangeHandler(control, OnControlLayoutChanged);
             if (siblings.Count() > 0)
                 DoLayout(siblings);
+        }
+
+        private void OnHandleCreated(object sender, EventArgs e)
+        {
+            ((Control)sender).HandleCreated -= OnHandleCreated;
+            AddControl((Control)sender);
+        }
+
+        /// <summary>
+        /// Only a destroyed handle leaves the control waiting for a new one; RemoveControl called
+        /// directly ends its registration.
+        /// </summary>
+        private void OnHandleDestroyed(object sender, EventArgs e)
+        {
+            RemoveControl((Control)sender);
+            ((Control)sender).HandleCreated += OnHandleCreated;
         }
 
         protected void OnControlLayoutChanged(object sender, EventArgs e)
@@ -52,7 +74,7 @@ namespace GUICore.GUILayout
             var type = control.GetType();
             if (control.Parent != null)
                 foreach (var c in control.Parent.Controls.OfType<Control>())
-                    if (!c.IsDisposed && (c.GetType() == type))
+                    if (c != control && !c.IsDisposed && (c.GetType() == type))
                         yield return c;
         }
     }
