@@ -259,6 +259,14 @@ namespace Tests
         {
             WithTestLocale(() =>
             {
+                // A culture.txt saved with a line break still picks its locale for that culture.
+                File.WriteAllText(Path.Combine(Locale.LocaleDir, "tl", "culture.txt"), "de-DE\r\n");
+                Locale.FindLocaleFiles();
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { Assert.Equal("Testland", GUIApp.Locale.ChooseAppropriateLocale().description); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+
                 var button = new LocaleToolstripButton();
                 // What an application does with the choice.
                 button.LocaleSelected += (s, e) => GUIApp.Locale.Load(e.localeFile);

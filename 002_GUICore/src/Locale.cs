@@ -97,7 +97,8 @@ namespace GUICore
 				var localedir = System.IO.Path.GetDirectoryName(this.filename)!;
 				var thisLocaleName = System.IO.Path.GetFileNameWithoutExtension(this.filename);
 				var iconpath = System.IO.Path.Combine(localedir, "icon.png");
-				var loadedIcon = File.Exists(iconpath) ? Image.FromFile(iconpath) : null;
+				// Read through memory, so the file is not held open and its folder can be replaced.
+				var loadedIcon = File.Exists(iconpath) ? Image.FromStream(new MemoryStream(File.ReadAllBytes(iconpath))) : null;
 				// Icons over 16x16 in either dimension are dropped and flag_none is shown instead.
 				if (loadedIcon?.Width > 16 || loadedIcon?.Height > 16)
 				{
@@ -114,9 +115,9 @@ namespace GUICore
 					: thisLocaleName;
 
 				var culturepath = System.IO.Path.Combine(localedir, "culture.txt");
-				// Read verbatim, including any line break, and compared whole in
+				// Read without surrounding white space or line break, and compared whole in
 				// ChooseAppropriateLocale.
-				this.culture = File.Exists(culturepath) ? File.ReadAllText(culturepath) : null;
+				this.culture = File.Exists(culturepath) ? File.ReadAllText(culturepath).Trim() : null;
 			}
 		}
 
