@@ -312,6 +312,14 @@ namespace Tests
                     Field<LocalesMenu>(form, "menu").Items.Cast<ToolStripItem>().Single(i => i.Text == "Testland").PerformClick();
                     Field<TextBox>(form, "ShortNameTextbox").Text = "tx";
                     Field<TextBox>(form, "DisplayNameTextbox").Text = "Exported";
+                    // An icon loaded and then unticked is not exported.
+                    var iconfile = Path.Combine(Locale.LocaleDir, "icon16.png");
+                    using (var bitmap = new System.Drawing.Bitmap(16, 16))
+                        bitmap.Save(iconfile, System.Drawing.Imaging.ImageFormat.Png);
+                    Field<CheckBox>(form, "IconCheckbox").Checked = true;
+                    Field<TextBox>(form, "IconTextbox").Text = iconfile;
+                    Pump(() => Field<PictureBox>(form, "IconPreviewBox").Image != null);
+                    Field<CheckBox>(form, "IconCheckbox").Checked = false;
                     var export = Field<Button>(form, "TheExportButton");
                     Assert.True(export.Enabled);
 
@@ -322,6 +330,7 @@ namespace Tests
 
                 var dir = Path.Combine(Locale.LocaleDir, "tx");
                 Assert.Equal("Exported", File.ReadAllText(Path.Combine(dir, "description.txt")));
+                Assert.False(File.Exists(Path.Combine(dir, "icon.png")));
                 var lines = File.ReadAllLines(Path.Combine(dir, "tx.locale"));
                 Assert.Contains("0009,  About,Info", lines);           // the copied locale's text
                 Assert.Contains("0731,Device File version:,", lines);

@@ -115,8 +115,8 @@ namespace GUICore.Forms
                     return;
                 }
 
-                // The culture is passed as null when its checkbox is clear.
-                GUIApp.Locale.ExportTemplate(Owner, dialog.SelectedPath, copyFromLocale, ShortNameTextbox.Text, DisplayNameTextbox.Text, CultureCheckbox.Checked ? (CultureInfo)CultureCombobox.SelectedItem : null, IconPreviewBox.Image);
+                // The culture and the icon are passed as null when their checkboxes are clear.
+                GUIApp.Locale.ExportTemplate(Owner, dialog.SelectedPath, copyFromLocale, ShortNameTextbox.Text, DisplayNameTextbox.Text, CultureCheckbox.Checked ? (CultureInfo)CultureCombobox.SelectedItem : null, IconCheckbox.Checked ? IconPreviewBox.Image : null);
 
                 DialogResult = DialogResult.OK;
             }
