@@ -48,7 +48,7 @@ namespace GUICore
         
         /// <summary>
         /// The tool is opened only to read its firmware version and is disconnected again before
-        /// the constructor returns. A null tool hides the firmware row.
+        /// the constructor returns or throws. A null tool hides the firmware row.
         /// </summary>
         public DialogAbout(PKTool tool, string buildDate, string productSuperscript)
         {
@@ -57,9 +57,15 @@ namespace GUICore
             {
                 var pk = new PK(GUIApp.Logger);
                 pk.OpenTool(tool);
-                pk.CheckFirmware();
-                Prepare(pk, buildDate, productSuperscript);
-                pk.DisconnectTool();
+                try
+                {
+                    pk.CheckFirmware();
+                    Prepare(pk, buildDate, productSuperscript);
+                }
+                finally
+                {
+                    pk.DisconnectTool();
+                }
             }
             else
             {

@@ -129,6 +129,8 @@ namespace GUICore
                 // Flags 0 means the recipient is a window handle, so notifications arrive as
                 // messages in WndProc.
                 var notificationHandle = RegisterDeviceNotification(this.Handle, notifModelData, 0);
+                // The filter is only read during the call.
+                Marshal.FreeHGlobal(notifModelData);
                 this.HandleDestroyed += (s2, e2) => UnregisterDeviceNotification(notificationHandle);
             };
 
