@@ -144,6 +144,20 @@ namespace Tests
                     Pump(() => row.IsDisposed, 10000);
                 }
                 Assert.Equal(new[] { "KEEP1", "KEEP2" }, Serials(form));
+
+                // The rows share one label column: each row is in it once, and a row that goes
+                // takes its label out of it, as does one taken out of the layout for good.
+                var layout = (GUICore.GUILayout.GUILayoutManager)typeof(ToolSerialEditControl).GetField("layoutManager", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                var laidOut = Field<List<Control>>(layout, "controls");
+                var rows = Field<RichListControl>(form, "SerialListControl1").Controls.OfType<ToolSerialEditControl>().ToArray();
+                Assert.Single(laidOut, c => c == rows[1]);
+                Field<Label>(rows[0], "SummaryLabel").Text = "A label wider than the others";
+                Assert.Equal(rows[0].SummaryLabelWidth, rows[1].SummaryLabelSpace);
+                rows[0].Dispose();
+                Assert.Equal(rows[1].SummaryLabelWidth, rows[1].SummaryLabelSpace);
+                layout.RemoveControl(rows[1]);
+                Call(rows[1], "RecreateHandle");
+                Assert.DoesNotContain(rows[1], laidOut);
             }
             Assert.Equal(listening, Handlers(typeof(ToolSerialEditControl), "ChangingSerial"));
             // A closed form builds no rows on later scans (a main window rescans on hot-plug).
@@ -247,6 +261,14 @@ namespace Tests
         {
             WithTestLocale(() =>
             {
+                // A culture.txt saved with a line break still picks its locale for that culture.
+                File.WriteAllText(Path.Combine(Locale.LocaleDir, "tl", "culture.txt"), "de-DE\r\n");
+                Locale.FindLocaleFiles();
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { Assert.Equal("Testland", GUIApp.Locale.ChooseAppropriateLocale().description); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
+
                 var button = new LocaleToolstripButton();
                 // What an application does with the choice.
                 button.LocaleSelected += (s, e) => GUIApp.Locale.Load(e.localeFile);
@@ -295,6 +317,14 @@ namespace Tests
                     Field<LocalesMenu>(form, "menu").Items.Cast<ToolStripItem>().Single(i => i.Text == "Testland").PerformClick();
                     Field<TextBox>(form, "ShortNameTextbox").Text = "tx";
                     Field<TextBox>(form, "DisplayNameTextbox").Text = "Exported";
+                    // An icon loaded and then unticked is not exported.
+                    var iconfile = Path.Combine(Locale.LocaleDir, "icon16.png");
+                    using (var bitmap = new System.Drawing.Bitmap(16, 16))
+                        bitmap.Save(iconfile, System.Drawing.Imaging.ImageFormat.Png);
+                    Field<CheckBox>(form, "IconCheckbox").Checked = true;
+                    Field<TextBox>(form, "IconTextbox").Text = iconfile;
+                    Pump(() => Field<PictureBox>(form, "IconPreviewBox").Image != null);
+                    Field<CheckBox>(form, "IconCheckbox").Checked = false;
                     var export = Field<Button>(form, "TheExportButton");
                     Assert.True(export.Enabled);
 
@@ -305,6 +335,7 @@ namespace Tests
 
                 var dir = Path.Combine(Locale.LocaleDir, "tx");
                 Assert.Equal("Exported", File.ReadAllText(Path.Combine(dir, "description.txt")));
+                Assert.False(File.Exists(Path.Combine(dir, "icon.png")));
                 var lines = File.ReadAllLines(Path.Combine(dir, "tx.locale"));
                 Assert.Contains("0009,  About,Info", lines);           // the copied locale's text
                 Assert.Contains("0731,Device File version:,", lines);
