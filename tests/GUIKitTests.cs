@@ -183,7 +183,6 @@ namespace Tests
             title.ConfigClicked += delegate { config++; };
             title.LogButtonClicked += delegate { log++; };
             title.CheckedChanged += delegate { changed++; };
-            title.CanBeClosed = true;
 
             using (var form = ShowForm(title))
             {
@@ -203,6 +202,11 @@ namespace Tests
                 Press(ProgRowTitle.PRTKey.Config);
                 Press(ProgRowTitle.PRTKey.Log);
                 Press(ProgRowTitle.PRTKey.Checkbox);
+                // Pressed on the title, released over a button: no click.
+                var close = At(ProgRowTitle.PRTKey.Close);
+                Call(title, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, close.X, (close.Y + At(ProgRowTitle.PRTKey.Log).Y) / 2, 0));
+                Call(title, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, close.X, close.Y, 0));
+                Call(title, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, close.X, close.Y, 0));
                 Assert.Equal((1, 1, 1, 1), (closed, config, log, changed));
                 Assert.False(title.Checked);
                 Assert.Equal(Color.LightGray, title.BackColor);
@@ -210,6 +214,8 @@ namespace Tests
                 title.Locked = true;
                 Assert.False(title[ProgRowTitle.PRTKey.Close].Visible);
                 Assert.True(title[ProgRowTitle.PRTKey.Lock].Visible);
+                title.Locked = false;   // closable by default: the close button returns
+                Assert.True(title[ProgRowTitle.PRTKey.Close].Visible);
             }
 
             // The older title strip: move buttons and the log button each raise their own event.

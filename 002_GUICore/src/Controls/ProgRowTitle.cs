@@ -30,7 +30,7 @@ namespace GUICore.Controls {
         private Size buttonSize = new Size(20,20);
         private readonly ColourFader colourFader;
         private bool locked;
-        private bool canBeClosed;
+        private bool canBeClosed = true;
         private Size titleSize;
         private IContainer components;
 		public ProgRowTitle()
@@ -403,8 +403,8 @@ namespace GUICore.Controls {
 				get => base.Pressed;
 				protected set {
 					// A click is raised when Pressed is cleared while the pointer is still over
-					// the button, that is, on release.
-					if (!value && hovered)
+					// the button it was pressed on, that is, on release.
+					if (!value && pressed && hovered)
 						Clicked.Raise(this);
 					base.Pressed = value;
 				}
