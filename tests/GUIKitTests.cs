@@ -223,9 +223,20 @@ namespace Tests
             var raised = new List<string>();
             foreach (var ev in new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked", "AddClicked", "CloseClicked" })
                 typeof(ProgRowTitle0).GetEvent(ev).AddEventHandler(title0, new EventHandler((s, e) => raised.Add(ev)));
+            var drags = 0;
+            title0.DragStarted += delegate { drags++; };
             using (var form = ShowForm(title0))
+            {
                 foreach (var button in new[] { "MoveUpButton", "MoveDownButton", "btnLog" })
                     Call(Field<object>(title0, button), "OnClick", EventArgs.Empty);
+                title0.Locked = true;   // the padlock takes no close click
+                Assert.False(Field<HoverButton>(title0, "btnClose").Enabled);
+                title0.Locked = false;
+                // One drag, however far the mouse moves while held.
+                foreach (var (handler, x) in new[] { ("MouseDown", 0), ("MouseMove", 20), ("MouseMove", 30) })
+                    Call(title0, "TableLayoutPanel1_" + handler, title0, new MouseEventArgs(MouseButtons.Left, 1, x, 0, 0));
+                Assert.Equal(1, drags);
+            }
             Assert.Equal(new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked" }, raised);
 
             Assert.Equal(Color.Red, EProgOpStatus.Failed.GetColour());

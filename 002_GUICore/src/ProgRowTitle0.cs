@@ -121,7 +121,7 @@ namespace GUICore {
 			// The padlock has priority over the delete image. A row that is neither locked nor
 			// closeable shows no image.
 			btnClose.Image = locked__ ? Properties.Resources.padlock : closeable_ ? Properties.Resources.delete2 : null;
-			btnClose.Enabled = closeable_;
+			btnClose.Enabled = closeable_ && !locked__;
 			btnConfig.Visible = showConfigButton__ && !locked__;
 		}
 
@@ -161,7 +161,8 @@ namespace GUICore {
 		}
 		private void TableLayoutPanel1_MouseMove(object sender, MouseEventArgs e) {
 			if(!locked__) {
-				if(mouseDownLocation is Point start) {
+				// A drag starts once per press: later moves of the same drag raise nothing.
+				if(mouseDownLocation is Point start && dragStartOffset == null) {
 					var offset = e.Location.Subtract(start);
 					if(Math.Abs(offset.Width) > dragGraceDistance.Width || Math.Abs(offset.Height) > dragGraceDistance.Height) {
 						dragStartOffset = start.Subtract(Location);
