@@ -157,7 +157,10 @@ namespace Tests
                 try
                 {
                     rows.ExportRows(file);
-                    rows.DeleteRow(r[0]);
+                    Call(r[0].title, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 30, 0));
+                    rows.DeleteRow(r[0]);   // the selection goes with its row
+                    Assert.Null(rows.SelectedRow);
+                    Assert.Equal(new[] { r[0], r[1], null, r[0], null }, selections);
                     Assert.Equal("CB", Names());
                     rows.DeleteAllRows();
                     Assert.Empty(rows.Rows);

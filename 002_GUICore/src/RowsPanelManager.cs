@@ -183,6 +183,7 @@ namespace GUICore
 		{
 			if (rowDefinitions.IsNotEmpty())
 			{
+				SelectedRow = null;
 				rowsPanel.WithSuspendLayoutAndUpdate(() =>
 				{
 					foreach (var control in entries)
@@ -227,6 +228,7 @@ namespace GUICore
 		{
 			// A snapshot is needed because entries is cleared before RowsDeleted is raised.
 			TRowControl[] entriesToDelete = entries.ToArray();
+			SelectedRow = null;
 
 			rowsPanel.WithSuspendLayoutAndUpdate(() =>
 			{
@@ -251,6 +253,8 @@ namespace GUICore
 		public void DeleteRow(int index)
 		{
 			var deletedControl = entries[index];
+			if (deletedControl == selectedRow)
+				SelectedRow = null;
 			ConfigureRowEvents(deletedControl, false);
 
 			rowsPanel.WithSuspendLayoutAndUpdate(() =>
@@ -336,7 +340,8 @@ namespace GUICore
 
 				if (row == SelectedRow)
 				{
-					e.Graphics.DrawRectangle(new Pen(SystemColors.MenuHighlight, SELECTION_BORDER_SIZE) { Alignment = PenAlignment.Outset }, row.Bounds.Inflate(RAISED_BORDER_SIZE + 1));
+					using (var pen = new Pen(SystemColors.MenuHighlight, SELECTION_BORDER_SIZE) { Alignment = PenAlignment.Outset })
+						e.Graphics.DrawRectangle(pen, row.Bounds.Inflate(RAISED_BORDER_SIZE + 1));
 				}
 			}
 		}
