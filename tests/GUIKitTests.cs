@@ -172,6 +172,13 @@ namespace Tests
                     Assert.Equal(new[] { 1, 2, 3 }, rows.Rows.Select(x => x.number));
                     Assert.False(rows.ImportRows(new IRowExportDefinition[0]));
                     Assert.Equal(3, rows.Rows.Count());
+
+                    // Rows past the bottom: the list scrolls the add row into view.
+                    form.ClientSize = new Size(400, 150);
+                    rows.AddRow();
+                    var outer = Field<Panel>(container, "outerPanel");
+                    var addRow = Field<Panel>(container, "addRowButtonPanel");
+                    Assert.True(outer.ClientRectangle.Contains(outer.RectangleToClient(addRow.RectangleToScreen(addRow.ClientRectangle))));
                 }
                 finally { File.Delete(file); }
             }

@@ -33,9 +33,9 @@ namespace GUICore
 		/// <summary>
 		/// The add button panel docks below the rows, so scrolling to it also reveals the last row.
 		/// </summary>
-		public void ScrollToAddRow() => innerPanel.ScrollControlIntoView(addRowButtonPanel);
+		public void ScrollToAddRow() => outerPanel.ScrollControlIntoView(addRowButtonPanel);
 
-		public void ScrollTo(Control c) => innerPanel.ScrollControlIntoView(c);
+		public void ScrollTo(Control c) => outerPanel.ScrollControlIntoView(c);
 
 		private void EnableControls()
 		{
