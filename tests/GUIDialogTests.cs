@@ -96,6 +96,9 @@ namespace Tests
                 form.Show();
                 Pump(() => Serials(form).Length == 2, 10000);
                 Assert.Equal(new[] { "OLD1", "OLD2" }, Serials(form));
+                // Listed top to bottom in the order the tools were found.
+                Assert.Equal(ToolCache.Tools.OfType<PKTool>().Select(t => ((Common.USBDev)t).serial), Field<RichListControl>(form, "SerialListControl1")
+                    .Controls.OfType<ToolSerialEditControl>().OrderBy(r => r.Top).Select(r => ((Common.USBDev)r.Tool).serial));
 
                 var row = Field<RichListControl>(form, "SerialListControl1").Controls.OfType<ToolSerialEditControl>()
                     .Single(r => ((Common.USBDev)r.Tool).serial == "OLD1");

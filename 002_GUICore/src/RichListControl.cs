@@ -42,12 +42,14 @@ namespace GUICore
 		{
 			this.WithSuspendLayoutAndUpdate(() =>
 			{
-				this.Controls.AddRange(controls.ToArray());
+				var added = controls.ToArray();
+				this.Controls.AddRange(added);
 
-				foreach (var ctrl in this.Controls.OfType<Control>())
+				// Only the new controls are hooked, and each is laid out after the ones before it.
+				foreach (var ctrl in added)
 				{
 					ctrl.SizeChanged += OnControlSizeChanged;
-					ctrl.BringToFront();
+					ctrl.SendToBack();
 				}
 
 				// Lists every child, not only the ones just added.
