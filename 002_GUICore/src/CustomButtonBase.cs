@@ -50,8 +50,8 @@ namespace GUICore
                     g.DrawImageTranslucent(image, (bounds ?? ClientRectangle).Centre().toRect(sz), ImageTranslucentWhenDisabled ? 0.2f : 1.0f);
             }
             else
-                g.DrawRectangle(new Pen(Color.LightGray) { DashStyle = DashStyle.Dash },
-                                (bounds ?? ClientRectangle).Deflate(2).Truncate(1));
+                using (var pen = new Pen(Color.LightGray) { DashStyle = DashStyle.Dash })
+                    g.DrawRectangle(pen, (bounds ?? ClientRectangle).Deflate(2).Truncate(1));
         }
 
 

@@ -10,7 +10,7 @@ namespace GUICore
 	{
 		private static readonly Padding arrowBorderMargin = new Padding(2);
 		private static readonly Image arrow = Resources.down_small;
-		private bool showDropdownArrow = false;
+		private bool showDropdownArrow = true;
 		bool isMenuShowing = false;
 		ToolStripDropDownDirection dropDownDirection = ToolStripDropDownDirection.BelowRight;
 
