@@ -157,7 +157,10 @@ namespace Tests
                 try
                 {
                     rows.ExportRows(file);
-                    rows.DeleteRow(r[0]);
+                    Call(r[0].title, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 30, 0));
+                    rows.DeleteRow(r[0]);   // the selection goes with its row
+                    Assert.Null(rows.SelectedRow);
+                    Assert.Equal(new[] { r[0], r[1], null, r[0], null }, selections);
                     Assert.Equal("CB", Names());
                     rows.DeleteAllRows();
                     Assert.Empty(rows.Rows);
@@ -169,6 +172,13 @@ namespace Tests
                     Assert.Equal(new[] { 1, 2, 3 }, rows.Rows.Select(x => x.number));
                     Assert.False(rows.ImportRows(new IRowExportDefinition[0]));
                     Assert.Equal(3, rows.Rows.Count());
+
+                    // Rows past the bottom: the list scrolls the add row into view.
+                    form.ClientSize = new Size(400, 150);
+                    rows.AddRow();
+                    var outer = Field<Panel>(container, "outerPanel");
+                    var addRow = Field<Panel>(container, "addRowButtonPanel");
+                    Assert.True(outer.ClientRectangle.Contains(outer.RectangleToClient(addRow.RectangleToScreen(addRow.ClientRectangle))));
                 }
                 finally { File.Delete(file); }
             }
@@ -183,7 +193,6 @@ namespace Tests
             title.ConfigClicked += delegate { config++; };
             title.LogButtonClicked += delegate { log++; };
             title.CheckedChanged += delegate { changed++; };
-            title.CanBeClosed = true;
 
             using (var form = ShowForm(title))
             {
@@ -203,6 +212,11 @@ namespace Tests
                 Press(ProgRowTitle.PRTKey.Config);
                 Press(ProgRowTitle.PRTKey.Log);
                 Press(ProgRowTitle.PRTKey.Checkbox);
+                // Pressed on the title, released over a button: no click.
+                var close = At(ProgRowTitle.PRTKey.Close);
+                Call(title, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, close.X, (close.Y + At(ProgRowTitle.PRTKey.Log).Y) / 2, 0));
+                Call(title, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, close.X, close.Y, 0));
+                Call(title, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, close.X, close.Y, 0));
                 Assert.Equal((1, 1, 1, 1), (closed, config, log, changed));
                 Assert.False(title.Checked);
                 Assert.Equal(Color.LightGray, title.BackColor);
@@ -210,6 +224,8 @@ namespace Tests
                 title.Locked = true;
                 Assert.False(title[ProgRowTitle.PRTKey.Close].Visible);
                 Assert.True(title[ProgRowTitle.PRTKey.Lock].Visible);
+                title.Locked = false;   // closable by default: the close button returns
+                Assert.True(title[ProgRowTitle.PRTKey.Close].Visible);
             }
 
             // The older title strip: move buttons and the log button each raise their own event.
@@ -217,9 +233,20 @@ namespace Tests
             var raised = new List<string>();
             foreach (var ev in new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked", "AddClicked", "CloseClicked" })
                 typeof(ProgRowTitle0).GetEvent(ev).AddEventHandler(title0, new EventHandler((s, e) => raised.Add(ev)));
+            var drags = 0;
+            title0.DragStarted += delegate { drags++; };
             using (var form = ShowForm(title0))
+            {
                 foreach (var button in new[] { "MoveUpButton", "MoveDownButton", "btnLog" })
                     Call(Field<object>(title0, button), "OnClick", EventArgs.Empty);
+                title0.Locked = true;   // the padlock takes no close click
+                Assert.False(Field<HoverButton>(title0, "btnClose").Enabled);
+                title0.Locked = false;
+                // One drag, however far the mouse moves while held.
+                foreach (var (handler, x) in new[] { ("MouseDown", 0), ("MouseMove", 20), ("MouseMove", 30) })
+                    Call(title0, "TableLayoutPanel1_" + handler, title0, new MouseEventArgs(MouseButtons.Left, 1, x, 0, 0));
+                Assert.Equal(1, drags);
+            }
             Assert.Equal(new[] { "MoveUpClicked", "MoveDownClicked", "LogButtonClicked" }, raised);
 
             Assert.Equal(Color.Red, EProgOpStatus.Failed.GetColour());
