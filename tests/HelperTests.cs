@@ -35,6 +35,14 @@ namespace Tests
         }
 
         [Fact]
+        public void DataStoreClonesItsValuesAndReadsBackANull()
+        {
+            var config = new GUICore.WatchConfig { HexFile = "a.hex", HEFValue = null };
+            Assert.Null(config.HEFValue);
+            Assert.Equal("a.hex", CloneAttribute.Clone(config).HexFile);   // the store is a private member of the base class
+        }
+
+        [Fact]
         public void ExitExceptionTextCarriesCodeDescriptionAndMessage()
         {
             Assert.Equal("Error 11: Verification Failed", (string)new ExitException(EExitCode.VerificationFailed));

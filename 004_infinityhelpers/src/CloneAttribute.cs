@@ -52,15 +52,20 @@ namespace infinity.helpers
                 // Needs a public parameterless constructor. Otherwise GetConstructor returns null
                 // and the Invoke call throws NullReferenceException.
                 object newvalue = type.GetConstructor(Type.EmptyTypes).Invoke(new object[0]);
-                foreach(FieldInfo field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
+                // Each class of the hierarchy in turn, since reflection on the derived type leaves out
+                // the private members of its base classes.
+                for(Type t = type; t != null; t = t.BaseType)
                 {
-                    CloneAttribute attr = field.GetAttr<CloneAttribute>();
-                    if(attr != null) field.SetValue(newvalue, Clone(field.GetValue(value), attr.how));
-                }
-                foreach(PropertyInfo prop in type.GetProperties(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
-                {
-                    CloneAttribute attr = prop.GetAttr<CloneAttribute>();
-                    if(attr != null) prop.SetValue(newvalue, Clone(prop.GetValue(value, null), attr.how), null);
+                    foreach(FieldInfo field in t.GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    {
+                        CloneAttribute attr = field.GetAttr<CloneAttribute>();
+                        if(attr != null) field.SetValue(newvalue, Clone(field.GetValue(value), attr.how));
+                    }
+                    foreach(PropertyInfo prop in t.GetProperties(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                    {
+                        CloneAttribute attr = prop.GetAttr<CloneAttribute>();
+                        if(attr != null) prop.SetValue(newvalue, Clone(prop.GetValue(value, null), attr.how), null);
+                    }
                 }
                 return newvalue;
             }

@@ -82,8 +82,8 @@ namespace infinity.helpers
             if(value is T) return (T)value;
 
             // Generic targets convert to their first type argument, which serves Nullable:
-            // Cast<int?>("5") yields 5.
-            if(typeof(T).IsGenericType) return (T)Convert.ChangeType(value, typeof(T).GetGenericArguments()[0]);
+            // Cast<int?>("5") yields 5, and a stored null reads as null.
+            if(typeof(T).IsGenericType) return value == null ? default(T) : (T)Convert.ChangeType(value, typeof(T).GetGenericArguments()[0]);
 
             String svalue = value as String;
             if(svalue != null)
