@@ -28,6 +28,9 @@ namespace Tests
             [DataMember] public string Name { get; set; }
         }
 
+        [DataContract]
+        public class OtherDef : IRowExportDefinition { }
+
         public class TestRow : UserControl, IRowControl, IColouredRowControl, INumberedRowControl, ISelectableRowControl
         {
             public readonly ProgRowTitle title = new ProgRowTitle { Dock = DockStyle.Left };
@@ -169,6 +172,14 @@ namespace Tests
                     Assert.Equal(new[] { 1, 2, 3 }, rows.Rows.Select(x => x.number));
                     Assert.False(rows.ImportRows(new IRowExportDefinition[0]));
                     Assert.Equal(3, rows.Rows.Count());
+
+                    // A file holding rows of another kind is not read as these rows' project.
+                    using (var stream = new MemoryStream())
+                    {
+                        GUICore.Helpers.ExportProject(stream, new List<IRowExportDefinition> { new OtherDef() });
+                        stream.Position = 0;
+                        Assert.Throws<SerializationException>(() => GUICore.Helpers.DataContractDeserialiser<List<IRowExportDefinition>>(stream, typeof(TestDef)));
+                    }
                 }
                 finally { File.Delete(file); }
             }

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
 using infinity.helpers;
 using PKCore;
 using Xunit;
@@ -40,6 +43,17 @@ namespace Tests
             var config = new GUICore.WatchConfig { HexFile = "a.hex", HEFValue = null };
             Assert.Null(config.HEFValue);
             Assert.Equal("a.hex", CloneAttribute.Clone(config).HexFile);   // the store is a private member of the base class
+        }
+
+        [Fact]
+        public void ProjectFileResolverReadsGenericTypesOfTwoArgumentsAndNestedOnes()
+        {
+            var value = new Dictionary<string, List<int>> { ["a"] = new List<int> { 1 } };
+            var dcs = new DataContractSerializer(typeof(object), null, int.MaxValue, false, true, null, new EverythingDataContractResolver(value.GetType()));
+            var stream = new MemoryStream();
+            dcs.WriteObject(stream, value);
+            stream.Position = 0;
+            Assert.Equal(value, dcs.ReadObject(stream));
         }
 
         [Fact]

@@ -22,9 +22,12 @@ namespace GUICore
             return (T)xs.Deserialize(stream);
             }
 
-        public static T DataContractDeserialiser<T>(Stream stream)
+        /// <summary>
+        /// Besides T and the types its members declare, only the given types are read from the stream.
+        /// </summary>
+        public static T DataContractDeserialiser<T>(Stream stream, params Type[] types)
             {
-            DataContractSerializer dcs = new DataContractSerializer(typeof(T), null, int.MaxValue, false, true, null, new EverythingDataContractResolver());
+            DataContractSerializer dcs = new DataContractSerializer(typeof(T), null, int.MaxValue, false, true, null, new EverythingDataContractResolver(types));
             return (T)dcs.ReadObject(stream);
             }
 

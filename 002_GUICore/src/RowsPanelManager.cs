@@ -219,7 +219,7 @@ namespace GUICore
 
 		public bool ImportRows(string filename)
 		{
-			var rows = Helpers.ImportProject<List<IRowExportDefinition>>(rowsPanel, filename, Helpers.DataContractDeserialiser<List<IRowExportDefinition>>);
+			var rows = Helpers.ImportProject<List<IRowExportDefinition>>(rowsPanel, filename, s => Helpers.DataContractDeserialiser<List<IRowExportDefinition>>(s, typeof(TRowExportDefinition)));
 			return ImportRows(rows);
 		}
 

@@ -10,10 +10,29 @@ namespace infinity.helpers
 	public class EverythingDataContractResolver : DataContractResolver
 	{
 		private Dictionary<(string typeName, string typeNamespace), Type> cachedTypes = new Dictionary<(string typeName, string typeNamespace), Type>();
+		private readonly HashSet<Type> allowed = new HashSet<Type>();
+
+		/// <summary>
+		/// Reading resolves only the given types and the generic definitions and arguments they are
+		/// made of, so a file cannot name any other type to be created. Writing takes every type.
+		/// </summary>
+		public EverythingDataContractResolver(params Type[] types)
+		{
+			foreach (Type type in types) Allow(type);
+		}
+
+		void Allow(Type type)
+		{
+			if (allowed.Add(type) && type.IsGenericType)
+			{
+				allowed.Add(type.GetGenericTypeDefinition());
+				foreach (Type argument in type.GetGenericArguments()) Allow(argument);
+			}
+		}
 
 		/// <summary>
 		/// Resolved types are cached per name and namespace; failed lookups are not cached and are
-		/// searched again on the next call.
+		/// searched again on the next call. A type that was not allowed resolves to null.
 		/// </summary>
 		public override Type ResolveName(string typeName, string typeNamespace, Type declaredType, DataContractResolver knownTypeResolver)
 		{
@@ -22,22 +41,30 @@ namespace infinity.helpers
 				return result;
 
 			int n = -1;
-			// Generic names look like List`1[[System.Int32, mscorlib]]: the part before [[
-			// resolves to the generic definition, and the argument is the text between [[ and ]]
-			// up to its first comma, System.Int32.
+			// Generic names look like Dictionary`2[[System.String, mscorlib],[System.Int32, mscorlib]]:
+			// the part before [[ resolves to the generic definition, and each argument is the text
+			// of its own [...] up to its first comma outside nested brackets, System.String.
 			if (typeName.IndexOf("`") >= 0)
 				n = typeName.IndexOf("[[");
 
 			if (n >= 0)
 			{
 				Type genericType = this.ResolveName(typeName.Substring(0, n), typeNamespace, declaredType, knownTypeResolver);
-				typeName = typeName.Substring(n + 2, typeName.Length - n - 4);
-				typeName = typeName.Substring(0, typeName.IndexOf(","));
-				// A null namespace makes the argument match on full name alone.
-				Type type = this.ResolveName(typeName, null, null, null);
-				if (type == null)
-					return null;
-				result = genericType.MakeGenericType(type);
+				var arguments = new List<Type>();
+				for (int i = n + 1, depth = 0, start = 0, end = 0; i < typeName.Length - 1; i++)
+				{
+					if (typeName[i] == '[' && depth++ == 0) { start = i + 1; end = -1; }
+					else if (typeName[i] == ',' && depth == 1 && end < 0) end = i;
+					else if (typeName[i] == ']' && --depth == 0)
+					{
+						// A null namespace makes the argument match on full name alone.
+						Type type = this.ResolveName(typeName.Substring(start, (end < 0 ? i : end) - start), null, null, null);
+						if (type == null)
+							return null;
+						arguments.Add(type);
+					}
+				}
+				result = genericType?.MakeGenericType(arguments.ToArray());
 			}
 			else
 			{
@@ -46,11 +73,10 @@ namespace infinity.helpers
 				result = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException) { return Enumerable.Empty<Type>(); } }).NotNull().SingleOrDefault(t => (typeNamespace == null || t.Namespace == typeNamespace) && t.FullName == typeName);
 			}
 
-			if (result != null)
-			{
-				cachedTypes[key] = result;
-			}
+			if (!allowed.Contains(result))
+				return null;
 
+			cachedTypes[key] = result;
 			return result;
 		}
 
