@@ -17,6 +17,7 @@ namespace Tests
             var reply = new byte[] { 0, 3, 0xE4, 0x3F };
             Assert.Equal(0x3FE4u, reply.GetMultibyteWord(2, Extensions.EByteOrder.LSBFirst, 2));
             Assert.Equal(0xE43Fu, reply.GetMultibyteWord(2, Extensions.EByteOrder.MSBFirst, 2));
+            Assert.Equal(new byte[] { 0x34, 0x12, 0, 0 }, "0x1234".TryParseBytes(4));   // little-endian: the padding is high bytes
         }
 
         [Fact]

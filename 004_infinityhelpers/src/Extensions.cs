@@ -272,10 +272,9 @@ namespace infinity.helpers
 						?   BigInteger.Parse(self.Substring(2), System.Globalization.NumberStyles.HexNumber).ToByteArray()
 						:   BigInteger.Parse(self, System.Globalization.NumberStyles.HexNumber).ToByteArray();
 					
-					// Zero bytes are inserted before the first element until the array has at
-					// least c bytes; longer results are left as they are. The (byte) cast lets
-					// PadLeft infer T as byte.
-					if(mincount is int c) result = result.PadLeft((byte)0, c).ToArray();
+					// Zero bytes are added after the last, most significant, element until the
+					// array has at least c bytes; longer results are left as they are.
+					if(mincount is int c && result.Length < c) Array.Resize(ref result, c);
 					
 					return result;
 				}
