@@ -908,7 +908,7 @@ namespace infinity.helpers
 
 		//FAQ
 			public static string ToString2(this Version v)
-				=> $"{v.Major}.{v.Minor:00}.{v.Revision}.{v.Build}";
+				=> $"{v.Major}.{v.Minor:00}.{v.Build}.{v.Revision}";
 			/// <summary>
 			/// Minor is padded to two digits, so version 1.5 gives "1.05".
 			/// </summary>
