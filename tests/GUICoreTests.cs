@@ -218,6 +218,20 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ControlExtensionsFetchAValueFromTheUIThreadAndTellSuspendedLayout()
+        {
+            using (var form = ShowForm())
+            {
+                var value = GUICore.Extensions.BeginInvoke(form, () => 42);
+                Assert.True(Ui.Pump(() => value.IsCompleted));
+                Assert.Equal(42, await value);
+
+                Assert.False(form.IsLayoutSuspended());
+                form.WithSuspendLayout(() => Assert.True(form.IsLayoutSuspended()));
+            }
+        }
+
+        [Fact]
         public async Task PKCMDControllerReturnsTheExitCodeOfTheCommandLineItRan()
         {
             _ = Cli.LicenceExitCode;

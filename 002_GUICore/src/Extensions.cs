@@ -63,13 +63,10 @@ public static T Invoke<T>(this Control self, Func<T> fn)
 
 // simplify usage of Invoke when not caring for return value
 public static void BeginInvoke(this Control self, Action fn) => self.BeginInvoke(new MethodInvoker(() => fn()));
-// many controls need to access properties from multiple threads. 
-public static T BeginInvoke<T>(this Control self, Func<T> fn)
-{
-    T result = default;
-    self.BeginInvoke(new MethodInvoker(() => { result = fn(); }));
-    return result;
-}
+// many controls need to access properties from multiple threads. The task gets the value once
+// fn has run on the UI thread.
+public static Task<T> BeginInvoke<T>(this Control self, Func<T> fn) =>
+    Task.Factory.FromAsync(self.BeginInvoke(fn), result => (T)self.EndInvoke(result));
 
 public static void BeginInvokeChecked(this Control self, Action fn)
 {
@@ -159,7 +156,7 @@ public static async Task WithSuspendLayoutAndUpdateAsync(this Control self, Func
     await self.WithSuspendLayoutAsync(() => self.WithSuspendUpdateAsync(callback));
 
 public static bool IsLayoutSuspended(this Control self) =>
-    suspensionCounter.IsZeroOrMissing(self, SuspensionCounter.ESuspensionType.Layout);
+    !suspensionCounter.IsZeroOrMissing(self, SuspensionCounter.ESuspensionType.Layout);
 
 private static readonly SuspensionCounter suspensionCounter = new SuspensionCounter();
 
@@ -510,9 +507,11 @@ public static string GetLocalised<T>(this T self) where T : Enum
 /// <returns>A Task that represents the asynchronous wait operation.</returns>
 public static Task WaitForExitAsync(this Process process, CancellationToken cancellationToken = new CancellationToken()) {
   var tcs = new TaskCompletionSource<object>();
-  // Without EnableRaisingEvents the Exited event never fires.
-  process.EnableRaisingEvents = true;
   process.Exited += (sender, args) => tcs.TrySetResult(null);
+  // Without EnableRaisingEvents the Exited event never fires. A process that exited before
+  // the handler was attached settles the task here.
+  process.EnableRaisingEvents = true;
+  if (process.HasExited) tcs.TrySetResult(null);
   // A default token can never be cancelled, so registration is skipped.
   if (cancellationToken != default(CancellationToken))
   {
