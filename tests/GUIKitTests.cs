@@ -28,6 +28,9 @@ namespace Tests
             [DataMember] public string Name { get; set; }
         }
 
+        [DataContract]
+        public class OtherDef : IRowExportDefinition { }
+
         public class TestRow : UserControl, IRowControl, IColouredRowControl, INumberedRowControl, ISelectableRowControl
         {
             public readonly ProgRowTitle title = new ProgRowTitle { Dock = DockStyle.Left };
@@ -179,6 +182,14 @@ namespace Tests
                     var outer = Field<Panel>(container, "outerPanel");
                     var addRow = Field<Panel>(container, "addRowButtonPanel");
                     Assert.True(outer.ClientRectangle.Contains(outer.RectangleToClient(addRow.RectangleToScreen(addRow.ClientRectangle))));
+
+                    // A file holding rows of another kind is not read as these rows' project.
+                    using (var stream = new MemoryStream())
+                    {
+                        GUICore.Helpers.ExportProject(stream, new List<IRowExportDefinition> { new OtherDef() });
+                        stream.Position = 0;
+                        Assert.Throws<SerializationException>(() => GUICore.Helpers.DataContractDeserialiser<List<IRowExportDefinition>>(stream, typeof(TestDef)));
+                    }
                 }
                 finally { File.Delete(file); }
             }
