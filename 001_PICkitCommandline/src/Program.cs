@@ -93,14 +93,13 @@ namespace PICkitCommandline {
 			var verb = duration != null ? (success ? "Completed in" : "Failed after") :
 				                          (success ? "Completed" : "Failed");
 			var part = program.pk.PartFound ? $"{program.pk.CurrentPartName} (family {program.pk.CurrentFamily.FamilyID}): " : "";
-			var dur = duration.GetValueOrDefault();
 			if(duration != null) {
 				// The %m and %s formats print only the minute and second components, so hours are
 				// dropped: 3725 seconds logs "2 minutes and 5 seconds". Plural follows seconds
 				// alone.
 				Log.FileLn("{0}: {1}{2}{3} {4:%m} minutes and {4:%s} second{5}",
 					infinity.helpers.Meta.AppTitle, program.pk.Tool.Summary(false), part, verb, duration,
-					dur.Seconds == 1 ? "" : "s");
+					duration.Value.Seconds == 1 ? "" : "s");
 				return;
 			}
 			Log.FileLn("{0}: {1}{2}{3}", infinity.helpers.Meta.AppTitle, program.pk.Tool.Summary(false), part, verb);
