@@ -846,7 +846,7 @@ namespace PKCore
 				DownloadAddress3(CurrentPart.UserIDAddr);
 				RunScript(ScriptBufferReservedLocation.PROGMEM_WR_PREP, 1);
 			}
-			ExecuteScript((int)CurrentPart.ConfigMemEraseScript, true);
+			ExecuteScript(CurrentPart.ConfigMemEraseScript, true);
 		}
 
 		internal static readonly decimal VddThresholdForSelfPoweredTarget = 2.3m;
@@ -903,7 +903,7 @@ namespace PKCore
 						// the second script word is Vpp in tenths of a volt, so 90 gives 9.0 V.
 						var sc = DevFile.Scripts[CurrentPart.LVPScript - 1].ScriptName;
 						if (sc.Substring(sc.Length - 2) == "HV")
-							return (decimal)DevFile.Scripts[CurrentPart.LVPScript - 1].Script[1] / 10m;
+							return DevFile.Scripts[CurrentPart.LVPScript - 1].Script[1] / 10m;
                     }
 					return vddLastSet; // rely on internal Vpp regulation...not ideal, some V-diff between output and input
 				}

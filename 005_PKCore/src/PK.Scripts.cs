@@ -516,7 +516,7 @@ namespace PKCore
                 uint bandgap = this.usb.USB_read_array.GetMultibyteWord(2, this.CurrentPart.IsConfigSwapByteOrder ? EByteOrder.MSBFirst : EByteOrder.LSBFirst, 2);
                 if (this.CurrentFamily.IsMSB)
                 {
-                    bandgap = (uint)bandgap.Reverse16Bits();
+                    bandgap = bandgap.Reverse16Bits();
                 }
                 // The BlankValue mask applies only to shifted families. BandGapMask is always
                 // applied.

@@ -380,7 +380,7 @@ namespace PKCore
                         UploadData();
                     });
 
-                    var localconfigsArr = Enumerable.Range(0, (int)CurrentPart.PertinentConfigBytePairCount)
+                    var localconfigsArr = Enumerable.Range(0, CurrentPart.PertinentConfigBytePairCount)
                         .Select(word => {
                             // CPConfig is 1-based. Protect bits are cleared when protection is
                             // enabled, and the final mask drops any forced bits the mask does not
@@ -407,7 +407,7 @@ namespace PKCore
 
                     // Only the pertinent pairs are compared, matching the length of the expected
                     // array.
-                    IEnumerable<uint> configsInDevice = GetConfigFromOutsideProgmem().Take((int)CurrentPart.PertinentConfigBytePairCount);
+                    IEnumerable<uint> configsInDevice = GetConfigFromOutsideProgmem().Take(CurrentPart.PertinentConfigBytePairCount);
 
                     if (!localconfigsArr.SequenceEqual(configsInDevice)) {
                         result = new VerificationFailure { memtype = EOpMemTypes.ConfigWords, detail = $"Configwords verification failed{Environment.NewLine}" +
@@ -680,7 +680,7 @@ namespace PKCore
             if ((foundpart = FindPartByName(partname)) != null) {
                 var part = foundpart.GetValueOrDefault();
                 currentpart = part;
-                currentfamily = Families[(int)part.family];
+                currentfamily = Families[part.family];
 
                 InitBuffers(null);
                 if (CurrentFamily.DeviceIDMask == 0 || VerifyDeviceID()) {

@@ -216,7 +216,7 @@ namespace PKCore
         /// </summary>
         /// <param name="tool">The tool to connect to.</param>
         /// <returns></returns>
-        public PKTool OpenTool(PKTool tool) => OpenTool(tool.serial, tool.version, (ushort)(0));
+        public PKTool OpenTool(PKTool tool) => OpenTool(tool.serial, tool.version, 0);
 
         /// <summary>
         /// Connect to the specified tool.
@@ -431,7 +431,7 @@ namespace PKCore
                     });
             }));
 
-            return ((uint[])deviceBuffers.ProgramMemory).SelectMany((m) =>
+            return deviceBuffers.ProgramMemory.SelectMany((m) =>
                 BitConverter.GetBytes(m).Take(CurrentFamily.BytesPerLocation).Reverse(), (m, b) => b);
         }
 
@@ -453,7 +453,7 @@ namespace PKCore
                             CurrentPart.HEFSAFPageSizeWords);
                     });
                     WithMCLRAndPower(turboread);
-                    return ((uint[])deviceBuffers.ProgramMemory).SelectMany((m) =>
+                    return deviceBuffers.ProgramMemory.SelectMany((m) =>
                         BitConverter.GetBytes(m).Take(CurrentFamily.BytesPerLocation).Reverse(),
                         (m, b) => b);
                 }
@@ -527,7 +527,7 @@ namespace PKCore
                 } while (wordsRead < CurrentPart.EEMem);
             }));
 
-            return ((uint[])deviceBuffers.EEPromMemory).SelectMany((m) =>
+            return deviceBuffers.EEPromMemory.SelectMany((m) =>
                 BitConverter.GetBytes(m & 0xFF).Take(1).Reverse(),
                 (m, b) => b);
         }
@@ -564,7 +564,7 @@ namespace PKCore
                             var loopCount = scriptRunsToFillUpload *
                                             CurrentPart.ProgMemRdWords;
                             MultiChunkRead(buffer, ScriptBufferReservedLocation.USERID_RD,
-                                (int)CurrentPart.UserIDWords / loopCount, loopCount,
+                                CurrentPart.UserIDWords / loopCount, loopCount,
                                 CurrentFamily.UserIDBytes, scriptRunsToFillUpload,
                                 UPLOAD_BUFFER_SIZE);
                         }
@@ -636,7 +636,7 @@ namespace PKCore
                 }
             }
 
-            return deviceBuffers.ConfigWords.Take((int)CurrentPart.ConfigWords).AsBytes();
+            return deviceBuffers.ConfigWords.Take(CurrentPart.ConfigWords).AsBytes();
         }
 
         /// <summary>
@@ -652,7 +652,7 @@ namespace PKCore
 
             var bufferIndex = 2; // byte 1 of return message always is length
             return Enumerable
-                .Range(0, (int)CurrentPart.ConfigWords)
+                .Range(0, CurrentPart.ConfigWords)
                 .Select(word =>
                 {
                     // Get the next USB config word
