@@ -101,10 +101,9 @@ namespace PKCore
 				}
 				if (writememtypes.HasFlag(EOpMemTypes.UserIDs) && owner.CurrentPart.UserIDWords > 0)
 				{
-					DeviceFamilyParams family = owner.CurrentFamily;
 					// On these families, user IDs need EEPROM to be written or erased in the same
 					// run.
-					if (family.WritingUserIDsRequiresWritingEE && memtypes.LacksFlag(EOpMemTypes.EEPROM) && scope.eraseMode != EEraseMode.BulkAll &&
+					if (owner.CurrentFamily.WritingUserIDsRequiresWritingEE && memtypes.LacksFlag(EOpMemTypes.EEPROM) && scope.eraseMode != EEraseMode.BulkAll &&
 					    scope.eraseMode != EEraseMode.EraseEE)
 						throw new ExitException(EExitCode.NotPossible,
 							"UserIDs cannot be written on this type of chip without erasing EEPROM");

@@ -125,8 +125,7 @@ namespace PKCore
             // Bytes 2..5 are little-endian. For example, 34 12 00 00 gives 0x1234.
             uint deviceId = (uint)(USB_read_array[5] * 0x1000000 + USB_read_array[4] * 0x10000 + USB_read_array[3] * 0x100 + USB_read_array[2]);
 
-            DevFile.DeviceFamilyParams family = this.CurrentFamily;
-            if (family.IsMSB)
+            if (CurrentFamily.IsMSB)
             {
                 deviceId = deviceId.Reverse16Bits();
             }
@@ -511,7 +510,6 @@ namespace PKCore
                     this.UploadData();
                 });
 
-                var USB_read_array = this.usb.USB_read_array;
                 // The band gap is read from the first config word uploaded by CONFIG_RD.
                 uint bandgap = this.usb.USB_read_array.GetMultibyteWord(2, this.CurrentPart.IsConfigSwapByteOrder ? EByteOrder.MSBFirst : EByteOrder.LSBFirst, 2);
                 if (this.CurrentFamily.IsMSB)
