@@ -77,7 +77,7 @@ namespace PKCore
 
             decimal lastseen = config.vdd;
             while (CheckTargetPower() != TargetPower.unpowered) {
-                Log.WarnLn($"Waiting for voltage to drop below {2.3M:0.0#}V. Voltage is currently {config.vdd:0.0#}V.");
+                Log.WarnLn($"Waiting for voltage to drop below {VddThresholdForSelfPoweredTarget:0.0#}V. Voltage is currently {config.vdd:0.0#}V.");
                 if (DateTime.Now >= ends || DateTime.Now >= onevoltEnds) {
                     return false;
                 }
@@ -115,7 +115,7 @@ namespace PKCore
 
             // Any mode other than 0 gets the verification wording instead of the blank-check
             // wording.
-            foreach (var failure in DeviceVerify(EVerifyMode.BlankCheck + 1, reservebytes ?? 0, EVerifyFlags.VerifyMinimalProgMem, memtypes)) {
+            foreach (var failure in DeviceVerify(EVerifyMode.VerifyOnly, reservebytes ?? 0, EVerifyFlags.VerifyMinimalProgMem, memtypes)) {
                 // Only one failure per memory type is kept; a later one of the same type replaces
                 // it.
                 results[failure.memtype] = failure;
@@ -234,7 +234,7 @@ namespace PKCore
                                         // it is stepped back before scaling by AddressIncrement,
                                         // e.g. index 0x10 with increment 2 gives 0x000020.
                                         string fail_loc = string.Format("0x{0:X6}", (--wordsRead) * family.AddressIncrement);
-                                        results.Add(new VerificationFailure {memtype = EOpMemTypes.Program, detail = verifymode == 0
+                                        results.Add(new VerificationFailure {memtype = EOpMemTypes.Program, detail = verifymode == EVerifyMode.BlankCheck
                                             ? "Blank Check failed at " + (FamilyIsEEPROM ? "EEPROM" : "program memory") + " address " + fail_loc
                                             : "Verification of " + (FamilyIsEEPROM ? "EEPROM" : "program memory") + " failed at address " + fail_loc});
                                         // This return leaves only the program-memory lambda, so
@@ -319,7 +319,7 @@ namespace PKCore
                                         // the index is doubled, e.g. failing index 5 is reported
                                         // as 0x000A.
                                         string location = string.Format("0x{0:X4}", erased == 0xFFFF ? (--wordsOffset) * 2 : --wordsOffset);
-                                        results.Add(new VerificationFailure{memtype = EOpMemTypes.EEPROM, detail = verifymode == 0 ?
+                                        results.Add(new VerificationFailure{memtype = EOpMemTypes.EEPROM, detail = verifymode == EVerifyMode.BlankCheck ?
                                             "EEPROM is not blank at address " + location :
                                             "Verification of EE Data Memory failed at address " + location});
                                         // Returning ends only the EEPROM scan. The user ID and
@@ -340,7 +340,7 @@ namespace PKCore
 
                 if (memtypes.HasAnyFlags(EOpMemTypes.UserIDs, EOpMemTypes.ConfigWords) && CurrentPart.UserIDWords > 0) {
                     // Parts flagged to skip user IDs pass blank check regardless of their IDs.
-                    if (verifymode == 0 && CurrentPart.BlankCheckSkipUsrIDs) {
+                    if (verifymode == EVerifyMode.BlankCheck && CurrentPart.BlankCheckSkipUsrIDs) {
                         //Do nothing, filter out read/verify user ids errors
                     } else {
                         if (memtypes.HasFlag(EOpMemTypes.UserIDs)) {
@@ -352,7 +352,7 @@ namespace PKCore
                         // The whole ID array is compared, and a mismatch yields one failure with
                         // no address.
                         if (!deviceBuffers.UserIDs.AllElementsEqualTo(ids)) {
-                            results.Add(new VerificationFailure { memtype = EOpMemTypes.UserIDs, detail = verifymode == 0 ? "UserIDs are not blank" : "Verification of UserIDs failed" });
+                            results.Add(new VerificationFailure { memtype = EOpMemTypes.UserIDs, detail = verifymode == EVerifyMode.BlankCheck ? "UserIDs are not blank" : "Verification of UserIDs failed" });
                         }
                     }
                 }
@@ -556,7 +556,7 @@ namespace PKCore
 
                 // A target above 2.3 V without tool power counts as self-powered. The tool's VDD
                 // setting is then matched to the measured voltage.
-                if (config.vdd > 2.3M) {
+                if (config.vdd > VddThresholdForSelfPoweredTarget) {
                     config.powerStatus.selfPowered = true;
                     SetVDDVoltage(config.vdd, 0.85M);
                 } else {
