@@ -479,8 +479,8 @@ namespace PKCore
                 this.UploadData();
 
                 var data = this.usb.USB_read_array;
-                // data[3] is weighted by DOWNLOAD_BUFFER_SIZE, and the result is cut to 16 bits.
-                deviceBuffers.OSCCAL = (ushort)(data[2] + data[3] * DOWNLOAD_BUFFER_SIZE);
+                // data[3] is weighted by 256, and the result is cut to 16 bits.
+                deviceBuffers.OSCCAL = (ushort)(data[2] + data[3] * 256);
                 if (this.CurrentFamily.IsMSB)
                 {
                     deviceBuffers.OSCCAL = deviceBuffers.OSCCAL.Reverse16Bits();

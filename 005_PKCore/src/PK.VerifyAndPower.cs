@@ -499,7 +499,7 @@ namespace PKCore
 
             // A reply whose first two bytes are 0xFFFF is treated as having no status.
             if (status != null && (status[0] + (status[1]<<8)) != 0xffff) {
-                return (PKStatusBits)(status[2] * DOWNLOAD_BUFFER_SIZE + status[1]); // status bits
+                return (PKStatusBits)(status[2] * 256 + status[1]); // status bits
             }
 
             return null;
@@ -580,16 +580,16 @@ namespace PKCore
                 if (tool.Behaviour == ToolBehaviour.PK2) {
                     // On PK2 the readings are fractions of full scale, 5.0 V for VDD and 13.7 V
                     // for VPP, e.g. m of 32768 gives 2.5 V.
-                    decimal m = ((raw_data[2] * DOWNLOAD_BUFFER_SIZE) + raw_data[1]);
+                    decimal m = ((raw_data[2] * 256) + raw_data[1]);
                     config.vdd = (m / 65536m) * 5.0M;
 
-                    m = ((raw_data[4] * DOWNLOAD_BUFFER_SIZE) + raw_data[3]);
+                    m = ((raw_data[4] * 256) + raw_data[3]);
                     config.vpp = (m / 65536m) * 13.7M;
                 } else {
                     // Other tools send big-endian counts of 0.125 mV after the report byte, e.g.
                     // 26400 is 3.3 V.
-                    config.vpp = (((raw_data[1] * DOWNLOAD_BUFFER_SIZE) + raw_data[2]) * .000125m);
-                    config.vdd = (((raw_data[3] * DOWNLOAD_BUFFER_SIZE) + raw_data[4]) * .000125m);
+                    config.vpp = (((raw_data[1] * 256) + raw_data[2]) * .000125m);
+                    config.vdd = (((raw_data[3] * 256) + raw_data[4]) * .000125m);
                 }
             } else {
                 throw new ExitException(EExitCode.CommunicationError, "Unable to read voltages");
