@@ -57,8 +57,8 @@ namespace PKCore
         internal void KillPower()
         {
             // KILL_POWER = 166, 2, 254, 252
-            byte[] commmandBuffer = new byte[] { 166, 2, 0xFE, 0xFC };
-            this.usb.WriteUSB(this.Tool, commmandBuffer);
+            byte[] commandBuffer = new byte[] { 166, 2, 0xFE, 0xFC };
+            this.usb.WriteUSB(this.Tool, commandBuffer);
             if (this.config.powerStatus == null)
             {
                 throw new ExitException(EExitCode.InternalError, $"{nameof(config.powerStatus)} is null");

@@ -203,32 +203,32 @@ namespace PKCore
                                 int shift = 0;
                                 // Bytes are combined low byte first, up to wordSize of 1 to 4,
                                 // e.g. 0x34 then 0x12 with wordSize 2 gives 0x1234.
-                                uint id = upload_buffer[offset + shift++];
+                                uint word = upload_buffer[offset + shift++];
                                 if (shift < wordSize) {
-                                    id |= (uint)(upload_buffer[offset + shift++] << 8);
+                                    word |= (uint)(upload_buffer[offset + shift++] << 8);
                                 }
 
                                 if (shift < wordSize) {
-                                    id |= (uint)(upload_buffer[offset + shift++] << 16);
+                                    word |= (uint)(upload_buffer[offset + shift++] << 16);
                                 }
 
                                 if (shift < wordSize) {
-                                    id |= (uint)(upload_buffer[offset + shift++] << 24);
+                                    word |= (uint)(upload_buffer[offset + shift++] << 24);
                                 }
 
                                 offset += shift;
 
                                 if (family.IsMSB) {
-                                    id = id.Reverse16Bits();
+                                    word = word.Reverse16Bits();
                                 }
 
                                 // Shifted families lose the low bit and are masked to the blank
                                 // width, e.g. 0x7FFE with BlankValue 0x3FFF becomes 0x3FFF.
                                 if (CurrentFamily.ProgMemShift > 0) {
-                                    id = (id >> 1) & family.BlankValue;
+                                    word = (word >> 1) & family.BlankValue;
                                 }
 
-                                if (id != deviceBuffers.ProgramMemory[wordsRead++]) {
+                                if (word != deviceBuffers.ProgramMemory[wordsRead++]) {
                                     if (results.None(r => r.memtype == EOpMemTypes.Program)) {
                                         // wordsRead was already advanced past the failing word, so
                                         // it is stepped back before scaling by AddressIncrement,
@@ -300,21 +300,21 @@ namespace PKCore
                                 int pos = 0;
                                 for (int loc = 0; loc < locationsPerChunk; loc++) {
                                     int shift = 0;
-                                    uint id = upload_buffer[pos + shift++];
+                                    uint word = upload_buffer[pos + shift++];
                                     if (shift < wordsSize) {
-                                        id |= (uint)(upload_buffer[pos + shift++] << 8);
+                                        word |= (uint)(upload_buffer[pos + shift++] << 8);
                                     }
                                     pos += shift;
 
                                     if (CurrentFamily.IsMSB) {
-                                        id = id.Reverse16Bits();
+                                        word = word.Reverse16Bits();
                                     }
 
                                     if (CurrentFamily.ProgMemShift > 0) {
-                                        id = (id >> 1) & erased;
+                                        word = (word >> 1) & erased;
                                     }
 
-                                    if (id != deviceBuffers.EEPromMemory[wordsOffset++]) {
+                                    if (word != deviceBuffers.EEPromMemory[wordsOffset++]) {
                                         // When erased is 0xFFFF, locations are two bytes wide, so
                                         // the index is doubled, e.g. failing index 5 is reported
                                         // as 0x000A.

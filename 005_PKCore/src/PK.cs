@@ -340,12 +340,12 @@ namespace PKCore
                         return PICkitStatus.pk3mplab;
                     }
                     // Get running OS version
-                    byte[] test = usb.USB_read_array;
-                    FirmwareVersion = $"{test[34]:D1}.{test[35]:D2}.{test[36]:D2}";
-                    if (test[34] == FWVerMajorReqPk3)
+                    byte[] versions = usb.USB_read_array;
+                    FirmwareVersion = $"{versions[34]:D1}.{versions[35]:D2}.{versions[36]:D2}";
+                    if (versions[34] == FWVerMajorReqPk3)
                     {
-                        if (test[35] == FWVerMinorReqPk3 && test[36] >= FWVerDotReqPk3 ||
-                            test[35] > FWVerMinorReqPk3)
+                        if (versions[35] == FWVerMinorReqPk3 && versions[36] >= FWVerDotReqPk3 ||
+                            versions[35] > FWVerMinorReqPk3)
                         {
                             return PICkitStatus.ready;
                         }
