@@ -678,11 +678,6 @@ namespace PKCore
 		/////////////////////////////////////////////////////////////////////////
 
 
-	    /// <summary>
-		/// Calculate the appropriate erase mode (bulk erase concept).
-		/// </summary>
-		/// <param name="memtypes">Memory types</param>
-		/// <returns>The appropriate Erase mode</returns>
 		/// <summary>
 		/// Refreshes config.vdd from the tool; the erase paths compare it with VddErase.
 		/// </summary>
@@ -721,6 +716,11 @@ namespace PKCore
 			}
 		}
 
+		/// <summary>
+		/// Calculate the appropriate erase mode (bulk erase concept).
+		/// </summary>
+		/// <param name="memtypes">Memory types</param>
+		/// <returns>The appropriate Erase mode</returns>
 		EEraseMode CalcAppropriateEraseMode(EOpMemTypes memtypes)
 		{
 			// Voltage is checked first, even when no erase turns out to be needed.
