@@ -614,7 +614,7 @@ namespace PKCore
                 // threshold times voltage is scaled so that 5 V maps to 255 and is capped at 210,
                 // e.g. 0.85 at 3.3 V gives 143. The decimal-to-byte cast throws OverflowException
                 // if the product exceeds 255.
-                byte thresh = (byte)((threshold*voltage/+5M) * 255);
+                byte thresh = (byte)((threshold*voltage/5M) * 255);
                 if (thresh > 210) {
                     thresh = 210;
                 }
