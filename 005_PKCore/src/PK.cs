@@ -216,7 +216,7 @@ namespace PKCore
         /// </summary>
         /// <param name="tool">The tool to connect to.</param>
         /// <returns></returns>
-        public PKTool OpenTool(PKTool tool) => OpenTool(tool.serial, tool.version, (ushort)(0));
+        public PKTool OpenTool(PKTool tool) => OpenTool(tool.serial, tool.version, 0);
 
         /// <summary>
         /// Connect to the specified tool.
@@ -340,12 +340,12 @@ namespace PKCore
                         return PICkitStatus.pk3mplab;
                     }
                     // Get running OS version
-                    byte[] test = usb.USB_read_array;
-                    FirmwareVersion = $"{test[34]:D1}.{test[35]:D2}.{test[36]:D2}";
-                    if (test[34] == FWVerMajorReqPk3)
+                    byte[] versions = usb.USB_read_array;
+                    FirmwareVersion = $"{versions[34]:D1}.{versions[35]:D2}.{versions[36]:D2}";
+                    if (versions[34] == FWVerMajorReqPk3)
                     {
-                        if (test[35] == FWVerMinorReqPk3 && test[36] >= FWVerDotReqPk3 ||
-                            test[35] > FWVerMinorReqPk3)
+                        if (versions[35] == FWVerMinorReqPk3 && versions[36] >= FWVerDotReqPk3 ||
+                            versions[35] > FWVerMinorReqPk3)
                         {
                             return PICkitStatus.ready;
                         }
@@ -431,7 +431,7 @@ namespace PKCore
                     });
             }));
 
-            return ((uint[])deviceBuffers.ProgramMemory).SelectMany((m) =>
+            return deviceBuffers.ProgramMemory.SelectMany((m) =>
                 BitConverter.GetBytes(m).Take(CurrentFamily.BytesPerLocation).Reverse(), (m, b) => b);
         }
 
@@ -453,7 +453,7 @@ namespace PKCore
                             CurrentPart.HEFSAFPageSizeWords);
                     });
                     WithMCLRAndPower(turboread);
-                    return ((uint[])deviceBuffers.ProgramMemory).SelectMany((m) =>
+                    return deviceBuffers.ProgramMemory.SelectMany((m) =>
                         BitConverter.GetBytes(m).Take(CurrentFamily.BytesPerLocation).Reverse(),
                         (m, b) => b);
                 }
@@ -527,7 +527,7 @@ namespace PKCore
                 } while (wordsRead < CurrentPart.EEMem);
             }));
 
-            return ((uint[])deviceBuffers.EEPromMemory).SelectMany((m) =>
+            return deviceBuffers.EEPromMemory.SelectMany((m) =>
                 BitConverter.GetBytes(m & 0xFF).Take(1).Reverse(),
                 (m, b) => b);
         }
@@ -564,7 +564,7 @@ namespace PKCore
                             var loopCount = scriptRunsToFillUpload *
                                             CurrentPart.ProgMemRdWords;
                             MultiChunkRead(buffer, ScriptBufferReservedLocation.USERID_RD,
-                                (int)CurrentPart.UserIDWords / loopCount, loopCount,
+                                CurrentPart.UserIDWords / loopCount, loopCount,
                                 CurrentFamily.UserIDBytes, scriptRunsToFillUpload,
                                 UPLOAD_BUFFER_SIZE);
                         }
@@ -636,7 +636,7 @@ namespace PKCore
                 }
             }
 
-            return deviceBuffers.ConfigWords.Take((int)CurrentPart.ConfigWords).AsBytes();
+            return deviceBuffers.ConfigWords.Take(CurrentPart.ConfigWords).AsBytes();
         }
 
         /// <summary>
@@ -652,7 +652,7 @@ namespace PKCore
 
             var bufferIndex = 2; // byte 1 of return message always is length
             return Enumerable
-                .Range(0, (int)CurrentPart.ConfigWords)
+                .Range(0, CurrentPart.ConfigWords)
                 .Select(word =>
                 {
                     // Get the next USB config word

@@ -77,7 +77,7 @@ namespace PKCore
 
             decimal lastseen = config.vdd;
             while (CheckTargetPower() != TargetPower.unpowered) {
-                Log.WarnLn($"Waiting for voltage to drop below {2.3M:0.0#}V. Voltage is currently {config.vdd:0.0#}V.");
+                Log.WarnLn($"Waiting for voltage to drop below {VddThresholdForSelfPoweredTarget:0.0#}V. Voltage is currently {config.vdd:0.0#}V.");
                 if (DateTime.Now >= ends || DateTime.Now >= onevoltEnds) {
                     return false;
                 }
@@ -115,7 +115,7 @@ namespace PKCore
 
             // Any mode other than 0 gets the verification wording instead of the blank-check
             // wording.
-            foreach (var failure in DeviceVerify(EVerifyMode.BlankCheck + 1, reservebytes ?? 0, EVerifyFlags.VerifyMinimalProgMem, memtypes)) {
+            foreach (var failure in DeviceVerify(EVerifyMode.VerifyOnly, reservebytes ?? 0, EVerifyFlags.VerifyMinimalProgMem, memtypes)) {
                 // Only one failure per memory type is kept; a later one of the same type replaces
                 // it.
                 results[failure.memtype] = failure;
@@ -203,38 +203,38 @@ namespace PKCore
                                 int shift = 0;
                                 // Bytes are combined low byte first, up to wordSize of 1 to 4,
                                 // e.g. 0x34 then 0x12 with wordSize 2 gives 0x1234.
-                                uint id = upload_buffer[offset + shift++];
+                                uint word = upload_buffer[offset + shift++];
                                 if (shift < wordSize) {
-                                    id |= (uint)(upload_buffer[offset + shift++] << 8);
+                                    word |= (uint)(upload_buffer[offset + shift++] << 8);
                                 }
 
                                 if (shift < wordSize) {
-                                    id |= (uint)(upload_buffer[offset + shift++] << 16);
+                                    word |= (uint)(upload_buffer[offset + shift++] << 16);
                                 }
 
                                 if (shift < wordSize) {
-                                    id |= (uint)(upload_buffer[offset + shift++] << 24);
+                                    word |= (uint)(upload_buffer[offset + shift++] << 24);
                                 }
 
                                 offset += shift;
 
                                 if (family.IsMSB) {
-                                    id = id.Reverse16Bits();
+                                    word = word.Reverse16Bits();
                                 }
 
                                 // Shifted families lose the low bit and are masked to the blank
                                 // width, e.g. 0x7FFE with BlankValue 0x3FFF becomes 0x3FFF.
                                 if (CurrentFamily.ProgMemShift > 0) {
-                                    id = (id >> 1) & family.BlankValue;
+                                    word = (word >> 1) & family.BlankValue;
                                 }
 
-                                if (id != deviceBuffers.ProgramMemory[wordsRead++]) {
+                                if (word != deviceBuffers.ProgramMemory[wordsRead++]) {
                                     if (results.None(r => r.memtype == EOpMemTypes.Program)) {
                                         // wordsRead was already advanced past the failing word, so
                                         // it is stepped back before scaling by AddressIncrement,
                                         // e.g. index 0x10 with increment 2 gives 0x000020.
                                         string fail_loc = string.Format("0x{0:X6}", (--wordsRead) * family.AddressIncrement);
-                                        results.Add(new VerificationFailure {memtype = EOpMemTypes.Program, detail = verifymode == 0
+                                        results.Add(new VerificationFailure {memtype = EOpMemTypes.Program, detail = verifymode == EVerifyMode.BlankCheck
                                             ? "Blank Check failed at " + (FamilyIsEEPROM ? "EEPROM" : "program memory") + " address " + fail_loc
                                             : "Verification of " + (FamilyIsEEPROM ? "EEPROM" : "program memory") + " failed at address " + fail_loc});
                                         // This return leaves only the program-memory lambda, so
@@ -300,26 +300,26 @@ namespace PKCore
                                 int pos = 0;
                                 for (int loc = 0; loc < locationsPerChunk; loc++) {
                                     int shift = 0;
-                                    uint id = upload_buffer[pos + shift++];
+                                    uint word = upload_buffer[pos + shift++];
                                     if (shift < wordsSize) {
-                                        id |= (uint)(upload_buffer[pos + shift++] << 8);
+                                        word |= (uint)(upload_buffer[pos + shift++] << 8);
                                     }
                                     pos += shift;
 
                                     if (CurrentFamily.IsMSB) {
-                                        id = id.Reverse16Bits();
+                                        word = word.Reverse16Bits();
                                     }
 
                                     if (CurrentFamily.ProgMemShift > 0) {
-                                        id = (id >> 1) & erased;
+                                        word = (word >> 1) & erased;
                                     }
 
-                                    if (id != deviceBuffers.EEPromMemory[wordsOffset++]) {
+                                    if (word != deviceBuffers.EEPromMemory[wordsOffset++]) {
                                         // When erased is 0xFFFF, locations are two bytes wide, so
                                         // the index is doubled, e.g. failing index 5 is reported
                                         // as 0x000A.
                                         string location = string.Format("0x{0:X4}", erased == 0xFFFF ? (--wordsOffset) * 2 : --wordsOffset);
-                                        results.Add(new VerificationFailure{memtype = EOpMemTypes.EEPROM, detail = verifymode == 0 ?
+                                        results.Add(new VerificationFailure{memtype = EOpMemTypes.EEPROM, detail = verifymode == EVerifyMode.BlankCheck ?
                                             "EEPROM is not blank at address " + location :
                                             "Verification of EE Data Memory failed at address " + location});
                                         // Returning ends only the EEPROM scan. The user ID and
@@ -340,7 +340,7 @@ namespace PKCore
 
                 if (memtypes.HasAnyFlags(EOpMemTypes.UserIDs, EOpMemTypes.ConfigWords) && CurrentPart.UserIDWords > 0) {
                     // Parts flagged to skip user IDs pass blank check regardless of their IDs.
-                    if (verifymode == 0 && CurrentPart.BlankCheckSkipUsrIDs) {
+                    if (verifymode == EVerifyMode.BlankCheck && CurrentPart.BlankCheckSkipUsrIDs) {
                         //Do nothing, filter out read/verify user ids errors
                     } else {
                         if (memtypes.HasFlag(EOpMemTypes.UserIDs)) {
@@ -352,7 +352,7 @@ namespace PKCore
                         // The whole ID array is compared, and a mismatch yields one failure with
                         // no address.
                         if (!deviceBuffers.UserIDs.AllElementsEqualTo(ids)) {
-                            results.Add(new VerificationFailure { memtype = EOpMemTypes.UserIDs, detail = verifymode == 0 ? "UserIDs are not blank" : "Verification of UserIDs failed" });
+                            results.Add(new VerificationFailure { memtype = EOpMemTypes.UserIDs, detail = verifymode == EVerifyMode.BlankCheck ? "UserIDs are not blank" : "Verification of UserIDs failed" });
                         }
                     }
                 }
@@ -380,7 +380,7 @@ namespace PKCore
                         UploadData();
                     });
 
-                    var localconfigsArr = Enumerable.Range(0, (int)CurrentPart.PertinentConfigBytePairCount)
+                    var localconfigsArr = Enumerable.Range(0, CurrentPart.PertinentConfigBytePairCount)
                         .Select(word => {
                             // CPConfig is 1-based. Protect bits are cleared when protection is
                             // enabled, and the final mask drops any forced bits the mask does not
@@ -407,7 +407,7 @@ namespace PKCore
 
                     // Only the pertinent pairs are compared, matching the length of the expected
                     // array.
-                    IEnumerable<uint> configsInDevice = GetConfigFromOutsideProgmem().Take((int)CurrentPart.PertinentConfigBytePairCount);
+                    IEnumerable<uint> configsInDevice = GetConfigFromOutsideProgmem().Take(CurrentPart.PertinentConfigBytePairCount);
 
                     if (!localconfigsArr.SequenceEqual(configsInDevice)) {
                         result = new VerificationFailure { memtype = EOpMemTypes.ConfigWords, detail = $"Configwords verification failed{Environment.NewLine}" +
@@ -496,11 +496,10 @@ namespace PKCore
             var usb = CreateUSBInstance();
             usb.WriteUSB(tool, cmd);
             byte[] status = usb.ReadUSB(tool);
-            byte[] s = status;
 
             // A reply whose first two bytes are 0xFFFF is treated as having no status.
-            if (status != null && (s[0] + (s[1]<<8)) != 0xffff) {
-                return (PKStatusBits)(s[2] * DOWNLOAD_BUFFER_SIZE + s[1]); // status bits
+            if (status != null && (status[0] + (status[1]<<8)) != 0xffff) {
+                return (PKStatusBits)(status[2] * 256 + status[1]); // status bits
             }
 
             return null;
@@ -557,7 +556,7 @@ namespace PKCore
 
                 // A target above 2.3 V without tool power counts as self-powered. The tool's VDD
                 // setting is then matched to the measured voltage.
-                if (config.vdd > 2.3M) {
+                if (config.vdd > VddThresholdForSelfPoweredTarget) {
                     config.powerStatus.selfPowered = true;
                     SetVDDVoltage(config.vdd, 0.85M);
                 } else {
@@ -578,20 +577,19 @@ namespace PKCore
 
             byte[] raw_data = usb.ReadUSB(tool);
             if (raw_data != null) {
-                byte[] d = raw_data;
                 if (tool.Behaviour == ToolBehaviour.PK2) {
                     // On PK2 the readings are fractions of full scale, 5.0 V for VDD and 13.7 V
                     // for VPP, e.g. m of 32768 gives 2.5 V.
-                    decimal m = ((d[2] * DOWNLOAD_BUFFER_SIZE) + d[1]);
+                    decimal m = ((raw_data[2] * 256) + raw_data[1]);
                     config.vdd = (m / 65536m) * 5.0M;
 
-                    m = ((d[4] * DOWNLOAD_BUFFER_SIZE) + d[3]);
+                    m = ((raw_data[4] * 256) + raw_data[3]);
                     config.vpp = (m / 65536m) * 13.7M;
                 } else {
                     // Other tools send big-endian counts of 0.125 mV after the report byte, e.g.
                     // 26400 is 3.3 V.
-                    config.vpp = (((d[1] * DOWNLOAD_BUFFER_SIZE) + d[2]) * .000125m);
-                    config.vdd = (((d[3] * DOWNLOAD_BUFFER_SIZE) + d[4]) * .000125m);
+                    config.vpp = (((raw_data[1] * 256) + raw_data[2]) * .000125m);
+                    config.vdd = (((raw_data[3] * 256) + raw_data[4]) * .000125m);
                 }
             } else {
                 throw new ExitException(EExitCode.CommunicationError, "Unable to read voltages");
@@ -616,7 +614,7 @@ namespace PKCore
                 // threshold times voltage is scaled so that 5 V maps to 255 and is capped at 210,
                 // e.g. 0.85 at 3.3 V gives 143. The decimal-to-byte cast throws OverflowException
                 // if the product exceeds 255.
-                byte thresh = (byte)((threshold*voltage/+5M) * 255);
+                byte thresh = (byte)((threshold*voltage/5M) * 255);
                 if (thresh > 210) {
                     thresh = 210;
                 }
@@ -680,7 +678,7 @@ namespace PKCore
             if ((foundpart = FindPartByName(partname)) != null) {
                 var part = foundpart.GetValueOrDefault();
                 currentpart = part;
-                currentfamily = Families[(int)part.family];
+                currentfamily = Families[part.family];
 
                 InitBuffers(null);
                 if (CurrentFamily.DeviceIDMask == 0 || VerifyDeviceID()) {

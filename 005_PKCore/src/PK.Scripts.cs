@@ -57,8 +57,8 @@ namespace PKCore
         internal void KillPower()
         {
             // KILL_POWER = 166, 2, 254, 252
-            byte[] commmandBuffer = new byte[] { 166, 2, 0xFE, 0xFC };
-            this.usb.WriteUSB(this.Tool, commmandBuffer);
+            byte[] commandBuffer = new byte[] { 166, 2, 0xFE, 0xFC };
+            this.usb.WriteUSB(this.Tool, commandBuffer);
             if (this.config.powerStatus == null)
             {
                 throw new ExitException(EExitCode.InternalError, $"{nameof(config.powerStatus)} is null");
@@ -125,8 +125,7 @@ namespace PKCore
             // Bytes 2..5 are little-endian. For example, 34 12 00 00 gives 0x1234.
             uint deviceId = (uint)(USB_read_array[5] * 0x1000000 + USB_read_array[4] * 0x10000 + USB_read_array[3] * 0x100 + USB_read_array[2]);
 
-            DevFile.DeviceFamilyParams family = this.CurrentFamily;
-            if (family.IsMSB)
+            if (CurrentFamily.IsMSB)
             {
                 deviceId = deviceId.Reverse16Bits();
             }
@@ -480,8 +479,8 @@ namespace PKCore
                 this.UploadData();
 
                 var data = this.usb.USB_read_array;
-                // data[3] is weighted by DOWNLOAD_BUFFER_SIZE, and the result is cut to 16 bits.
-                deviceBuffers.OSCCAL = (ushort)(data[2] + data[3] * DOWNLOAD_BUFFER_SIZE);
+                // data[3] is weighted by 256, and the result is cut to 16 bits.
+                deviceBuffers.OSCCAL = (ushort)(data[2] + data[3] * 256);
                 if (this.CurrentFamily.IsMSB)
                 {
                     deviceBuffers.OSCCAL = deviceBuffers.OSCCAL.Reverse16Bits();
@@ -511,12 +510,11 @@ namespace PKCore
                     this.UploadData();
                 });
 
-                var USB_read_array = this.usb.USB_read_array;
                 // The band gap is read from the first config word uploaded by CONFIG_RD.
                 uint bandgap = this.usb.USB_read_array.GetMultibyteWord(2, this.CurrentPart.IsConfigSwapByteOrder ? EByteOrder.MSBFirst : EByteOrder.LSBFirst, 2);
                 if (this.CurrentFamily.IsMSB)
                 {
-                    bandgap = (uint)bandgap.Reverse16Bits();
+                    bandgap = bandgap.Reverse16Bits();
                 }
                 // The BlankValue mask applies only to shifted families. BandGapMask is always
                 // applied.
