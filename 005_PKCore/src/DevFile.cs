@@ -308,7 +308,7 @@ namespace PKCore
             public ushort FamilyID;
             public ushort FamilyType;
             public ushort SearchPriority;
-            private string cs;
+            private string familyName;
             public ushort ProgEntryScript;
             [ScriptLocation(ScriptBufferReservedLocation.PROG_EXIT)]
             public ushort ProgExitScript;
@@ -336,11 +336,11 @@ namespace PKCore
             {
                 get
                 {
-                    return cs;
+                    return familyName;
                 }
                 set
                 {
-                    cs = value;
+                    familyName = value;
                 }
             }
 
@@ -400,7 +400,7 @@ namespace PKCore
         //-----------------------------------------------------------------------
         public struct DevicePartParams
         {
-            private string ct;
+            private string partName;
             public ushort family;
             public uint DeviceID;
             public uint ProgramMem;
@@ -511,11 +511,11 @@ namespace PKCore
             {
                 get
                 {
-                    return ct;
+                    return partName;
                 }
                 set
                 {
-                    ct = value;
+                    partName = value;
                 }
             }
 
