@@ -142,8 +142,8 @@ namespace PKCore
                     // entries 9 to 15 stay 0.
                     PartsList[x].ConfigMasks = new ushort[ConfigMasksArraySize];
                     PartsList[x].ConfigBlank = new ushort[ConfigMasksArraySize];
-                    for (int i = 0; i < 8; i++) PartsList[x].ConfigMasks[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
-                    for (int i = 0; i < 8; i++) PartsList[x].ConfigBlank[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
+                    for (int i = 0; i < MaxReadCfgMasks; i++) PartsList[x].ConfigMasks[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
+                    for (int i = 0; i < MaxReadCfgMasks; i++) PartsList[x].ConfigBlank[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
                     PartsList[x].CPMask = DeviceFileBin.ReadUInt16();
                     PartsList[x].CPConfig = DeviceFileBin.ReadByte();
                     PartsList[x].OSCCALSave = DeviceFileBin.ReadBoolean();
