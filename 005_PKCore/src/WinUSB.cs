@@ -390,7 +390,7 @@ namespace PKCore
 				bInheritHandle = Convert.ToUInt32(true),
 				nLength = (uint) Marshal.SizeOf(typeof (SECURITY_ATTRIBUTES))
 			};
-			HIDD_ATTRIBUTES fooattributes = new HIDD_ATTRIBUTES {
+			HIDD_ATTRIBUTES DeviceAttributes = new HIDD_ATTRIBUTES {
 				ProductID = 0,
 				Size = Marshal.SizeOf(typeof (HIDD_ATTRIBUTES)),
 				VendorID = 0,
@@ -421,8 +421,8 @@ namespace PKCore
 							temp_handle = CreateFile (SingledevicePathName, GENERIC_READ | GENERIC_WRITE,
 								FILE_SHARE_READ | FILE_SHARE_WRITE, ref Security, OPEN_EXISTING, 0, 0);
 							if (temp_handle != new IntPtr (-1)) {
-								if (HidD_GetAttributes (temp_handle, ref fooattributes) != 0) {
-									if (fooattributes.VendorID == vendorID && fooattributes.ProductID == productID) {
+								if (HidD_GetAttributes (temp_handle, ref DeviceAttributes) != 0) {
+									if (DeviceAttributes.VendorID == vendorID && DeviceAttributes.ProductID == productID) {
 										// productIndex counts only devices matching vendor and
 										// product.
 										if (foundindex == productIndex) {
