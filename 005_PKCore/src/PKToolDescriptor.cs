@@ -32,7 +32,7 @@ namespace PKCore
                 l.Add(tool);
             if (serial != null) {
                 l.Add("-n");
-                l.Add(serial ?? "");
+                l.Add(serial);
             }
             return l;
         }
@@ -44,7 +44,7 @@ namespace PKCore
             return tool.Descriptor is PKToolDescriptor s &&
                    s.serial == serial &&
                    s.version == version &&
-                   (int?)s.index == (int?)index;
+                   s.index == index;
         }
 
     }
