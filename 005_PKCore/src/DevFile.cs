@@ -142,8 +142,8 @@ namespace PKCore
                     // entries 9 to 15 stay 0.
                     PartsList[x].ConfigMasks = new ushort[ConfigMasksArraySize];
                     PartsList[x].ConfigBlank = new ushort[ConfigMasksArraySize];
-                    for (int i = 0; i < 8; i++) PartsList[x].ConfigMasks[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
-                    for (int i = 0; i < 8; i++) PartsList[x].ConfigBlank[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
+                    for (int i = 0; i < MaxReadCfgMasks; i++) PartsList[x].ConfigMasks[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
+                    for (int i = 0; i < MaxReadCfgMasks; i++) PartsList[x].ConfigBlank[i] = DeviceFileBin.ReadUInt16(); //Parsed to Words
                     PartsList[x].CPMask = DeviceFileBin.ReadUInt16();
                     PartsList[x].CPConfig = DeviceFileBin.ReadByte();
                     PartsList[x].OSCCALSave = DeviceFileBin.ReadBoolean();
@@ -308,7 +308,7 @@ namespace PKCore
             public ushort FamilyID;
             public ushort FamilyType;
             public ushort SearchPriority;
-            private string cs;
+            private string familyName;
             public ushort ProgEntryScript;
             [ScriptLocation(ScriptBufferReservedLocation.PROG_EXIT)]
             public ushort ProgExitScript;
@@ -336,11 +336,11 @@ namespace PKCore
             {
                 get
                 {
-                    return cs;
+                    return familyName;
                 }
                 set
                 {
-                    cs = value;
+                    familyName = value;
                 }
             }
 
@@ -400,7 +400,7 @@ namespace PKCore
         //-----------------------------------------------------------------------
         public struct DevicePartParams
         {
-            private string ct;
+            private string partName;
             public ushort family;
             public uint DeviceID;
             public uint ProgramMem;
@@ -511,11 +511,11 @@ namespace PKCore
             {
                 get
                 {
-                    return ct;
+                    return partName;
                 }
                 set
                 {
-                    ct = value;
+                    partName = value;
                 }
             }
 
