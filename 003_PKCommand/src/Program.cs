@@ -428,7 +428,7 @@ namespace PKCommand
                         else if ((a.value.Length > 0) && byte.TryParse(a.value, out var seconds))
                             delayFn = (() => Thread.Sleep(1000 * seconds));
                         else
-                            throw new infinity.helpers.ExitException(infinity.helpers.EExitCode.ArgumentError, $"{a.value} is not a valid option for {a.match}");
+                            throw new ExitException(EExitCode.ArgumentError, $"{a.value} is not a valid option for {a.match}");
                     })
                     .AddKeyValue("OSCCAL", "-u", "--osccal", "Specify new OSCCAL value to program during an erase or program write")
                     .AddKeyValue("RESERVE", "-r", "--reserve", "Preserve a number of reserved bytes at the end of program memory")
@@ -532,7 +532,7 @@ namespace PKCommand
                         // BitConverter gives little-endian bytes. Taking the low two and reversing
                         // them prints the value high byte first, so 0x3FF4 becomes bytes F4 3F,
                         // then 3F F4, then "3FF4".
-                        DoOutputData(BitConverter.GetBytes(osccal).Take(2).Reverse().Select(b => b), 2, 4, null);
+                        DoOutputData(BitConverter.GetBytes(osccal).Take(2).Reverse(), 2, 4, null);
                         if (!valid)
                             Log.WarnLn("WARNING: OSCCAL IS NOT VALID");
                     }
@@ -550,7 +550,7 @@ namespace PKCommand
                     // Each config word is cut to 16 bits and written high byte first. The byte
                     // limit then keeps only the part's pertinent config bytes, so a limit of 4
                     // with words 0x3FE4 and 0x3FFF prints "3FE4 3FFF".
-                    DoOutputData(StripExcessConfigBits(pk.ConfigWords).SelectMany(w => BitConverter.GetBytes((ushort)w).Reverse()), 2, 4, (ushort)pk.CurrentPart.PertinentConfigByteCount);
+                    DoOutputData(StripExcessConfigBits(pk.ConfigWords).SelectMany(w => BitConverter.GetBytes((ushort)w).Reverse()), 2, 4, pk.CurrentPart.PertinentConfigByteCount);
                 }
             }
 
@@ -677,7 +677,7 @@ namespace PKCommand
             opts.filename = null;
 
             Log.Progress("Verifying...");
-            var failuresByMemType = WithPKEvents(PK.EFeedbackTypes.All, null, () => pk.Verify(memtypes, (int?)opts.reservebytes));
+            var failuresByMemType = WithPKEvents(PK.EFeedbackTypes.All, null, () => pk.Verify(memtypes, opts.reservebytes));
             Log.ProgressLn("");
 
             if (memtypes.HasFlag(PK.EOpMemTypes.EEPROM) && (pk.CurrentPart.EEMem == 0))
