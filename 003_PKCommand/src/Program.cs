@@ -524,7 +524,7 @@ namespace PKCommand
                 {
                     /// 12F675 has an OSCCAL register
                     /// 12F629 doesn't..
-                    uint osccal, bandgap;
+                    uint osccal;
                     if (pk.CurrentPart.OSCCALSave)
                     {
                         Log.Content("OSCCAL = ");
@@ -538,9 +538,8 @@ namespace PKCommand
                     }
                     else Log.InfoLn("(No OSCCAL on this chip)");
 
-                    if (pk.ExtractBandGapValue() is uint bg)
+                    if (pk.ExtractBandGapValue() is uint bandgap)
                     {
-                        bandgap = bg;
                         Log.ContentLn($"BANDGAP = {bandgap:X4}");
                     }
                     else
@@ -579,8 +578,7 @@ namespace PKCommand
 
             if (pk.AllowTurboProgramming)
             {
-                var part = pk.CurrentPart;
-                if (part.SupportsTurboMode)
+                if (pk.CurrentPart.SupportsTurboMode)
                     if (memtypes.HasFlag(PK.EOpMemTypes.Program))
                         Log.InfoLn("Turbo mode engaged!");
             }
@@ -733,7 +731,7 @@ namespace PKCommand
             // leaves a blank line.
             if (newline ?? true) text += Environment.NewLine;
 
-            Log.ContentLn(text.ToString());
+            Log.ContentLn(text);
         }
 
         /// <summary>
