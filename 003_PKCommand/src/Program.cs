@@ -897,8 +897,8 @@ namespace PKCommand
             // Every column, including the last, is padded to its widest cell plus gap spaces, and
             // Join adds one more. With gap 3, columns are separated by at least four spaces. Every
             // row must have at least as many cells as the first.
-            var rows2 = rows.Select(row => Enumerable.Range(0, columncount).Select(columnindex => row[columnindex] + new string(' ', widths[columnindex] - row[columnindex].Length + gap)).Join(" "));
-            Log.ContentLn(rows2.Join(Environment.NewLine));
+            var lines = rows.Select(row => Enumerable.Range(0, columncount).Select(columnindex => row[columnindex] + new string(' ', widths[columnindex] - row[columnindex].Length + gap)).Join(" "));
+            Log.ContentLn(lines.Join(Environment.NewLine));
         }
 
         private void OutputCSVToConsole(IEnumerable<string[]> rows)
