@@ -276,7 +276,7 @@ namespace PKCommand
                     TimeSpan? duration = DateTime.Now - startTime;
 
                     // Any exception that is not an ExitException is reported as
-                    // UnexpectedException.
+                    // InternalError.
                     var errcode = (ex as ExitException)?.exitCode ?? EExitCode.InternalError;
                     if (errcode == EExitCode.ArgumentError)
                         Console.WriteLine($"{disclaimer.Dedent()}{Environment.NewLine}");
@@ -317,7 +317,7 @@ namespace PKCommand
                 /// Nothing else to do
                 if (parsedArgs.PendingArgs().IsEmpty())
                 {
-                    // Connecting here still reports a missing programmer as CannotConnect before
+                    // Connecting here still reports a missing programmer as ToolNotFound before
                     // the "no actions" failure.
                     DetectPICKit();
                     throw new ExitException(EExitCode.ArgumentError, EExitFlags.NoFooter, "You didn't specify any actions to perform. Try -h for options.");
