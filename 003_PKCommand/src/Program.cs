@@ -276,7 +276,7 @@ namespace PKCommand
                     TimeSpan? duration = DateTime.Now - startTime;
 
                     // Any exception that is not an ExitException is reported as
-                    // UnexpectedException.
+                    // InternalError.
                     var errcode = (ex as ExitException)?.exitCode ?? EExitCode.InternalError;
                     if (errcode == EExitCode.ArgumentError)
                         Console.WriteLine($"{disclaimer.Dedent()}{Environment.NewLine}");
@@ -317,7 +317,7 @@ namespace PKCommand
                 /// Nothing else to do
                 if (parsedArgs.PendingArgs().IsEmpty())
                 {
-                    // Connecting here still reports a missing programmer as CannotConnect before
+                    // Connecting here still reports a missing programmer as ToolNotFound before
                     // the "no actions" failure.
                     DetectPICKit();
                     throw new ExitException(EExitCode.ArgumentError, EExitFlags.NoFooter, "You didn't specify any actions to perform. Try -h for options.");
@@ -428,7 +428,7 @@ namespace PKCommand
                         else if ((a.value.Length > 0) && byte.TryParse(a.value, out var seconds))
                             delayFn = (() => Thread.Sleep(1000 * seconds));
                         else
-                            throw new infinity.helpers.ExitException(infinity.helpers.EExitCode.ArgumentError, $"{a.value} is not a valid option for {a.match}");
+                            throw new ExitException(EExitCode.ArgumentError, $"{a.value} is not a valid option for {a.match}");
                     })
                     .AddKeyValue("OSCCAL", "-u", "--osccal", "Specify new OSCCAL value to program during an erase or program write")
                     .AddKeyValue("RESERVE", "-r", "--reserve", "Preserve a number of reserved bytes at the end of program memory")
@@ -524,7 +524,7 @@ namespace PKCommand
                 {
                     /// 12F675 has an OSCCAL register
                     /// 12F629 doesn't..
-                    uint osccal, bandgap;
+                    uint osccal;
                     if (pk.CurrentPart.OSCCALSave)
                     {
                         Log.Content("OSCCAL = ");
@@ -532,15 +532,14 @@ namespace PKCommand
                         // BitConverter gives little-endian bytes. Taking the low two and reversing
                         // them prints the value high byte first, so 0x3FF4 becomes bytes F4 3F,
                         // then 3F F4, then "3FF4".
-                        DoOutputData(BitConverter.GetBytes(osccal).Take(2).Reverse().Select(b => b), 2, 4, null);
+                        DoOutputData(BitConverter.GetBytes(osccal).Take(2).Reverse(), 2, 4, null);
                         if (!valid)
                             Log.WarnLn("WARNING: OSCCAL IS NOT VALID");
                     }
                     else Log.InfoLn("(No OSCCAL on this chip)");
 
-                    if (pk.ExtractBandGapValue() is uint bg)
+                    if (pk.ExtractBandGapValue() is uint bandgap)
                     {
-                        bandgap = bg;
                         Log.ContentLn($"BANDGAP = {bandgap:X4}");
                     }
                     else
@@ -550,7 +549,7 @@ namespace PKCommand
                     // Each config word is cut to 16 bits and written high byte first. The byte
                     // limit then keeps only the part's pertinent config bytes, so a limit of 4
                     // with words 0x3FE4 and 0x3FFF prints "3FE4 3FFF".
-                    DoOutputData(StripExcessConfigBits(pk.ConfigWords).SelectMany(w => BitConverter.GetBytes((ushort)w).Reverse()), 2, 4, (ushort)pk.CurrentPart.PertinentConfigByteCount);
+                    DoOutputData(StripExcessConfigBits(pk.ConfigWords).SelectMany(w => BitConverter.GetBytes((ushort)w).Reverse()), 2, 4, pk.CurrentPart.PertinentConfigByteCount);
                 }
             }
 
@@ -579,8 +578,7 @@ namespace PKCommand
 
             if (pk.AllowTurboProgramming)
             {
-                var part = pk.CurrentPart;
-                if (part.SupportsTurboMode)
+                if (pk.CurrentPart.SupportsTurboMode)
                     if (memtypes.HasFlag(PK.EOpMemTypes.Program))
                         Log.InfoLn("Turbo mode engaged!");
             }
@@ -677,7 +675,7 @@ namespace PKCommand
             opts.filename = null;
 
             Log.Progress("Verifying...");
-            var failuresByMemType = WithPKEvents(PK.EFeedbackTypes.All, null, () => pk.Verify(memtypes, (int?)opts.reservebytes));
+            var failuresByMemType = WithPKEvents(PK.EFeedbackTypes.All, null, () => pk.Verify(memtypes, opts.reservebytes));
             Log.ProgressLn("");
 
             if (memtypes.HasFlag(PK.EOpMemTypes.EEPROM) && (pk.CurrentPart.EEMem == 0))
@@ -733,7 +731,7 @@ namespace PKCommand
             // leaves a blank line.
             if (newline ?? true) text += Environment.NewLine;
 
-            Log.ContentLn(text.ToString());
+            Log.ContentLn(text);
         }
 
         /// <summary>
@@ -899,8 +897,8 @@ namespace PKCommand
             // Every column, including the last, is padded to its widest cell plus gap spaces, and
             // Join adds one more. With gap 3, columns are separated by at least four spaces. Every
             // row must have at least as many cells as the first.
-            var rows2 = rows.Select(row => Enumerable.Range(0, columncount).Select(columnindex => row[columnindex] + new string(' ', widths[columnindex] - row[columnindex].Length + gap)).Join(" "));
-            Log.ContentLn(rows2.Join(Environment.NewLine));
+            var lines = rows.Select(row => Enumerable.Range(0, columncount).Select(columnindex => row[columnindex] + new string(' ', widths[columnindex] - row[columnindex].Length + gap)).Join(" "));
+            Log.ContentLn(lines.Join(Environment.NewLine));
         }
 
         private void OutputCSVToConsole(IEnumerable<string[]> rows)
