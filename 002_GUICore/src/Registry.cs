@@ -66,10 +66,10 @@ namespace GUICore
 						RegistryValueKind.MultiString,
 						mru =>
 						{
-							var magic = (MRUMenuItemList)mru!;
+							var list = (MRUMenuItemList)mru!;
 							// The first string stores the max length: max 5 holding "a","b" gives
 							// ["5","a","b"].
-							return new[] { magic.MaxLength.ToString() }.Concat(magic).ToArray();
+							return new[] { list.MaxLength.ToString() }.Concat(list).ToArray();
 						},
 						szz =>
 						{
@@ -86,10 +86,10 @@ namespace GUICore
 						RegistryValueKind.MultiString,
 						mru =>
 						{
-							var magic = (ChipMRU)mru!;
+							var list = (ChipMRU)mru!;
 							return new[] {
-								magic.MaxLength.ToString()
-							}.Concat(magic).ToArray();
+								list.MaxLength.ToString()
+							}.Concat(list).ToArray();
 						},
 						szz =>
 						{
