@@ -124,10 +124,10 @@ namespace GUICore
 
 		public TRowControl AddRow(TRowControl control = null, int? position = null)
 		{
-			var _ = AddRowInternal(control, position);
+			var row = AddRowInternal(control, position);
 			this.RowsChanged.Raise(this);
-			RowsAdded.Raise(this, new RowsChangedEventArgs(_));
-			return _;
+			RowsAdded.Raise(this, new RowsChangedEventArgs(row));
+			return row;
 		}
 
 		/// <summary>
