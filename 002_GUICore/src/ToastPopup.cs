@@ -69,7 +69,7 @@ namespace GUICore
 			{
 				// Re-showing a visible toast flashes it: fade to half opacity, then back up, in
 				// 0.1 steps of 10 ms.
-				while (Opacity > (double)0.5)
+				while (Opacity > 0.5)
 				{
 					PositionToast();
 					await TaskEx.Delay(10);
@@ -91,7 +91,7 @@ namespace GUICore
 			Location = Screen.FromHandle(Handle).WorkingArea
 				.Corner(ERectangleCorner.BottomRight)
 				.toRect(Size, ERectangleCorner.BottomRight)
-				.WithOffset(-10, -0 + (int)(-10 * Opacity))
+				.WithOffset(-10, (int)(-10 * Opacity))
 				.Location;
 		}
 
