@@ -125,7 +125,7 @@ namespace GUICore
             // The disabled "No tools found" item replaces the blank entry.
             if (IncludeBlankMenuEntry || ToolCache.Tools.Count() == 0)
             {
-                mnuPKSelector.Items.Add(ToolCache.Tools.Count() == 0 ? (ToolStripItem)mnuNoToolsFound : mnuNoTool);
+                mnuPKSelector.Items.Add(ToolCache.Tools.Count() == 0 ? mnuNoToolsFound : mnuNoTool);
             }
             if (ToolCache.Tools.Count() > 0)
             {
@@ -161,7 +161,7 @@ namespace GUICore
         /// one. It throws ExitException if another owning picker holds the value. The new claim is
         /// added only after ToolChanged has been raised.
         /// </summary>
-        public ITool Tool { get { return tool ?? (ITool)NullTool.Instance; } set { if (value == tool) { return; } if (TakeOwnership && tool != null) { toolsInUse.Remove(tool); } if (TakeOwnership && toolsInUse.Contains(value)) { throw new infinity.helpers.ExitException(infinity.helpers.EExitCode.NotPossible, "Tool already in use"); } tool = value; ToolChanged.Raise(this, new ToolChangedEventArgs(tool)); if (TakeOwnership && tool != null) { toolsInUse.Add(tool); } ToolsInUseChanged.Raise(this); } }
+        public ITool Tool { get { return tool ?? NullTool.Instance; } set { if (value == tool) { return; } if (TakeOwnership && tool != null) { toolsInUse.Remove(tool); } if (TakeOwnership && toolsInUse.Contains(value)) { throw new infinity.helpers.ExitException(infinity.helpers.EExitCode.NotPossible, "Tool already in use"); } tool = value; ToolChanged.Raise(this, new ToolChangedEventArgs(tool)); if (TakeOwnership && tool != null) { toolsInUse.Add(tool); } ToolsInUseChanged.Raise(this); } }
         private static event EventHandler ToolsInUseChanged;
 
         private void ToolPickerButton_Click(object sender, EventArgs e)
