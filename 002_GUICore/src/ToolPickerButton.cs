@@ -171,7 +171,7 @@ namespace GUICore
             mnuPKSelector.Show(this, new Point(Width, Height), ToolStripDropDownDirection.BelowLeft);
         }
 
-        private void PKToolControl_Load(object sender, EventArgs e)
+        private void ToolPickerButton_HandleCreated(object sender, EventArgs e)
         {
             UpdateMenu();
         }
@@ -224,7 +224,7 @@ namespace GUICore
             this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.Image = Properties.Resources.down2;
             this.Click += new EventHandler(this.ToolPickerButton_Click);
-            this.HandleCreated += new EventHandler(this.PKToolControl_Load);
+            this.HandleCreated += new EventHandler(this.ToolPickerButton_HandleCreated);
             this.ResumeLayout(false);
         }
     }
