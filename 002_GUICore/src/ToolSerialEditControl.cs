@@ -72,7 +72,7 @@ namespace GUICore
         void UpdateSelf()
         {
             SummaryLabel.Text = Tool.version.GetDescription();
-            SerialTextbox.Text = ((USBDev)Tool).serial;
+            SerialTextbox.Text = Tool.serial;
             EnableControls();
         }
 
@@ -95,7 +95,7 @@ namespace GUICore
         {
             // Enabled only for 1 to 15 characters that differ from the current serial. For
             // example, retyping the same serial leaves Apply disabled.
-            ApplyButton.Enabled = SerialTextbox.Text.Length > 0 && SerialTextbox.Text.Length <= 15 && SerialTextbox.Text != ((USBDev)pk.Tool).serial;
+            ApplyButton.Enabled = SerialTextbox.Text.Length > 0 && SerialTextbox.Text.Length <= 15 && SerialTextbox.Text != pk.Tool.serial;
         }
 
         void DoLayout()
