@@ -34,7 +34,7 @@ namespace GUICore.Controls
 			if (Config == null || IsDisposed)
 				return;
 
-			this.WithSuspendLayoutAndUpdate( lr );
+			this.WithSuspendLayoutAndUpdate( UpdateControlStates );
 		}
 
 		public void AttachTo ( WatchConfig watchConfig )
@@ -120,7 +120,7 @@ namespace GUICore.Controls
 
 		#region Private methods
 
-		private void lr ()
+		private void UpdateControlStates ()
 		{
 			PICChipRef part = Config.SelectedChip as PICChipRef;
 			chkTurbo.Applicable = ( part?.part.SupportsTurboMode ?? false );
