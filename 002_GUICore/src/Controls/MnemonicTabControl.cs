@@ -40,7 +40,7 @@ namespace GUICore.Controls
 		{
 			// True for Left and Right alignment (enum values 2 and 3), whose captions are drawn
 			// rotated.
-			var isBottom = (int)this.Alignment > 1;
+			var isVertical = this.Alignment > TabAlignment.Bottom;
 			// The selected tab's text sits 1px higher and the others 1px lower.
 			var selectedOffset = e.State.HasFlag(DrawItemState.Selected) ? -1 : +1;
 
@@ -49,7 +49,7 @@ namespace GUICore.Controls
 
 			Rectangle textBounds;
 
-			if (isBottom)
+			if (isVertical)
 			{
 				var matrix = new System.Drawing.Drawing2D.Matrix();
 				matrix.Translate(0.0f, e.Bounds.Height - this.TabPages[0].Top);
@@ -82,7 +82,7 @@ namespace GUICore.Controls
 			TextRenderer.DrawText(e.Graphics, this.TabPages[e.Index].Text, this.Font, textBounds, foreColor,
 			         TextFormatFlags.HorizontalCenter | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
 
-			if (isBottom) e.Graphics.ResetTransform();
+			if (isVertical) e.Graphics.ResetTransform();
 
 			if (e.State.HasFlag(DrawItemState.Selected))
 				e.Graphics.DrawLine(SystemPens.Control, textBounds.Left, textBounds.Bottom - 1, textBounds.Right, textBounds.Bottom - 1);
