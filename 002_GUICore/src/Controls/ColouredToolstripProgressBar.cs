@@ -79,7 +79,7 @@ namespace GUICore.Controls {
 				using (var brBrush = new LinearGradientBrush(barRect, ControlPaint.Light(ForeColor), ForeColor, LinearGradientMode.Vertical)) e.Graphics.FillRectangle(brBrush, barRect);
 			// Pending progress is drawn only beyond the current value. The band runs from the
 			// current edge to the pending edge, with the filled part trimmed off the left.
-			if ((int?)pendingValue_ is int pending && pending > value_) {
+			if (pendingValue_ is int pending && pending > value_) {
 				barRect = BarBounds.WithWidth(CalcEdge(pending)).Deflate(barRect.Width, 0, 0, 0);
 				// Shifting the rendering origin by the ticking offset makes the hatch pattern
 				// appear to scroll.
