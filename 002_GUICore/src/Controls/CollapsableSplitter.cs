@@ -43,9 +43,7 @@ namespace GUICore.Controls
 			bool toggle = controller.ToggleArea.Contains(e.Location);
 			if (toggle)
 			{
-				MouseButtons b = e.Button;
-				int d = e.Delta;
-				e = new MouseEventArgs(b, 0, e.X, e.Y, d);
+				e = new MouseEventArgs(e.Button, 0, e.X, e.Y, e.Delta);
 			}
 			base.OnMouseDown(e);
 			// Mono's Splitter starts a resize on any left press, also in the toggle area or with
