@@ -23,7 +23,6 @@ namespace GUICore.Controls
                 if (borderStyle == value) return;
                 borderStyle = value;
 
-                borderStyle = value;
                 // CreateParams is read only when the handle is created, so the handle is rebuilt
                 // for a new border to show.
                 UpdateStyles();
