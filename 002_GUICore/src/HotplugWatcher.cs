@@ -124,13 +124,13 @@ namespace GUICore
                     Reserved = 0,
                     ClassGuid = GuidDevinterfaceUSBDevice,
                 };
-                var notifModelData = Marshal.AllocHGlobal(dbcc.size);
-                Marshal.StructureToPtr(dbcc, notifModelData, true);
+                var notificationFilter = Marshal.AllocHGlobal(dbcc.size);
+                Marshal.StructureToPtr(dbcc, notificationFilter, true);
                 // Flags 0 means the recipient is a window handle, so notifications arrive as
                 // messages in WndProc.
-                var notificationHandle = RegisterDeviceNotification(this.Handle, notifModelData, 0);
+                var notificationHandle = RegisterDeviceNotification(this.Handle, notificationFilter, 0);
                 // The filter is only read during the call.
-                Marshal.FreeHGlobal(notifModelData);
+                Marshal.FreeHGlobal(notificationFilter);
                 this.HandleDestroyed += (s2, e2) => UnregisterDeviceNotification(notificationHandle);
             };
 
