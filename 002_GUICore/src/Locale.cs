@@ -290,7 +290,7 @@ namespace GUICore
 					 : null;
 			try
 			{
-				var fromMFormEnum = LocalisationProvider.OriginalValues;
+				var controlEntries = LocalisationProvider.OriginalValues;
 
 				var enumEntries = infinity.helpers.Helpers.GetAllTypesRecursive<Enum>()
 					.Where(t => (t.IsEnum && !t.IsGenericType))
@@ -302,7 +302,7 @@ namespace GUICore
 				// The id is padded to four digits, e.g. id 12 with text "Hi" and no source gives
 				// "0012,Hi,". An id shared by several texts (AutoWatcher.EStatus.Watching and
 				// EProgOpStatus.Monitoring) is written once, as Load refuses a repeated id.
-				var allValues = fromMFormEnum.Union(enumEntries).OrderBy(m => m.Item1)
+				var allValues = controlEntries.Union(enumEntries).OrderBy(m => m.Item1)
 					.GroupBy(m => m.Item1).Select(g => g.First())
 					.Select(v => string.Format("{0:0000},{1},{2}", v.Item1, v.Item2, sourceLocale?.GetString(v.Item1)))
 					.Join("\n");
