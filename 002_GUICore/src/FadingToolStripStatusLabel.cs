@@ -17,10 +17,10 @@ namespace GUICore
             ForeColor = colour;
         }
 
-        public async Task FadeColourAsync(Color toColour, int initialDelayMillis, byte stepCount, int totalStepTimeMillis)
+        public async Task FadeColourAsync(Color toColour, int initialDelayMillis, byte stepCount, int stepDelayMillis)
         {
             // The fade starts from the current ForeColor.
-            await colourFader.FadeASync(ForeColor, toColour, stepCount, totalStepTimeMillis, c=>
+            await colourFader.FadeASync(ForeColor, toColour, stepCount, stepDelayMillis, c=>
             {
                 ForeColor = c;
             }, initialDelayMillis);
