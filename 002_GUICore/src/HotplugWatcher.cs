@@ -65,9 +65,9 @@ namespace GUICore
             }
         }
 
-        private const int DBT_DEVICEARRIVAL = 32768; // 0x8000
-        private const int DBT_DEVICEREMOVECOMPLETE = 32772; // 0x8004
-        private const int WM_DEVICECHANGE = 537; // 0x0219
+        private const int DBT_DEVICEARRIVAL = 0x8000;
+        private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
+        private const int WM_DEVICECHANGE = 0x0219;
         /// <summary>
         /// Only device interfaces of this USB device class are registered for, so their arrivals
         /// reach WndProc as device-interface broadcasts.
