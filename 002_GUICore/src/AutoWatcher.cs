@@ -213,7 +213,7 @@ namespace GUICore
                         }
                         catch (Exception e)
                         {
-                            // Any failure while deleting or copying is reported as HEXCopyingError
+                            // Any failure while deleting or copying is reported as SystemError
                             // rather than propagated.
                             Log.Exception(e);
                             exitcode = EExitCode.SystemError;
