@@ -488,9 +488,7 @@ public static void Show(this ContextMenuStrip self, Control parent, ToolStripDro
 #region Misc
 public static string GetLocalised<T>(this T self) where T : Enum
 {
-    var meta = self.GetNameAndAttr<LocalisedAttribute>();
-
-    var (name, attr) = meta;
+    var (name, attr) = self.GetNameAndAttr<LocalisedAttribute>();
     // Precedence is the locale string for a positive id, then the attribute's default string, then
     // the enum name. An id of 0 or less, a lookup returning null, or a missing attribute each fall
     // through.
