@@ -65,9 +65,9 @@ namespace GUICore
             }
         }
 
-        private const int DBT_DEVICEARRIVAL = 32768; // 0x8000
-        private const int DBT_DEVICEREMOVECOMPLETE = 32772; // 0x8004
-        private const int WM_DEVICECHANGE = 537; // 0x0219
+        private const int DBT_DEVICEARRIVAL = 0x8000;
+        private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
+        private const int WM_DEVICECHANGE = 0x0219;
         /// <summary>
         /// Only device interfaces of this USB device class are registered for, so their arrivals
         /// reach WndProc as device-interface broadcasts.
@@ -124,13 +124,13 @@ namespace GUICore
                     Reserved = 0,
                     ClassGuid = GuidDevinterfaceUSBDevice,
                 };
-                var notifModelData = Marshal.AllocHGlobal(dbcc.size);
-                Marshal.StructureToPtr(dbcc, notifModelData, true);
+                var notificationFilter = Marshal.AllocHGlobal(dbcc.size);
+                Marshal.StructureToPtr(dbcc, notificationFilter, true);
                 // Flags 0 means the recipient is a window handle, so notifications arrive as
                 // messages in WndProc.
-                var notificationHandle = RegisterDeviceNotification(this.Handle, notifModelData, 0);
+                var notificationHandle = RegisterDeviceNotification(this.Handle, notificationFilter, 0);
                 // The filter is only read during the call.
-                Marshal.FreeHGlobal(notifModelData);
+                Marshal.FreeHGlobal(notificationFilter);
                 this.HandleDestroyed += (s2, e2) => UnregisterDeviceNotification(notificationHandle);
             };
 
