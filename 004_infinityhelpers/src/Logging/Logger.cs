@@ -57,7 +57,7 @@ namespace infinity.helpers.Logging
 			// Nothing is printed for an ExitException with no message and code 0, which is a
 			// silent normal exit.
 			var t = e as ExitException;
-			if (t == null || t.message != null || t.exitCode != 0)
+			if (t == null || t.message != null || t.exitCode != EExitCode.Success)
 			{
 				// The message comes from the innermost exception, while the printed exit code
 				// stays that of the outer ExitException.
@@ -78,7 +78,7 @@ namespace infinity.helpers.Logging
 			if(!(t?.flags.HasFlag(EExitFlags.NoFooter) ?? false) && timeTaken != null)
 				ConsoleLn(
 				"{0} {1:%m} minutes and {1:%s} seconds", 
-				(t != null && t.exitCode == 0) ? "Completed in" : "Failed after", timeTaken);
+				(t != null && t.exitCode == EExitCode.Success) ? "Completed in" : "Failed after", timeTaken);
 		}
 
 	}
