@@ -226,10 +226,9 @@ namespace infinity.helpers
             StringBuilder currentArg = new StringBuilder();
             bool quoted = false;
 
-            var chars = commandline;
-            for(int charIndex = 0; charIndex < chars.Length; charIndex += 1)
+            for(int charIndex = 0; charIndex < commandline.Length; charIndex += 1)
             {
-                char c = chars[charIndex];
+                char c = commandline[charIndex];
                 if((c == '\"') && !quoted)
                 {
                     quoted = true;
