@@ -677,7 +677,7 @@ namespace infinity.helpers
 				public static Option<TResult> FirstOrNone<TItem, TResult>(this IEnumerable<TItem> @this, Func<TItem,TResult> predicate)
 				{
 					var item = @this.FirstOrNone();
-					return (bool)item ? (Option<TResult>) predicate(item.Value) : default(Option<TResult>);
+					return item ? (Option<TResult>) predicate(item.Value) : default(Option<TResult>);
 				}
 
 
@@ -1050,9 +1050,8 @@ namespace infinity.helpers
 			public static T FirstOrAdd<T>(this IList<T> self, T defaultValue)
 			{
 				if (self.IsNotEmpty()) return self.First();
-				var ret = defaultValue;
-				self.Add(ret);
-				return ret;
+				self.Add(defaultValue);
+				return defaultValue;
 			}
 		
 			/// <summary>
