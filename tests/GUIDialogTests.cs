@@ -72,7 +72,7 @@ namespace Tests
                 noTool.Show();
                 Application.DoEvents();
 
-                Assert.Equal(PKCommand.Meta.AppVersion.ToString1(), Field<Label>(about, "displayAppVer").Text);
+                Assert.Equal(PKCommand.Meta.AppVersion.ToShortString(), Field<Label>(about, "displayAppVer").Text);
                 Assert.Equal(DevFile.Info.Version.toString(), Field<Label>(about, "lblDevFileVer").Text);
                 Assert.Equal("2.32.00", Field<Label>(about, "lblFWVer").Text);
                 Assert.True(Field<Label>(about, "lblFWVer").Visible);

@@ -30,7 +30,7 @@ namespace PICkitCommandline {
 				InitLogFile(args.None(arg =>	String.Equals(arg, "--nolog", StringComparison.InvariantCultureIgnoreCase)));
 				Licence = Licensing.EnsureLicensed();
 			
-				Log.ImportantLn("{0} v{1}", infinity.helpers.Meta.AppTitle, PKCommand.Meta.AppVersion.ToString2());
+				Log.ImportantLn("{0} v{1}", infinity.helpers.Meta.AppTitle, PKCommand.Meta.AppVersion.ToFullString());
 				Log.ImportantLn("Product licensed to " + (Licence.LicenseeName ?? "NULL") + ".", ELogFlags.None);
 				Log.File(PKCommand.Program.disclaimer.Dedent(), ELogFlags.None);
 			}, DateTime.Now, false);

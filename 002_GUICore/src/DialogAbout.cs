@@ -90,7 +90,7 @@ namespace GUICore
 
         private void Prepare(PK pk, string buildDate, string productSuperscript)
         {
-            displayAppVer.Text = PKCommand.Meta.AppVersion.ToString1();
+            displayAppVer.Text = PKCommand.Meta.AppVersion.ToShortString();
             displayCompilationDate.Text = buildDate;
 
             // Both the caption and the value of the firmware row are shown only when a PK is

@@ -52,7 +52,7 @@ namespace GUICore
 			try
 			{
 				License = Licensing.EnsureLicensed();
-				logger.ImportantLn("{0} v{1}", AppTitle, AppVersion.ToString2());
+				logger.ImportantLn("{0} v{1}", AppTitle, AppVersion.ToFullString());
 				logger.ImportantLn("Product licensed to " + (License.LicenseeName ?? "NULL") + ".", ELogFlags.None);
 				logger.File(disclaimer.Dedent(), ELogFlags.None);
 

@@ -907,12 +907,12 @@ namespace infinity.helpers
 
 
 		//FAQ
-			public static string ToString2(this Version v)
+			public static string ToFullString(this Version v)
 				=> $"{v.Major}.{v.Minor:00}.{v.Build}.{v.Revision}";
 			/// <summary>
 			/// Minor is padded to two digits, so version 1.5 gives "1.05".
 			/// </summary>
-			public static string ToString1(this Version v)
+			public static string ToShortString(this Version v)
 				=> $"{v.Major}.{v.Minor:00}";
 			
 			/// <summary>
