@@ -677,7 +677,7 @@ namespace infinity.helpers
 				public static Option<TResult> FirstOrNone<TItem, TResult>(this IEnumerable<TItem> @this, Func<TItem,TResult> predicate)
 				{
 					var item = @this.FirstOrNone();
-					return (bool)item ? (Option<TResult>) predicate(item.Value) : default(Option<TResult>);
+					return item ? (Option<TResult>) predicate(item.Value) : default(Option<TResult>);
 				}
 
 
@@ -907,12 +907,12 @@ namespace infinity.helpers
 
 
 		//FAQ
-			public static string ToString2(this Version v)
+			public static string ToFullString(this Version v)
 				=> $"{v.Major}.{v.Minor:00}.{v.Build}.{v.Revision}";
 			/// <summary>
 			/// Minor is padded to two digits, so version 1.5 gives "1.05".
 			/// </summary>
-			public static string ToString1(this Version v)
+			public static string ToShortString(this Version v)
 				=> $"{v.Major}.{v.Minor:00}";
 			
 			/// <summary>
@@ -1050,9 +1050,8 @@ namespace infinity.helpers
 			public static T FirstOrAdd<T>(this IList<T> self, T defaultValue)
 			{
 				if (self.IsNotEmpty()) return self.First();
-				var ret = defaultValue;
-				self.Add(ret);
-				return ret;
+				self.Add(defaultValue);
+				return defaultValue;
 			}
 		
 			/// <summary>
